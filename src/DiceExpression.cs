@@ -1686,20 +1686,20 @@ public class DiceExpression
 
         if (this != mainInstance)
         {
-            DieSpeaker.instance.Say("result " + DieSpeaker.NumberToSpeech(resultNumber) + " is ");
+            DieSpeaker.instance.Say("result " + DieSpeaker.NumberToSpeech(resultNumber) + " is ", false);
         }
 
 
         if (speakingNumberFound)
         {
-            DieSpeaker.instance.Say(DieSpeaker.NumberToSpeech(speakingNumberResult));
+            DieSpeaker.instance.Say(DieSpeaker.NumberToSpeech(speakingNumberResult), this == mainInstance && followingExpression == null);
         }
 
         if (allStringValues.Count > 0)
         {
             if(speakingNumberFound)
             {
-                DieSpeaker.instance.Say("and");
+                DieSpeaker.instance.Say("and", false);
             }
 
             for(int i = 0; i < allStringValues.Count; i ++)
@@ -1717,7 +1717,7 @@ public class DiceExpression
                 // "and" goes between values, but not after the last one.
                 if(i <= allStringValues.Count - 2)
                 {
-                    DieSpeaker.instance.Say("and");
+                    DieSpeaker.instance.Say("and", false);
                 }
             }
             

@@ -342,7 +342,7 @@ public class Die : ScriptableObject
         // Reads faces up to faceCount, so faces must hold at least that many entries.
         for (int i = 0; i < faceCount; i++)
         {
-            if(faces[i].valueType == FaceValueType.NumberValue)
+            if(faces[i].valueType == FaceValueType.Number)
             {
                 // Index 0 adds nothing whatever its value.
                 fakeSeed += i * faces[i].faceValue    * (13 + i);

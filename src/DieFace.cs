@@ -191,7 +191,7 @@ public class DieFace : MonoBehaviour
 		{
 			displayString = faceData.stringDisplay;
 		}
-		else if (displayType == FaceDisplayType.Number) // Number.
+		else if (displayType == FaceDisplayType.CopyValue) // Number.
 		{
 			if (valueType == FaceValueType.Number)
 			{
@@ -277,7 +277,7 @@ public class DieFace : MonoBehaviour
 			}
 			// String-valued faces go through the string path even when shown as numbers, because
 			// their value is text.
-			if (displayType == FaceDisplayType.String || (valueType == FaceValueType.String && displayType == FaceDisplayType.Number))
+			if (displayType == FaceDisplayType.String || (valueType == FaceValueType.String && displayType == FaceDisplayType.CopyValue))
 			{
 				StringValueUpdate(true);
 			}

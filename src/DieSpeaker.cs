@@ -89,7 +89,7 @@ public class DieSpeaker : MonoBehaviour {
         if (s.ToLower() == "fifteen") { return "15"; }
         if (s.ToLower() == "sixteen") { return "16"; }
         if (s.ToLower() == "seventeen") { return "17"; }
-        if (s.ToLower() == "eightteen") { return "18"; }
+        if (s.ToLower() == "eighteen") { return "18"; }
         if (s.ToLower() == "nineteen") { return "19"; }
         if (s.ToLower() == "twenty") { return "20"; }
 

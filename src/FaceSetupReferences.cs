@@ -136,7 +136,7 @@ public class FaceSetupReferences : MonoBehaviour
         panel_displayImage_Pipscale.SetActive(false);
 
 
-        if (face.displayType == FaceDisplayType.FollowValue) panel_displaySame.SetActive(true);
+        if (face.displayType == FaceDisplayType.CopyValue) panel_displaySame.SetActive(true);
         if (face.displayType == FaceDisplayType.String) panel_displayString.SetActive(true);
         if (face.displayType == FaceDisplayType.Image)
         {

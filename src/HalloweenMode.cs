@@ -51,7 +51,7 @@ public class HalloweenMode : MonoBehaviour
 
     void Update()
     {
-        if (enableSpoops == false)
+        if (enableSpoops == false || !isSpoopday)
             return;
 
         Init();

@@ -314,7 +314,7 @@ public class HotbarIconGen : MonoBehaviour
 
             if (!shapeIcon)
             {
-                if (die.frameMat == FrameMatType.RegularMaterial)
+                if (die.frameMat == DieFrameMaterial.Match)
                 {
                     currentDieShapeFrameRenderer.GetComponent<Renderer>().material = die.cachedMaterial;
                 }

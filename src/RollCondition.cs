@@ -895,7 +895,7 @@ public class RollCondition
                                 else if (paintStrings[j].ToLower() == "teal" || paintStrings[j].ToLower() == "t")
                                 {
                                     dieSetColors.Add(new Color(0, 0.5f, 0.5f, 1));
-                                    dieSetColorStrings.Add("P");
+                                    dieSetColorStrings.Add("T");
                                 }
                                 else if (paintStrings[j].ToLower() == "mustard" || paintStrings[j].ToLower() == "mu" || paintStrings[j].ToLower() == "mus")
                                 {

@@ -39,11 +39,11 @@ public class RollCondition_Count : RollCondition
             if (countEqualTo)
             {
                 // Number values come first, then string values. A comma follows the last number
-                // only when string values come after it, for example #{<2,5,6,>9}.
+                // only when string values or a >n come after it, for example #{<2,5,6,>9}.
                 for (int cnvt = 0; cnvt < countEqualToValues.Count; cnvt++)
                 {
                     outputString += countEqualToValues[cnvt].ToString();
-                    if (cnvt < countEqualToValues.Count - 1 || countEqualToStringValues.Count > 0)
+                    if (cnvt < countEqualToValues.Count - 1 || countEqualToStringValues.Count > 0 || countGreaterThan)
                     {
                         outputString += ",";
                     }

@@ -29,8 +29,7 @@ public class RollCondition_DropLowest : RollCondition
         List<int> orderedList = new List<int>();
         for (int cu = 0; cu < dieResults.Count; cu++)
         {
-            // This filter does not check markedToDisregard, unlike DropHighest.
-            if (!dieResults[cu].disregard && dieResults[cu].conditionallyDisregardable && dieResults[cu].faceValueType != FaceValueType.String)
+            if (!dieResults[cu].disregard && !dieResults[cu].markedToDisregard && dieResults[cu].conditionallyDisregardable && dieResults[cu].faceValueType != FaceValueType.String)
             {
                 orderedList.Add(dieResults[cu].currentValue);
             }

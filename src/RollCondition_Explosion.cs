@@ -500,10 +500,11 @@ public class RollCondition_Explosion : RollCondition
                             // piece is still marked below.
                             dieResults[patternPieces[0]].evaluatingSubExpression = true;
                             dieResults[patternPieces[0]].diceExpression = new DiceExpression();
-                            dieResults[patternPieces[0]].diceExpression.Prepare_Instanced(evH.explodingSubExpression, true, true, dieResults[patternPieces[0]], false, false);
+                            dieResults[patternPieces[0]].diceExpression.Prepare_Instanced(evH.explodingSubExpression, true, true, dieResults[patternPieces[0]], false, !dieResults[patternPieces[0]].madeWithDieObject);
                             dieResults[patternPieces[0]].subExpressionIsExplosion = true;
                             if (prngExplosion)
                             {
+                                dieResults[patternPieces[0]].EvaluateSubExpression();
                                 allowedExplosions--;
                                 if (allowedExplosions <= 0)
                                 {

@@ -55,7 +55,7 @@ public class RollCondition_NoRepeat : RollCondition {
 				// Dice made with a die object get exactly one PopReroll per pass; only dice
 				// without one loop until unique or out of allowed rerolls.
 				do {
-					dieResults[i].PopReroll();
+					dieResults[i].PopReroll(false);
 					dieResults[i].rerollcount++;
 				} while (!dieResults[i].madeWithDieObject && !(dieResults[i].prngRerollsAllowed <= 0) && NeedsReroll(dieResults[i], ref blockRerolledValues, ref blockRerolledStringValues));
 

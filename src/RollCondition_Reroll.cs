@@ -63,7 +63,7 @@ public class RollCondition_Reroll : RollCondition {
 		for (int i = 0; i < dieResults.Count; i++) {
 			if (RequiresReroll(dieResults[i])) {
 				do {
-					dieResults[i].PopReroll();
+					dieResults[i].PopReroll(false);
 					dieResults[i].rerollcount++;
 				} while (!dieResults[i].madeWithDieObject && RequiresReroll(dieResults[i]) && dieResults[i].prngRerollsAllowed > 0);
 

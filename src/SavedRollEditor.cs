@@ -69,7 +69,7 @@ public class SavedRollEditor : MonoBehaviour
     public void SetHotkey()
     {
         // The chosen key comes back through EndHotkeyListen.
-        RollHotkeys.listenMode = Sin_RollHotkeys_ListenModes.FORSET;
+        RollHotkeys.listenMode = 1;
         RollHotkeys.instance.BeginListen();
     }
 

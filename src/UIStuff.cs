@@ -815,7 +815,7 @@ public class UIStuff : MonoBehaviour
         dicePopup.position = mousePos;
 
         dicePopupLabel.text = selectedDiceForPopup.dieSO.label;
-        if (selectedDiceForPopup.result.faceValueType == FaceValueType.Int || selectedDiceForPopup.result.faceValueType == FaceValueType.RandomRange)
+        if (selectedDiceForPopup.result.faceValueType == FaceValueType.Number || selectedDiceForPopup.result.faceValueType == FaceValueType.RandomRange)
            dicePopupLabel.text += ":   " + selectedDiceForPopup.result.currentValue;
         if (selectedDiceForPopup.result.faceValueType == FaceValueType.String)
             dicePopupLabel.text += ":   " + selectedDiceForPopup.result.currentStringValue;
@@ -977,7 +977,7 @@ public class UIStuff : MonoBehaviour
 
             // Build the display value of this face
             string valueString = "-";
-            if (selectedDiceForPopup.dieSO.faces[i].valueType == FaceValueType.Int)
+            if (selectedDiceForPopup.dieSO.faces[i].valueType == FaceValueType.Number)
             {
                 valueString = selectedDiceForPopup.dieSO.faces[i].faceValue.ToString();
             }
@@ -998,13 +998,13 @@ public class UIStuff : MonoBehaviour
 
             // Figure out where in the list to place it
             thisOptionSortIndex = 0;
-            if (selectedDiceForPopup.dieSO.faces[i].valueType == FaceValueType.Int)
+            if (selectedDiceForPopup.dieSO.faces[i].valueType == FaceValueType.Number)
             {
                 thisOptionSortIndex = 0;
                 bool inserted = false;
                 for (int j = 0; j < allOptions.Count; j++)
                 {
-                    if (inserted == false && selectedDiceForPopup.dieSO.faces[spindownDropdownIndices[j]].valueType == FaceValueType.Int)
+                    if (inserted == false && selectedDiceForPopup.dieSO.faces[spindownDropdownIndices[j]].valueType == FaceValueType.Number)
                     {
                         if (selectedDiceForPopup.dieSO.faces[spindownDropdownIndices[j]].faceValue < selectedDiceForPopup.dieSO.faces[i].faceValue)
                         {

@@ -1,0 +1,85 @@
+// Stand-in for the Unity engine (not rebuilt here): no physics simulation; Rigidbody keeps its pose on its transform, raycasts hit nothing.
+using System;
+
+namespace UnityEngine
+{
+    [Flags]
+    public enum RigidbodyConstraints
+    {
+        None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezePosition = 14,
+        FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64, FreezeRotation = 112, FreezeAll = 126
+    }
+
+    public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
+
+    public class Rigidbody : Component
+    {
+        const int AwakeSteps = 5;
+        int awakeFor = AwakeSteps;
+        Vector3 m_Velocity, m_AngularVelocity;
+
+        public Vector3 velocity { get { return m_Velocity; } set { m_Velocity = value; WakeUp(); } }
+        public Vector3 angularVelocity { get { return m_AngularVelocity; } set { m_AngularVelocity = value; WakeUp(); } }
+        public RigidbodyConstraints constraints { get; set; }
+        public Vector3 centerOfMass { get; set; }
+        public bool isKinematic { get; set; }
+        public bool useGravity { get; set; } = true;
+        public float mass { get; set; } = 1f;
+        public float drag { get; set; }
+
+        public Vector3 position { get { return transform.position; } set { transform.position = value; } }
+        public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
+
+        public void MovePosition(Vector3 position) { transform.position = position; }
+        public void MoveRotation(Quaternion rot) { transform.rotation = rot; }
+
+        public void WakeUp() { awakeFor = AwakeSteps; }
+        public void Sleep() { awakeFor = 0; m_Velocity = Vector3.zero; m_AngularVelocity = Vector3.zero; }
+        public bool IsSleeping() { return awakeFor <= 0; }
+
+        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) { WakeUp(); }
+        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) { WakeUp(); }
+        public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier = 0f, ForceMode mode = ForceMode.Force) { WakeUp(); }
+
+        internal void FixedStep()
+        {
+            if (awakeFor > 0 && --awakeFor == 0) Sleep();
+        }
+    }
+
+    public class Collider : Component
+    {
+        public bool enabled { get; set; } = true;
+
+        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
+        {
+            hitInfo = new RaycastHit();
+            return false;
+        }
+    }
+
+    public struct RaycastHit
+    {
+        public Vector3 point { get; set; }
+        public float distance { get; set; }
+        public Collider collider { get { return null; } }
+    }
+
+    public static class Physics
+    {
+        public const int DefaultRaycastLayers = -5;
+        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
+
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
+        {
+            hitInfo = new RaycastHit();
+            return false;
+        }
+
+
+        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
+        {
+            return new RaycastHit[0];
+        }
+    }
+}

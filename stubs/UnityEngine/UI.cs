@@ -1,0 +1,253 @@
+// Stand-in for the Unity engine (not rebuilt here): the uGUI widgets. They hold their values and fire
+// their events as Unity does: a setter fires only when the value changes, the *WithoutNotify forms
+// never fire. Nothing is laid out or drawn.
+using System;
+using System.Collections.Generic;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public class Graphic : UIBehaviour
+    {
+        [SerializeField] Color m_Color = Color.white;
+        public virtual Color color { get { return m_Color; } set { m_Color = value; } }
+    }
+
+    public class MaskableGraphic : Graphic { }
+
+    public class Text : MaskableGraphic
+    {
+        [SerializeField] string m_Text = "";
+        public Font font { get; set; }
+        public int fontSize { get; set; } = 14;
+        public FontStyle fontStyle { get; set; }
+
+        // Rich-text tags are kept as written.
+        public virtual string text { get { return m_Text; } set { m_Text = value ?? ""; } }
+    }
+
+    public class Image : MaskableGraphic
+    {
+        float m_FillAmount = 1f;
+        public Sprite sprite { get; set; }
+        public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
+    }
+
+    public class Selectable : UIBehaviour
+    {
+        public bool interactable { get; set; } = true;
+
+        // The active, enabled selectables of the scene.
+        public static Selectable[] allSelectablesArray
+        {
+            get
+            {
+                List<Selectable> all = new List<Selectable>();
+                foreach (Selectable s in FindObjectsOfType<Selectable>())
+                    if (s.enabled) all.Add(s);
+                return all.ToArray();
+            }
+        }
+    }
+
+    public class Button : Selectable
+    {
+        [Serializable] public class ButtonClickedEvent : UnityEvent { }
+
+        [SerializeField] ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+        public ButtonClickedEvent onClick { get { return m_OnClick; } set { m_OnClick = value; } }
+    }
+
+    public class Toggle : Selectable
+    {
+        [Serializable] public class ToggleEvent : UnityEvent<bool> { }
+
+        public ToggleEvent onValueChanged = new ToggleEvent();
+        [SerializeField] bool m_IsOn;
+
+        public bool isOn { get { return m_IsOn; } set { Set(value, true); } }
+        public void SetIsOnWithoutNotify(bool value) { Set(value, false); }
+
+        void Set(bool value, bool send)
+        {
+            if (m_IsOn == value) return;
+            m_IsOn = value;
+            if (send) onValueChanged.Invoke(m_IsOn);
+        }
+    }
+
+    public class Slider : Selectable
+    {
+        [Serializable] public class SliderEvent : UnityEvent<float> { }
+
+        [SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
+        [SerializeField] float m_MinValue = 0f;
+        [SerializeField] float m_MaxValue = 1f;
+        [SerializeField] bool m_WholeNumbers;
+        [SerializeField] float m_Value;
+
+        public SliderEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
+        public float minValue { get { return m_MinValue; } set { if (m_MinValue != value) { m_MinValue = value; Set(m_Value, true); } } }
+        public float maxValue { get { return m_MaxValue; } set { if (m_MaxValue != value) { m_MaxValue = value; Set(m_Value, true); } } }
+        public bool wholeNumbers { get { return m_WholeNumbers; } set { if (m_WholeNumbers != value) { m_WholeNumbers = value; Set(m_Value, true); } } }
+
+        public float value
+        {
+            get { return m_WholeNumbers ? (float)Math.Round(m_Value) : m_Value; }
+            set { Set(value, true); }
+        }
+
+        public void SetValueWithoutNotify(float input) { Set(input, false); }
+
+        void Set(float input, bool send)
+        {
+            float v = Mathf.Clamp(input, m_MinValue, m_MaxValue);
+            if (m_WholeNumbers) v = (float)Math.Round(v);
+            if (m_Value == v) return;
+            m_Value = v;
+            if (send) m_OnValueChanged.Invoke(v);
+        }
+    }
+
+    public class Dropdown : Selectable
+    {
+        [Serializable]
+        public class OptionData
+        {
+            public string text { get; set; }
+            public Sprite image { get; set; }
+
+            public OptionData() { }
+            public OptionData(string text) { this.text = text; }
+            public OptionData(Sprite image) { this.image = image; }
+            public OptionData(string text, Sprite image) { this.text = text; this.image = image; }
+        }
+
+        [Serializable] public class DropdownEvent : UnityEvent<int> { }
+
+        [SerializeField] List<OptionData> m_Options = new List<OptionData>();
+        [SerializeField] DropdownEvent m_OnValueChanged = new DropdownEvent();
+        [SerializeField] int m_Value;
+
+        public Text captionText { get; set; }
+        public Text itemText { get; set; }
+        public DropdownEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
+        public List<OptionData> options { get { return m_Options; } set { m_Options = value; RefreshShownValue(); } }
+
+        public int value { get { return m_Value; } set { Set(value, true); } }
+        public void SetValueWithoutNotify(int input) { Set(input, false); }
+
+        void Set(int input, bool send)
+        {
+            if (input == m_Value || m_Options.Count == 0) return;
+            m_Value = Mathf.Clamp(input, 0, m_Options.Count - 1);
+            RefreshShownValue();
+            if (send) m_OnValueChanged.Invoke(m_Value);
+        }
+
+        public void RefreshShownValue()
+        {
+            if (captionText != null)
+                captionText.text = m_Options.Count > 0 ? m_Options[Mathf.Clamp(m_Value, 0, m_Options.Count - 1)].text : "";
+        }
+
+        public void ClearOptions() { m_Options.Clear(); m_Value = 0; RefreshShownValue(); }
+        public void AddOptions(List<OptionData> options) { m_Options.AddRange(options); RefreshShownValue(); }
+
+        public void AddOptions(List<string> options)
+        {
+            foreach (string s in options) m_Options.Add(new OptionData(s));
+            RefreshShownValue();
+        }
+
+        // The list would open on screen; here the host picks an entry by setting value.
+        public void Show() { }
+    }
+
+    public class InputField : Selectable
+    {
+        [Serializable] public class OnChangeEvent : UnityEvent<string> { }
+        [Serializable] public class EndEditEvent : UnityEvent<string> { }
+
+        [SerializeField] string m_Text = "";
+        [SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
+        [SerializeField] EndEditEvent m_OnEndEdit = new EndEditEvent();
+        bool m_Focused;
+
+        public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
+        public EndEditEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
+        public bool isFocused { get { return m_Focused; } }
+
+        public string text { get { return m_Text; } set { SetText(value, true); } }
+        public void SetTextWithoutNotify(string input) { SetText(input, false); }
+
+        void SetText(string value, bool send)
+        {
+            if (value == null) value = "";
+            if (m_Text == value) return;
+            m_Text = value;
+            if (send) m_OnValueChanged.Invoke(m_Text);
+        }
+
+        // Focus is what the user's typing goes to; leaving the field ends the edit (onEndEdit).
+        public void ActivateInputField() { m_Focused = true; }
+
+        public void DeactivateInputField()
+        {
+            if (!m_Focused) return;
+            m_Focused = false;
+            m_OnEndEdit.Invoke(m_Text);
+        }
+    }
+
+    public class ScrollRect : UIBehaviour
+    {
+        public RectTransform content { get; set; }
+        public RectTransform viewport { get; set; }
+        public Vector2 velocity { get; set; }
+        public Vector2 normalizedPosition { get; set; }
+        public float horizontalNormalizedPosition { get { return normalizedPosition.x; } set { normalizedPosition = new Vector2(value, normalizedPosition.y); } }
+        public float verticalNormalizedPosition { get { return normalizedPosition.y; } set { normalizedPosition = new Vector2(normalizedPosition.x, value); } }
+
+        public void StopMovement() { velocity = Vector2.zero; }
+    }
+
+    public abstract class LayoutGroup : UIBehaviour { }
+
+    public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
+    {
+        public float spacing { get; set; }
+    }
+
+    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
+    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
+
+    public class GridLayoutGroup : LayoutGroup
+    {
+        public Vector2 cellSize { get; set; } = new Vector2(100f, 100f);
+        public Vector2 spacing { get; set; }
+    }
+
+    public class LayoutElement : UIBehaviour
+    {
+        public float minHeight { get; set; } = -1f;
+        public float preferredHeight { get; set; } = -1f;
+    }
+
+    public class CanvasScaler : UIBehaviour
+    {
+        public float scaleFactor { get; set; } = 1f;
+    }
+
+    public class GraphicRaycaster : BaseRaycaster
+    {
+        // Host-set: what every Raycast reports (empty by default).
+        public static List<RaycastResult> hits = new List<RaycastResult>();
+
+        public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
+        {
+            resultAppendList.AddRange(hits);
+        }
+    }
+}
