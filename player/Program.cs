@@ -32,7 +32,7 @@ public static class Player
 {
     static Dictionary<Object, string> shown = new Dictionary<Object, string>();
 
-    /// <summary>Loads the loader scene and runs frames until SampleScene is up and settled.</summary>
+    /// <summary>Loads the loader scene and runs frames until SampleScene has run a second and settled.</summary>
     public static string Boot()
     {
         EngineHost.Reset();
@@ -43,11 +43,11 @@ public static class Player
         EngineHost.LoadScene("Loader");
         string loading = Texts();
         for (int i = 0; i < 100 && Object.FindObjectOfType<UIStuff>() == null; i++) EngineHost.Frame();
-        Settle();
+        Settle(60);
         return loading + Texts();
     }
 
-    /// <summary>Runs one input line (see README), then frames until the dice have settled.</summary>
+    /// <summary>Runs one input line (see README), then frames (at least 10, a user's pace) until the dice have settled.</summary>
     public static string Do(string line)
     {
         string said = "";
@@ -55,7 +55,7 @@ public static class Player
         catch (TargetInvocationException e) { Debug.LogError(e.InnerException); }
         catch (Refused e) { said = "! " + e.Message + "\n"; }
         catch (Exception e) { Debug.LogError(e); }
-        Settle();
+        Settle(10);
         return said + Texts();
     }
 
@@ -68,39 +68,58 @@ public static class Player
             ExpressionInput.instance.rollExpressionInputField.text = line;
             ExpressionInput.instance.RollPreset(true);
         }
-        else if (w[0] == "/click") Invoke(Find(w[1].Split('.')[0]), w[1].Split('.')[1], rest);
+        else if (w[0] == "/click") Invoke(Find(W(w, 1)), Member(w[1]), rest);
         else if (w[0] == "/press")
         {
             string mode = w.Length > 2 && (w[w.Length - 1] == "secondary" || w[w.Length - 1] == "dragup") ? w[w.Length - 1] : null;
-            Press(mode == null ? line.Substring(7) : string.Join(" ", w, 1, w.Length - 2), mode);
+            Press(string.Join(" ", w, 1, w.Length - (mode == null ? 1 : 2)), mode);
         }
-        else if (w[0] == "/type") TypeInto(Find(w[1].Split('.')[0]), w[1].Split('.')[1], rest ?? "");
-        else if (w[0] == "/key") Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1], true));
+        else if (w[0] == "/type") TypeInto(Find(W(w, 1)), Member(w[1]), rest ?? "");
+        else if (w[0] == "/key")
+        {
+            KeyCode k;
+            if (!Enum.TryParse(W(w, 1), true, out k)) throw new Refused("no key " + w[1]);
+            Input.PressKey(k);
+        }
         else if (w[0] == "/mouse")
         {
-            Input.mousePosition = new Vector3(F(w[1]), F(w[2]), 0);
+            Input.mousePosition = new Vector3(F(W(w, 1)), F(W(w, 2)), 0);
             Input.PressKey(KeyCode.Mouse0);
         }
         else if (w[0] == "/drag")
         {
-            Vector3 a = new Vector3(F(w[1]), F(w[2]), 0), b = new Vector3(F(w[3]), F(w[4]), 0);
+            Vector3 a = new Vector3(F(W(w, 1)), F(W(w, 2)), 0), b = new Vector3(F(W(w, 3)), F(W(w, 4)), 0);
             Input.mousePosition = a;
             Input.SetKey(KeyCode.Mouse0, true);
             for (int i = 0; i <= 20; i++) { Input.mousePosition = Vector3.Lerp(a, b, i / 20f); EngineHost.Frame(); }
             Input.SetKey(KeyCode.Mouse0, false);
         }
-        else if (w[0] == "/frames") for (int i = int.Parse(w[1]); i > 0 && !EngineHost.quitRequested; i--) EngineHost.Frame();
+        else if (w[0] == "/frames") for (int i = (int)F(W(w, 1)); i > 0 && !EngineHost.quitRequested; i--) EngineHost.Frame();
         else throw new Refused("unknown action: " + line);
     }
 
     // An input line the player cannot carry out (unknown action, component, handler, button).
     class Refused : Exception { public Refused(string m) : base(m) { } }
 
-    static float F(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
+    static string W(string[] w, int i) { if (i >= w.Length) throw new Refused(w[0] + ": too few words"); return w[i]; }
+
+    static string Member(string spec)
+    {
+        if (spec.IndexOf('.') < 0) throw new Refused("write Component.member: " + spec);
+        return spec.Substring(spec.IndexOf('.') + 1);
+    }
+
+    static float F(string s)
+    {
+        float f;
+        if (!float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out f)) throw new Refused("not a number: " + s);
+        return f;
+    }
 
     // The first active component of that class in the scene.
-    static Component Find(string className)
+    static Component Find(string spec)
     {
+        string className = spec.Split('.')[0];
         foreach (MonoBehaviour m in Object.FindObjectsOfType<MonoBehaviour>()) if (m.GetType().Name == className) return m;
         throw new Refused("no active " + className);
     }
@@ -129,19 +148,16 @@ public static class Player
         return Convert.ChangeType(s, t, CultureInfo.InvariantCulture);
     }
 
+    // The top-most active button showing the text: the last one drawn, as Unity draws later siblings on top.
     static void Press(string text, string mode)
     {
-        foreach (Transform root in Roots())
-            foreach (Component b in root.GetComponentsInChildren<Component>().Where(x => x is Button || x is BetterButton))
-                if (b.GetComponentsInChildren<Graphic>().Any(g => (g is Text || g is TextMeshProUGUI) && Plain(g) == text))
-                {
-                    if (b is Button button) button.onClick.Invoke();
-                    else if (mode == "secondary") ((BetterButton)b).onSecondaryClick.Invoke();
-                    else if (mode == "dragup") ((BetterButton)b).onDraggedUp.Invoke();
-                    else ((BetterButton)b).onClick.Invoke();
-                    return;
-                }
-        throw new Refused("no button shows " + text);
+        Component b = Roots().SelectMany(r => r.GetComponentsInChildren<Component>()).Where(x => x is Button || x is BetterButton)
+            .LastOrDefault(x => x.GetComponentsInChildren<Graphic>().Any(g => (g is Text || g is TextMeshProUGUI) && Plain(g) == text));
+        if (b == null) throw new Refused("no button shows " + text);
+        if (b is Button button) button.onClick.Invoke();
+        else if (mode == "secondary") ((BetterButton)b).onSecondaryClick.Invoke();
+        else if (mode == "dragup") ((BetterButton)b).onDraggedUp.Invoke();
+        else ((BetterButton)b).onClick.Invoke();
     }
 
     static void TypeInto(Component c, string field, string text)
@@ -156,12 +172,12 @@ public static class Player
     }
 
     // Frames until every die on the table has its final value, the roll is recorded and spoken, or a bound.
-    static void Settle()
+    static void Settle(int least)
     {
         for (int i = 0; i < 600 && !EngineHost.quitRequested; i++)
         {
             EngineHost.Frame();
-            if (i >= 2 && DieDragger.framesAllSettled > 4 && DieCounter.activeDice.All(d => d == null || d.result.finalValue)
+            if (i >= least && DieDragger.framesAllSettled > 4 && DieCounter.activeDice.All(d => d == null || d.result.finalValue)
                 && !Object.FindObjectsOfType<AudioSource>().Any(a => a.isPlaying)) return;
         }
     }

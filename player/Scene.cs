@@ -134,13 +134,19 @@ static class Scene
     // Puts controls inside the panels the code shows and hides: "panel:control,control ...".
     static void Nest(Component c, string layout)
     {
-        foreach (string entry in layout.Split(' '))
-        {
-            string[] p = entry.Split(':');
-            foreach (string control in p[1].Split(','))
-                Put((Object)c.GetType().GetField(control).GetValue(c), (Object)c.GetType().GetField(p[0]).GetValue(c));
-        }
+        foreach (string[] p in Pairs(layout))
+            foreach (string control in p[1].Split(',')) Put(Field(c, control), Field(c, p[0]));
     }
+
+    // Wires controls (fields of the component) to its handlers: "control,control:Handler ...".
+    static void Wires(Component c, string layout)
+    {
+        foreach (string[] p in Pairs(layout))
+            foreach (string control in p[0].Split(',')) Wire((Component)Field(c, control), c, p[1]);
+    }
+
+    static IEnumerable<string[]> Pairs(string layout) { foreach (string e in layout.Split(' ')) yield return e.Split(':'); }
+    static Object Field(Component c, string name) { return (Object)c.GetType().GetField(name).GetValue(c); }
 
     static object Make(Type t, string name, Transform under)
     {
@@ -291,7 +297,11 @@ static class Scene
         ui.mainUIHolder = UI("mainUIHolder", ui.mainUIMenu);
         ui.hotbar = UI("hotbar", ui.mainUIHolder, typeof(ScrollRect), typeof(HotbarDraggingChecker));
         ui.hotbarTransform = R(ui.hotbar);
-        ui.hotbarContentHolder = UI("hotbarContentHolder", ui.hotbar).transform;
+        // The hotbar's buttons sit on the canvas, outside every screen and bar the UI hides: the code
+        // rebuilds them (DiceBrowser.UpdateUI reads each new button's Text, found only in an active
+        // hierarchy) also while the expression bar or another screen is shown.
+        ui.hotbarContentHolder = UI("hotbarContentHolder", canvas).transform;
+        ui.hotbar.GetComponent<ScrollRect>().content = R(ui.hotbarContentHolder);
         ui.expressionBar = UI("expressionBar", ui.mainUIHolder);
         ui.expressionBarTransform = R(ui.expressionBar);
         ui.setupMenu = UI("setupMenu", canvas);
@@ -340,6 +350,8 @@ static class Scene
             ui.dicePopupStatusIcon_explodedChild, ui.dicePopupStatusIcon_spundown, ui.dicePopupStatusIcon_wasNotRolled, ui.spindownDropdown })
             Put(o, ui.dicePopup);
         Put(ui.imageImportButton, ui.imageSelectMenu); Put(ui.imageSelectBackButton, ui.imageSelectMenu);
+        Wire(ui.imageImportButton.AddComponent<Button>(), c[typeof(DieImages)], "BeginImageImport"); Label(ui.imageImportButton, "Import");
+        Wire(ui.imageSelectBackButton.gameObject.AddComponent<Button>(), c[typeof(DieImages)], "CancelChooseImage"); Label(ui.imageSelectBackButton, "Back");
         Btn(ui.hotbarAddPopup, "Die", c[typeof(DiceBrowser)], "AddDie");
         Btn(ui.hotbarAddPopup, "Roll", c[typeof(DiceBrowser)], "AddRoll");
         Btn(ui.hotbarAddPopup, "Bag", c[typeof(DiceBrowser)], "AddBag");
@@ -368,14 +380,12 @@ static class Scene
         Fill(dragger, canvas.transform);
         Fill(traySizer, tray.transform);
 
-
         ExpressionInput input = (ExpressionInput)c[typeof(ExpressionInput)];
         input.rollExpressionInputField = dieCam.expressionInput = UI("rollExpressionInputField", ui.expressionBar, typeof(InputField)).GetComponent<InputField>();
         Wire(input.rollExpressionInputField, input, "RollPreset", "false");
         Fill(dieCam, ui.mainUIHolder.transform);
         Fill(c[typeof(DieCounter)], ui.mainUIHolder.transform);
         Fill(c[typeof(ErrorDisplay)], canvas.transform);
-
 
         // Roll history: the newest entry first, in the setup menu's top page.
         RollHistory history = (RollHistory)c[typeof(RollHistory)];
@@ -413,8 +423,7 @@ static class Scene
         Fill(row.AddComponent<UserVarSetupPanelRefs>(), row.transform);
         Label(row.GetComponent<UserVarSetupPanelRefs>().deleteValueButton, "Delete");
         Fill(vars, menus["UserValuesEdit"]);
-        Wire(vars.groupNameInput, vars, "EditSetName"); Wire(vars.groupEnabledToggle, vars, "EditSetEnabledness");
-        Wire(vars.groupColorInputNew, vars, "FinishSetColor");
+        Wires(vars, "groupNameInput:EditSetName groupEnabledToggle:EditSetEnabledness groupColorInputNew:FinishSetColor");
 
         // Art: named placeholders the code looks up by name.
         DiceShaders shaders = (DiceShaders)c[typeof(DiceShaders)];
@@ -451,21 +460,16 @@ static class Scene
             + "panel_displayString:inputField_displayString panel_displayImage:inputField_displayImage,inputField_pipToggle,panel_displayImage_Pipscale "
             + "panel_displayImage_Pipscale:inputField_pipSizeSlider,pipScaleLabel panel_faceSize:faceScaleSlider,faceScaleLabel "
             + "panel_faceSpin:faceSpinSlider,faceSpinLabel panel_soundEffect:playSoundEffectButton,soundEffectDropdown panel_visualEffect:visualEffectDropdown");
-        foreach (Component i in new Component[] { face.inputField_valueNumber, face.inputField_valueString, face.inputField_valueRangeMin,
-            face.inputField_valueRangeMax, face.inputField_displayString })
-            Wire(i, face, "FaceValueOrDisplayChange");
-        Wire(face.faceScaleSlider, face, "FaceValueOrDisplayChangeSkipUIUpdate"); Wire(face.faceSpinSlider, face, "FaceValueOrDisplayChangeSkipUIUpdate");
-        Wire(face.inputField_pipToggle, face, "ChangePipping"); Wire(face.inputField_pipSizeSlider, face, "ChangePipping");
-        Wire(face.soundEffectDropdown, face, "ChangeSoundEffect"); Wire(face.visualEffectDropdown, face, "ChangeVisualEffect");
-        Wire(face.colorSelect_CustomColNew, face, "ColorChange");
+        Wires(face, "inputField_valueNumber,inputField_valueString,inputField_valueRangeMin,inputField_valueRangeMax,inputField_displayString:FaceValueOrDisplayChange "
+            + "faceScaleSlider,faceSpinSlider:FaceValueOrDisplayChangeSkipUIUpdate inputField_pipToggle,inputField_pipSizeSlider:ChangePipping "
+            + "soundEffectDropdown:ChangeSoundEffect visualEffectDropdown:ChangeVisualEffect colorSelect_CustomColNew:ColorChange");
         edit.dieShapeSets = new[] { Set(-1, -1, "d20"), Set(0, 4, "d4"), Set(5, 8, "d8"), Set(9, 10, "d10"), Set(11, 12, "d12") };
         Fill(edit, ui.editMenu.transform);
         Nest(edit, "metallicityPanel:metallicityButtonText marblingPatternPanel:marblingPatternText dieContrastStuff:dieContrastSlider "
             + "stretchPanel:stretchSlider,stretchLabelText secondaryMatPanel:secondaryMatText edgesPanel:edgesLabelText");
-        Wire(edit.smoothnessSlider, edit, "SmoothnessChange"); Wire(edit.stretchSlider, edit, "StretchChange"); Wire(edit.sizeSlider, edit, "SizeChange");
-        Wire(edit.facesSizeSlider, edit, "FacesSizeChange"); Wire(edit.facesSpinSlider, edit, "FacesSpinChange");
-        Wire(edit.labelInputField, edit, "LabelChange"); Wire(edit.dieContrastSlider, edit, "DieContrastChange");
-        Wire(edit.dieColorSelectorNew, edit, "DieColorChangeNew"); Wire(edit.faceColorSelectorNew, edit, "FaceColorChangeNew");
+        Wires(edit, "smoothnessSlider:SmoothnessChange stretchSlider:StretchChange sizeSlider:SizeChange facesSizeSlider:FacesSizeChange "
+            + "facesSpinSlider:FacesSpinChange labelInputField:LabelChange dieContrastSlider:DieContrastChange dieColorSelectorNew:DieColorChangeNew "
+            + "faceColorSelectorNew:FaceColorChangeNew");
         Wire(fonts.fontDropdown, edit, "FontChangeFromDropdown");
         ShapeList shapeList = (ShapeList)c[typeof(ShapeList)];
         shapeList.shapePrefabs = shapes;
@@ -475,9 +479,8 @@ static class Scene
         shapeList.shapeButtonListHolder = UI("shapeButtonListHolder", ui.shapeSelectMenu, typeof(GridLayoutGroup), typeof(GridResizer)).transform;
         SavedRollEditor rollEdit = (SavedRollEditor)c[typeof(SavedRollEditor)];
         Fill(rollEdit, ui.savedRollEditMenu.transform);
-        Wire(rollEdit.labelInput, rollEdit, "LabelChange"); Wire(rollEdit.expressionInput, rollEdit, "ExpressionChange");
-        Wire(rollEdit.displayExpressionToggle, rollEdit, "ToggleExpressionDisplay");
-        Wire(rollEdit.labelColorSelectorNew, rollEdit, "LabelColorChange"); Wire(rollEdit.iconColorSelectorNew, rollEdit, "IconColorChange");
+        Wires(rollEdit, "labelInput:LabelChange expressionInput:ExpressionChange displayExpressionToggle:ToggleExpressionDisplay "
+            + "labelColorSelectorNew:LabelColorChange iconColorSelectorNew:IconColorChange");
         MoveToBag move = (MoveToBag)c[typeof(MoveToBag)];
         move.bagButtonPrefab = Prefab("MoveBagButton");
         move.bagButtonPrefab.AddComponent<Button>();
@@ -489,7 +492,7 @@ static class Scene
         ColorSelectionUI colors = (ColorSelectionUI)c[typeof(ColorSelectionUI)];
         colors.colorSelectWindow = R(UI("colorSelectWindow", canvas));
         Fill(colors, colors.colorSelectWindow);
-        foreach (Slider s in new[] { colors.hueSlider, colors.saturationSlider, colors.valueSlider, colors.alphaSlider }) Wire(s, colors, "SlidersChanged");
+        Wires(colors, "hueSlider,saturationSlider,valueSlider,alphaSlider:SlidersChanged");
         Off(colors.colorSelectWindow);
 
         RollHotkeys hotkeys = (RollHotkeys)c[typeof(RollHotkeys)];
