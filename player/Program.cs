@@ -148,11 +148,13 @@ public static class Player
         return Convert.ChangeType(s, t, CultureInfo.InvariantCulture);
     }
 
-    // The top-most active button showing the text: the last one drawn, as Unity draws later siblings on top.
+    // The top-most active button whose label (a text on it or on a child of it) shows the text: the last
+    // one drawn, as Unity draws later siblings on top.
     static void Press(string text, string mode)
     {
         Component b = Roots().SelectMany(r => r.GetComponentsInChildren<Component>()).Where(x => x is Button || x is BetterButton)
-            .LastOrDefault(x => x.GetComponentsInChildren<Graphic>().Any(g => (g is Text || g is TextMeshProUGUI) && Plain(g) == text));
+            .LastOrDefault(x => new[] { x.transform }.Concat(x.transform.Cast<Transform>()).Any(t => t.gameObject.activeInHierarchy
+                && t.GetComponents<Graphic>().Any(g => g.enabled && (g is Text || g is TextMeshProUGUI) && Plain(g) == text)));
         if (b == null) throw new Refused("no button shows " + text);
         if (b is Button button) button.onClick.Invoke();
         else if (mode == "secondary") ((BetterButton)b).onSecondaryClick.Invoke();

@@ -106,7 +106,7 @@ static class Scene
         for (Type t = c.GetType(); t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != null; t = t.BaseType)
             foreach (FieldInfo f in t.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
             {
-                if (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false))) continue;
+                if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false) || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false))) continue;
                 Type ft = f.FieldType;
                 Type et = ft.IsArray ? ft.GetElementType() : ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) ? ft.GetGenericArguments()[0] : null;
                 object v = f.GetValue(c);
@@ -121,7 +121,7 @@ static class Scene
                 }
                 else if (typeof(Object).IsAssignableFrom(ft)) { if ((Object)v == null) f.SetValue(c, Make(ft, f.Name, under)); }
                 else if (v == null && ft == typeof(string)) f.SetValue(c, "");
-                else if (v == null && ft.IsSerializable && !ft.IsAbstract && ft.GetConstructor(Type.EmptyTypes) != null) f.SetValue(c, Activator.CreateInstance(ft));
+                else if (v == null && ft.IsDefined(typeof(SerializableAttribute), false) && !ft.IsAbstract && ft.GetConstructor(Type.EmptyTypes) != null) f.SetValue(c, Activator.CreateInstance(ft));
             }
         if (c is NewColorPanel p)
         {
@@ -211,8 +211,6 @@ static class Scene
             s.modelFaceCount = n;
             s.shape = w[2].Replace('_', ' ');
             s.shapeCategory = w[3].Replace('_', ' ');
-            s.subShapeCategory = "";
-            s.isCoin = n == 2;
             s.sharpEdgeModel = (Mesh)Asset(typeof(Mesh), w[0] + " sharp");
             s.normalModel = (Mesh)Asset(typeof(Mesh), w[0]);
             s.dieMeshFilter = New("Model", go.transform, false).AddComponent<MeshFilter>();
@@ -356,7 +354,7 @@ static class Scene
         Btn(ui.hotbarAddPopup, "Roll", c[typeof(DiceBrowser)], "AddRoll");
         Btn(ui.hotbarAddPopup, "Bag", c[typeof(DiceBrowser)], "AddBag");
         foreach (string b in new[] { "Edit", "Clone", "Move", "Delete" }) Btn(ui.hotbarPopup, b, ui, "HotbarPopup" + b);
-        foreach (string b in new[] { "Reroll", "Pin", "Disregard", "Remove", "OpenSpindown" }) Btn(ui.dicePopup, b, ui, "DicePopup" + b);
+        foreach (string b in new[] { "Reroll", "Pin", "Disregard", "Remove", "OpenSpindown" }) Btn(ui.dicePopup, b.Replace("Open", ""), ui, "DicePopup" + b);
         Wire(ui.spindownDropdown, ui, "DicePopupSelectSpindown");
         Off(ui.editMenu, ui.shapeSelectMenu, ui.imageSelectMenu, ui.savedRollEditMenu, ui.bagEditMenu, ui.moveToBagMenu,
             ui.rebindMenu, ui.expressionStatsMenu, ui.popupBG, ui.nonSafeTop_panel, ui.nonSafeBottom_panel, ui.nonSafeLeft_panel, ui.nonSafeRight_panel);
