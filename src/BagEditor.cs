@@ -39,8 +39,8 @@ public class BagEditor : MonoBehaviour
     public void ConfirmEditBag()
     {
         DiceIO.MakeBag(editPath, DiceIO.SanitiseFilename(bagNameField.text), editIsNew);
-        DiceBrowser.instance.UpdateUI();
         UIStuff.ShowMenu("main");
+        DiceBrowser.instance.UpdateUI();
     }
 
     public void CancelEditBag()

@@ -75,8 +75,8 @@ public class MoveToBag : MonoBehaviour
         else if (moveType == DiceBrowser.HotbarItemType.Bag)
             DiceIO.MoveBag(movePath, target);
 
-        DiceBrowser.instance.UpdateUI();
         UIStuff.ShowMenu("main");
+        DiceBrowser.instance.UpdateUI();
     }
 
     public void CancelMove()
