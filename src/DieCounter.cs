@@ -217,7 +217,7 @@ public class DieCounter : MonoBehaviour
         {
             if (numberFound)
             {
-                DieSpeaker.instance.Say("and");
+                DieSpeaker.instance.Say("and", false);
             }
 
             for (int i = 0; i < tally.allStringValues.Count; i++)
@@ -233,7 +233,7 @@ public class DieCounter : MonoBehaviour
 
                 if (i <= tally.allStringValues.Count - 2)
                 {
-                    DieSpeaker.instance.Say("and");
+                    DieSpeaker.instance.Say("and", false);
                 }
             }
         }
