@@ -1,0 +1,85 @@
+using System;
+using System.Linq;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The slips of issue 9, each through the program where a user meets it.</summary>
+    public class SlipTests
+    {
+        // 1: teal paint is labelled "T"; 2: a count's display keeps the comma before a following ">n".
+        [Fact]
+        public void S1_S2_TealPaintAndCountShowTheirOwnNotation()
+        {
+            Run r = Run.Player("2d1P{p,t}", "3d1#{<2,5,6,>9}");
+            Assert.Contains("totalText: 2d1P{P,T} = 2\n", r.Out);
+            Assert.Contains("totalText: 3d1#{2,5,6,>9} = 3\n", r.Out);
+            Table.Clean(r);
+        }
+
+        // 3: a die's rerolls are counted, so the cap of R{1}3 is reached and rerollCount counts them all
+        // (on the table and, for U, in the simulated statistics run).
+        [Fact]
+        public void S3_RerollsAreCountedPerDie()
+        {
+            Run r = Run.Player("d1R{1}3 + rerollCount*10", "3d1R{1}2 + rerollCount*10", "/click ExpressionTester.OpenUI",
+                "/type ExpressionTester.expressionField 2d1U + rerollCount", "/click ExpressionTester.RunTest");
+            Assert.Contains("totalText: d1R{1}3 + rerollCount * 10 = 31\n", r.Out);
+            Assert.Contains("totalText: 3d1R{1}2 + rerollCount * 10 = 63\n", r.Out);
+            Assert.Contains("statsText: 2d1U + rerollCount rolled 1000 times\nAverage: 1000\n", r.Out);
+            Table.Clean(r);
+        }
+
+        // 4: a pattern explosion's nested roll works in a simulated run as on the table.
+        [Fact]
+        public void S4_SimulatedPatternExplosionEvaluatesItsNestedRoll()
+        {
+            Run r = Run.Player("2d1!!{(1,1)=[d1+5]}", "/click ExpressionTester.OpenUI",
+                "/type ExpressionTester.expressionField 2d1!!{(1,1)=[d1+5]}", "/click ExpressionTester.RunTest");
+            Assert.Contains("totalText: 2d1!!{(1,1)=[d1+5]} = 8\n", r.Out);
+            Assert.Contains("statsText: 2d1!!{(1,1)=[d1+5]} rolled 1000 times\nAverage: 8\nLowest: 8\nHighest: 8\n", r.Out);
+            Table.Clean(r);
+        }
+
+        // 5: a die the user disregarded does not use up the drop of L.
+        [Fact]
+        public void S5_DropLowestSkipsADisregardedDie()
+        {
+            Run r = Run.Player(Table.Lines(new[] { 1, 2, 3 }.SelectMany(i => new[] { "/click UIStuff.ShowDicePopup " + i, "/press Spindown",
+                "/type UIStuff.spindownDropdown " + (i == 1 ? 1 : i * 5) }).Prepend("3d20L").ToArray(),
+                Table.Mark, "/click UIStuff.ShowDicePopup 1", "/press Disregard"));
+            string[] p = Table.Parts(r);
+            Assert.Equal("3d20L = 25", Table.Totals(p[0]).Last());
+            Assert.Equal("3d20L = 15", Table.Totals(p[1]).Last());
+            Table.Clean(r);
+        }
+
+        // 6: spoken words queue behind each other: a follow-up's "result N is", the number after
+        // "result one is", and "and" cut nothing off. 7: "eighteen" is said as the clip "18".
+        [Fact]
+        public void S6_S7_SpokenWordsQueueAndEighteenIsSaid()
+        {
+            string[] rolls = { "a = 1d1, b = 2d1", "d1+22 + \"hit\" + \"miss\"", "d1 + \"eighteen\"" };
+            string[][] said = { new[] { "result", "1", "is", "1", "result", "2", "is", "2" },
+                new[] { "20", "3", "and", "stringvalue", "and", "stringvalue" }, new[] { "1", "and", "18" } };
+            for (int i = 0; i < rolls.Length; i++)
+            {
+                Run r = Run.Player("/click OptionsScript.SetSpeakResults true", rolls[i]);
+                var played = Table.Played(r);
+                Assert.Equal(said[i], played.Skip(played.Count - said[i].Length));
+                Table.Clean(r);
+            }
+        }
+
+        // 8: the skull die drops onto the table only on Halloween (with the option on, as it is by default).
+        [Fact]
+        public void S8_NoSkullDieOutsideHalloween()
+        {
+            Run r = Run.Player("/frames 1200");
+            bool halloween = DateTime.Now.Month == 10 && DateTime.Now.Day == 31;
+            Assert.Equal(halloween, r.Err.Contains("played: spell_ominous"));
+            Assert.Equal(halloween, r.Out.Contains("Death"));
+            Table.Clean(r);
+        }
+    }
+}
