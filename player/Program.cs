@@ -148,13 +148,14 @@ public static class Player
         return Convert.ChangeType(s, t, CultureInfo.InvariantCulture);
     }
 
-    // The top-most active button whose label (a text on it or on a child of it) shows the text: the last
+    // The top-most active button whose label (a text on it or on a child of it, or a picture's name) shows the text: the last
     // one drawn, as Unity draws later siblings on top.
     static void Press(string text, string mode)
     {
         Component b = Roots().SelectMany(r => r.GetComponentsInChildren<Component>()).Where(x => x is Button || x is BetterButton)
             .LastOrDefault(x => new[] { x.transform }.Concat(x.transform.Cast<Transform>()).Any(t => t.gameObject.activeInHierarchy
-                && t.GetComponents<Graphic>().Any(g => g.enabled && (g is Text || g is TextMeshProUGUI) && Plain(g) == text)));
+                && t.GetComponents<Graphic>().Any(g => g.enabled && ((g is Text || g is TextMeshProUGUI) && Plain(g) == text
+                    || g is Image i && i.sprite != null && i.sprite.texture != null && i.sprite.texture.name == text))));
         if (b == null) throw new Refused("no button shows " + text);
         if (b is Button button) button.onClick.Invoke();
         else if (mode == "secondary") ((BetterButton)b).onSecondaryClick.Invoke();

@@ -216,6 +216,11 @@ static class Scene
             s.dieMeshFilter = New("Model", go.transform, false).AddComponent<MeshFilter>();
             s.dieMeshFilter.sharedMesh = s.normalModel;
             s.dieMeshFilter.gameObject.AddComponent<MeshRenderer>();
+            // A second model for the frame, whose material the die designer picks (DieFrameMaterial).
+            s.secondarySharpEdgeModel = (Mesh)Asset(typeof(Mesh), w[0] + " frame sharp");
+            s.secondaryNormalModel = (Mesh)Asset(typeof(Mesh), w[0] + " frame");
+            s.secondaryDieMeshFilter = New("Frame", go.transform, false).AddComponent<MeshFilter>();
+            s.secondaryDieMeshFilter.gameObject.AddComponent<MeshRenderer>();
             List<Vector3> dirs = Directions(n);
             for (int f = 0; f < n; f++)
             {
@@ -354,6 +359,7 @@ static class Scene
         Btn(ui.hotbarAddPopup, "Roll", c[typeof(DiceBrowser)], "AddRoll");
         Btn(ui.hotbarAddPopup, "Bag", c[typeof(DiceBrowser)], "AddBag");
         foreach (string b in new[] { "Edit", "Clone", "Move", "Delete" }) Btn(ui.hotbarPopup, b, ui, "HotbarPopup" + b);
+        Btn(ui.imagePopup, "Delete", c[typeof(DieImages)], "DeleteImageFromPopup");
         foreach (string b in new[] { "Reroll", "Pin", "Disregard", "Remove", "OpenSpindown" }) Btn(ui.dicePopup, b.Replace("Open", ""), ui, "DicePopup" + b);
         Wire(ui.spindownDropdown, ui, "DicePopupSelectSpindown");
         Off(ui.editMenu, ui.shapeSelectMenu, ui.imageSelectMenu, ui.savedRollEditMenu, ui.bagEditMenu, ui.moveToBagMenu,
@@ -454,6 +460,8 @@ static class Scene
         GameObject faceRow = edit.faceSetupUIPrefab = Prefab("FaceRow");
         FaceSetupReferences face = faceRow.AddComponent<FaceSetupReferences>();
         Fill(face, faceRow.transform);
+        // Slider ranges hold the sizes and spins a die can be given (the code snaps to 1, 1.5, 2 and to 45° steps).
+        face.faceScaleSlider.minValue = 0.5f; face.faceScaleSlider.maxValue = 2f; face.faceSpinSlider.maxValue = 360f;
         Nest(face, "panel_valueNumber:inputField_valueNumber panel_valueString:inputField_valueString panel_valueRange:inputField_valueRangeMin,inputField_valueRangeMax "
             + "panel_displayString:inputField_displayString panel_displayImage:inputField_displayImage,inputField_pipToggle,panel_displayImage_Pipscale "
             + "panel_displayImage_Pipscale:inputField_pipSizeSlider,pipScaleLabel panel_faceSize:faceScaleSlider,faceScaleLabel "
@@ -463,6 +471,8 @@ static class Scene
             + "soundEffectDropdown:ChangeSoundEffect visualEffectDropdown:ChangeVisualEffect colorSelect_CustomColNew:ColorChange");
         edit.dieShapeSets = new[] { Set(-1, -1, "d20"), Set(0, 4, "d4"), Set(5, 8, "d8"), Set(9, 10, "d10"), Set(11, 12, "d12") };
         Fill(edit, ui.editMenu.transform);
+        edit.sizeSlider.minValue = edit.facesSizeSlider.minValue = edit.stretchSlider.minValue = 0.5f;
+        edit.sizeSlider.maxValue = edit.facesSizeSlider.maxValue = edit.stretchSlider.maxValue = 2f; edit.facesSpinSlider.maxValue = 360f;
         Nest(edit, "metallicityPanel:metallicityButtonText marblingPatternPanel:marblingPatternText dieContrastStuff:dieContrastSlider "
             + "stretchPanel:stretchSlider,stretchLabelText secondaryMatPanel:secondaryMatText edgesPanel:edgesLabelText");
         Wires(edit, "smoothnessSlider:SmoothnessChange stretchSlider:StretchChange sizeSlider:SizeChange facesSizeSlider:FacesSizeChange "
@@ -500,6 +510,7 @@ static class Scene
         TouchEffects touch = (TouchEffects)c[typeof(TouchEffects)];
         touch.touchEffectPrefab = Prefab("TouchEffect");
         touch.touchEffectPrefab.AddComponent<Image>();
+        ((AndroidChangeAutoRotation)c[typeof(AndroidChangeAutoRotation)]).screenOrientationToChangeTo = ScreenOrientation.AutoRotation;
         InitialDieSpawner spawner = (InitialDieSpawner)c[typeof(InitialDieSpawner)];
         spawner.initialSpawnPositions = new[] { New("Cube", null, false).transform, New("Icosahedron", null, false).transform };
         spawner.initialSpawnPositions[0].position = new Vector3(-0.6f, 0.3f, 0); spawner.initialSpawnPositions[1].position = new Vector3(0.6f, 0.3f, 0);

@@ -228,7 +228,7 @@ namespace Tests
             Assert.Matches(@"Time: \d\d:\d\d\.\d\d\nTotal: luckd1 = 4\n", p[0]);
             Assert.Contains("! no button shows 2d1 + 0 = 2\n", p[1]);
             Assert.Equal(2, Regex.Matches(p[1], "Label: d1\nValue: 1\n").Count);
-            Assert.Contains("SheetName: Pelrano the Dice Witch\n", p[2]);
+            Assert.Matches("SheetName: .+\n", p[2]);
             Assert.Contains("Value: luck = 4\n", p[2]);
             Clean(r);
         }

@@ -47,7 +47,18 @@ namespace UnityEngine
         public static float dpi { get { return 96f; } }
         public static Rect safeArea { get { return new Rect(0f, 0f, m_Width, m_Height); } }
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
+        static ScreenOrientation m_Orientation = ScreenOrientation.LandscapeLeft;
+        // The device turns the screen; here a change is logged with the orientations it may turn to.
+        public static ScreenOrientation orientation
+        {
+            get { return m_Orientation; }
+            set
+            {
+                m_Orientation = value;
+                EngineHost.Log("Screen orientation: " + value + " (may turn to:" + (autorotateToPortrait ? " Portrait" : "") + (autorotateToPortraitUpsideDown ? " PortraitUpsideDown" : "")
+                    + (autorotateToLandscapeLeft ? " LandscapeLeft" : "") + (autorotateToLandscapeRight ? " LandscapeRight" : "") + ")");
+            }
+        }
         public static bool autorotateToPortrait { get; set; } = true;
         public static bool autorotateToPortraitUpsideDown { get; set; } = true;
         public static bool autorotateToLandscapeLeft { get; set; } = true;
@@ -57,7 +68,7 @@ namespace UnityEngine
         internal static void Reset()
         {
             m_Width = 1920; m_Height = 1080; sleepTimeout = SleepTimeout.SystemSetting;
-            orientation = ScreenOrientation.LandscapeLeft;
+            m_Orientation = ScreenOrientation.LandscapeLeft;
             autorotateToPortrait = autorotateToPortraitUpsideDown = autorotateToLandscapeLeft = autorotateToLandscapeRight = true;
         }
     }
