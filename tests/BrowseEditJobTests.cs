@@ -311,12 +311,14 @@ namespace Tests
         }
 
         [Fact]
-        public void J34_SpokenResultsOptionPlaysTheResult()
+        public void J34_PoolValuesOptionShowsTheDiceBehindTheTotal()
         {
-            // Off at first: the start's roll of 17 is not spoken; switched on, each new result is.
-            Run r = Run.Player("1d1+4", "/click OptionsScript.SetSpeakResults true", "1d1+2");
-            Assert.DoesNotContain("played: 17", r.Err);
-            Assert.Contains("played: 3", r.Err);
+            // Off at first: only the total; switched on, the values the expression was worked out from follow it.
+            Run r = Run.Player("3d1+2", Table.Mark, "/click OptionsScript.SetShowPoolValues true", "3d1+2");
+            string[] p = Table.Parts(r);
+            Assert.Contains("totalText: 3d1 + 2 = 5\n", p[0]);
+            Assert.DoesNotContain("3+2", p[0]);
+            Assert.Contains("totalText: 3d1 + 2 = 5\n3+2\n", p[1]);
             Clean(r);
         }
 
