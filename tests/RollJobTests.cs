@@ -205,7 +205,8 @@ namespace Tests
         [Fact]
         public void J11_DicePopupSpinsDisregardsRerollsAndRemovesOneDie()
         {
-            Run r = Run.Player(Table.Lines("2d20", "/click UIStuff.ShowDicePopup 1", "/press Spindown", "/type UIStuff.spindownDropdown 7", Table.Peek(2), Table.Mark,
+            // When face 7 is already up, picking it changes nothing (a dropdown fires only on a change) and the popup stays open.
+            Run r = Run.Player(Table.Lines("2d20", "/click UIStuff.ShowDicePopup 1", "/press Spindown", "/type UIStuff.spindownDropdown 7", "/click UIStuff.HidePopups", Table.Peek(2), Table.Mark,
                 "/click UIStuff.ShowDicePopup 2", "/press Disregard", Table.Mark, "/click UIStuff.ShowDicePopup 1", "/press Reroll", Table.Peek(1), Table.Mark,
                 "/click UIStuff.ShowDicePopup 2", "/press Remove", "/click UIStuff.ShowDicePopup 2"));
             string[] p = Table.Parts(r);

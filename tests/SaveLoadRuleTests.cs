@@ -103,7 +103,7 @@ namespace Tests
             Assert.DoesNotContain("totalText: luck + d1 = 5\n", r.Out);
             Assert.Contains("groupNameText: Off\n", r.Out);
             Assert.Contains("totalText: five + d1 = 6\n", r.Out);
-            Assert.Equal(1, Regex.Matches(r.Out, @"totalText: str \+ d1 = 4\n").Count);
+            Assert.Single(Regex.Matches(r.Out, @"totalText: str \+ d1 = 4\n"));
             string x = Read(sheets);
             Assert.Contains("<enabled>True</enabled>\n    <userval valname=\"five\"", x);
             Assert.DoesNotContain("Hero", x);
