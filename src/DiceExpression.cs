@@ -1584,30 +1584,7 @@ public class DiceExpression
 
         if (allStringValues.Count > 0)
         {
-            string stringValueExpressionString = "";
-
-            for(int i = 0; i < allStringValues.Count; i++)
-            {
-                stringValueExpressionString += " " + allStringValues[i];
-
-                if (allStringValueCounts[i] > 1)
-                {
-                    // Single-character values are written as "A×2", and longer ones with a space,
-                    // as in "Hit ×2".
-                    if (allStringValues[i].Length > 1)
-                    {
-                        stringValueExpressionString += " ";
-                    }
-                    stringValueExpressionString += "×" + allStringValueCounts[i];
-                }
-
-                
-
-                if (i < allStringValues.Count - 1)
-                {
-                    stringValueExpressionString += ",";
-                }
-            }
+            string stringValueExpressionString = StringValuesText();
 
             // A comma separates the numeric result from the text tally only when a number was
             // shown.
@@ -1662,6 +1639,64 @@ public class DiceExpression
         return expressionString_noValues;
     }
 
+    /// <summary>
+    /// The text values as a result shows them after its number, e.g. " A×2, Hit ×3".
+    /// </summary>
+    public string StringValuesText()
+    {
+        string stringValueExpressionString = "";
+
+        for(int i = 0; i < allStringValues.Count; i++)
+        {
+            stringValueExpressionString += " " + allStringValues[i];
+
+            if (allStringValueCounts[i] > 1)
+            {
+                // Single-character values are written as "A×2", and longer ones with a space,
+                // as in "Hit ×2".
+                if (allStringValues[i].Length > 1)
+                {
+                    stringValueExpressionString += " ";
+                }
+                stringValueExpressionString += "×" + allStringValueCounts[i];
+            }
+
+            
+
+            if (i < allStringValues.Count - 1)
+            {
+                stringValueExpressionString += ",";
+            }
+        }
+
+        return stringValueExpressionString;
+    }
+
+    /// <summary>
+    /// Queues the text values after what is being said, joined by "and".
+    /// </summary>
+    public void SpeakStringValues()
+    {
+        for(int i = 0; i < allStringValues.Count; i ++)
+        {
+            if(allStringValueCounts[i] > 1)
+            {
+                // Spaces become underscores, so each multi-word value is passed as one unit
+                // tagged as a string value.
+                DieSpeaker.instance.Say(DieSpeaker.NumberToSpeech(allStringValueCounts[i]) + allStringValues[i].Replace(' ', '_'), false, "stringvalue");
+            }else
+            {
+                DieSpeaker.instance.Say(allStringValues[i].Replace(' ', '_'), false, "stringvalue");
+            }
+            
+            // "and" goes between values, but not after the last one.
+            if(i <= allStringValues.Count - 2)
+            {
+                DieSpeaker.instance.Say("and", false);
+            }
+        }
+    }
+
     bool speakingNumberFound = false;
     double speakingNumberResult = 0;
     public void SpeakResultNow(int resultNumber = 1)
@@ -1702,24 +1737,7 @@ public class DiceExpression
                 DieSpeaker.instance.Say("and", false);
             }
 
-            for(int i = 0; i < allStringValues.Count; i ++)
-            {
-                if(allStringValueCounts[i] > 1)
-                {
-                    // Spaces become underscores, so each multi-word value is passed as one unit
-                    // tagged as a string value.
-                    DieSpeaker.instance.Say(DieSpeaker.NumberToSpeech(allStringValueCounts[i]) + allStringValues[i].Replace(' ', '_'), false, "stringvalue");
-                }else
-                {
-                    DieSpeaker.instance.Say(allStringValues[i].Replace(' ', '_'), false, "stringvalue");
-                }
-                
-                // "and" goes between values, but not after the last one.
-                if(i <= allStringValues.Count - 2)
-                {
-                    DieSpeaker.instance.Say("and", false);
-                }
-            }
+            SpeakStringValues();
             
         }
 

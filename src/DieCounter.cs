@@ -56,32 +56,14 @@ public class DieCounter : MonoBehaviour
             text = total.ToString();
         }
 
-        // Text values in the same form as DiceExpression.Evaluate_Instanced writes them.
+        // Text values as DiceExpression.Evaluate_Instanced writes them.
         if (tally.allStringValues.Count > 0)
         {
             if (numberFound)
             {
                 text += ",";
             }
-
-            for (int i = 0; i < tally.allStringValues.Count; i++)
-            {
-                text += " " + tally.allStringValues[i];
-
-                if (tally.allStringValueCounts[i] > 1)
-                {
-                    if (tally.allStringValues[i].Length > 1)
-                    {
-                        text += " ";
-                    }
-                    text += "×" + tally.allStringValueCounts[i];
-                }
-
-                if (i < tally.allStringValues.Count - 1)
-                {
-                    text += ",";
-                }
-            }
+            text += tally.StringValuesText();
         }
 
         totalText.text = text;
@@ -219,23 +201,7 @@ public class DieCounter : MonoBehaviour
             {
                 DieSpeaker.instance.Say("and", false);
             }
-
-            for (int i = 0; i < tally.allStringValues.Count; i++)
-            {
-                if (tally.allStringValueCounts[i] > 1)
-                {
-                    DieSpeaker.instance.Say(DieSpeaker.NumberToSpeech(tally.allStringValueCounts[i]) + tally.allStringValues[i].Replace(' ', '_'), false, "stringvalue");
-                }
-                else
-                {
-                    DieSpeaker.instance.Say(tally.allStringValues[i].Replace(' ', '_'), false, "stringvalue");
-                }
-
-                if (i <= tally.allStringValues.Count - 2)
-                {
-                    DieSpeaker.instance.Say("and", false);
-                }
-            }
+            tally.SpeakStringValues();
         }
     }
 
