@@ -7,7 +7,6 @@ namespace UnityEngine
         static string Text(object message) { return message == null ? "Null" : message.ToString(); }
 
         public static void Log(object message) { EngineHost.Log(Text(message)); }
-        public static void LogWarning(object message) { EngineHost.Log("Warning: " + Text(message)); }
         public static void LogError(object message) { EngineHost.Log("Error: " + Text(message)); }
     }
 }

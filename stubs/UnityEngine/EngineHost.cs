@@ -15,7 +15,7 @@ namespace UnityEngine
         static List<Coroutine> coroutines = new List<Coroutine>();
         static List<KeyValuePair<Object, double>> destroyQueue = new List<KeyValuePair<Object, double>>();
         static Dictionary<string, Action> scenes = new Dictionary<string, Action>();
-        static Dictionary<string, MethodInfo> messages = new Dictionary<string, MethodInfo>();
+        static Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
         internal static string pendingScene;
 
         public static bool quitRequested;
@@ -110,15 +110,14 @@ namespace UnityEngine
 
         static MethodInfo FindMessage(Type type, string name)
         {
-            string key = type.FullName + ":" + name;
             MethodInfo m;
-            if (messages.TryGetValue(key, out m)) return m;
+            if (messages.TryGetValue((type, name), out m)) return m;
             for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject); t = t.BaseType)
             {
                 m = t.GetMethod(name, BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
                 if (m != null) break;
             }
-            messages[key] = m;
+            messages[(type, name)] = m;
             return m;
         }
 

@@ -1,5 +1,4 @@
-// Stand-in for the Unity engine (not rebuilt here): the UI event system. Nothing is under the pointer
-// unless the host says so (EventSystem.pointerOverUI, GraphicRaycaster.hits).
+// Stand-in for the Unity engine (not rebuilt here): the UI event system. Nothing is under the pointer.
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -8,9 +7,6 @@ namespace UnityEngine.EventSystems
 
     public class EventSystem : UIBehaviour
     {
-        // Host-set: what IsPointerOverGameObject answers.
-        public static bool pointerOverUI;
-
         static EventSystem m_Current;
 
         // The one set, else the scene's, else a new one.
@@ -25,8 +21,8 @@ namespace UnityEngine.EventSystems
             set { m_Current = value; }
         }
 
-        public bool IsPointerOverGameObject() { return pointerOverUI; }
-        public bool IsPointerOverGameObject(int pointerId) { return pointerOverUI; }
+        public bool IsPointerOverGameObject() { return false; }
+        public bool IsPointerOverGameObject(int pointerId) { return false; }
     }
 
     public abstract class AbstractEventData

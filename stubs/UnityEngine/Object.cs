@@ -33,7 +33,6 @@ namespace UnityEngine
 
         public static void Destroy(Object obj) { Destroy(obj, 0f); }
         public static void Destroy(Object obj, float t) { if ((object)obj != null) EngineHost.QueueDestroy(obj, t); }
-        public static void DestroyImmediate(Object obj) { if ((object)obj != null) EngineHost.DestroyNow(obj); }
 
         public static T FindObjectOfType<T>() where T : Object
         {

@@ -10,7 +10,6 @@ namespace UnityEngine
         FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64, FreezeRotation = 112, FreezeAll = 126
     }
 
-    public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
 
     public class Rigidbody : Component
     {
@@ -31,15 +30,11 @@ namespace UnityEngine
         public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
 
         public void MovePosition(Vector3 position) { transform.position = position; }
-        public void MoveRotation(Quaternion rot) { transform.rotation = rot; }
 
         public void WakeUp() { awakeFor = AwakeSteps; }
         public void Sleep() { awakeFor = 0; m_Velocity = Vector3.zero; m_AngularVelocity = Vector3.zero; }
         public bool IsSleeping() { return awakeFor <= 0; }
 
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) { WakeUp(); }
-        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) { WakeUp(); }
-        public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier = 0f, ForceMode mode = ForceMode.Force) { WakeUp(); }
 
         internal void FixedStep()
         {

@@ -64,7 +64,8 @@ namespace UnityEngine
             File.WriteAllText(FilePath, b.ToString(), Encoding.UTF8);
         }
 
-        static void Set(string key, object value) { Prefs[key] = value; Save(); }
+        // The file is written only when a value changes (DieCam sets its keys every frame).
+        static void Set(string key, object value) { object old; if (Prefs.TryGetValue(key, out old) && old.Equals(value)) return; Prefs[key] = value; Save(); }
 
         public static void SetInt(string key, int value) { Set(key, value); }
         public static void SetFloat(string key, float value) { Set(key, value); }
@@ -74,8 +75,6 @@ namespace UnityEngine
         public static float GetFloat(string key, float defaultValue = 0f) { object v; return Prefs.TryGetValue(key, out v) && v is float f ? f : defaultValue; }
         public static string GetString(string key, string defaultValue = "") { object v; return Prefs.TryGetValue(key, out v) && v is string s ? s : defaultValue; }
 
-        public static bool HasKey(string key) { return Prefs.ContainsKey(key); }
-        public static void DeleteKey(string key) { if (Prefs.Remove(key)) Save(); }
         public static void DeleteAll() { Prefs.Clear(); Save(); }
 
         // Forget the loaded copy (the next access reads the file again, e.g. after HOME changed).

@@ -12,7 +12,6 @@ namespace UnityEngine
         public static int renderedFrameCount { get { return frameCount; } }
         public static float time { get { return inFixedStep ? (float)m_FixedTime : (float)m_Time; } }
         public static float deltaTime { get { return inFixedStep ? m_FixedDeltaTime : (frameCount == 0 ? 0f : FrameStep); } }
-        public static float unscaledDeltaTime { get { return frameCount == 0 ? 0f : FrameStep; } }
         public static float fixedDeltaTime { get { return m_FixedDeltaTime; } set { m_FixedDeltaTime = value; } }
 
         internal static void Reset()

@@ -68,7 +68,6 @@ namespace UnityEngine
 
         static float Div(float a, float b) { return b == 0f ? a : a / b; }
 
-        public int GetSiblingIndex() { return m_Parent == null ? 0 : m_Parent.children.IndexOf(this); }
         public void SetSiblingIndex(int index)
         {
             if (m_Parent == null) return;
@@ -93,7 +92,6 @@ namespace UnityEngine
             return new Vector3(Div(p.x, m_LocalScale.x), Div(p.y, m_LocalScale.y), Div(p.z, m_LocalScale.z));
         }
 
-        public Vector3 TransformDirection(Vector3 direction) { return rotation * direction; }
         public Vector3 InverseTransformDirection(Vector3 direction) { return Quaternion.Inverse(rotation) * direction; }
 
 

@@ -130,10 +130,9 @@ namespace UnityEngine.UI
         [SerializeField] DropdownEvent m_OnValueChanged = new DropdownEvent();
         [SerializeField] int m_Value;
 
-        public Text captionText { get; set; }
         public Text itemText { get; set; }
         public DropdownEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-        public List<OptionData> options { get { return m_Options; } set { m_Options = value; RefreshShownValue(); } }
+        public List<OptionData> options { get { return m_Options; } set { m_Options = value; } }
 
         public int value { get { return m_Value; } set { Set(value, true); } }
         public void SetValueWithoutNotify(int input) { Set(input, false); }
@@ -142,23 +141,15 @@ namespace UnityEngine.UI
         {
             if (input == m_Value || m_Options.Count == 0) return;
             m_Value = Mathf.Clamp(input, 0, m_Options.Count - 1);
-            RefreshShownValue();
             if (send) m_OnValueChanged.Invoke(m_Value);
         }
 
-        public void RefreshShownValue()
-        {
-            if (captionText != null)
-                captionText.text = m_Options.Count > 0 ? m_Options[Mathf.Clamp(m_Value, 0, m_Options.Count - 1)].text : "";
-        }
-
-        public void ClearOptions() { m_Options.Clear(); m_Value = 0; RefreshShownValue(); }
-        public void AddOptions(List<OptionData> options) { m_Options.AddRange(options); RefreshShownValue(); }
+        public void ClearOptions() { m_Options.Clear(); m_Value = 0; }
+        public void AddOptions(List<OptionData> options) { m_Options.AddRange(options); }
 
         public void AddOptions(List<string> options)
         {
             foreach (string s in options) m_Options.Add(new OptionData(s));
-            RefreshShownValue();
         }
 
         // The list would open on screen; here the host picks an entry by setting value.
@@ -242,12 +233,7 @@ namespace UnityEngine.UI
 
     public class GraphicRaycaster : BaseRaycaster
     {
-        // Host-set: what every Raycast reports (empty by default).
-        public static List<RaycastResult> hits = new List<RaycastResult>();
-
-        public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
-        {
-            resultAppendList.AddRange(hits);
-        }
+        // Nothing is under the pointer.
+        public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList) { }
     }
 }
