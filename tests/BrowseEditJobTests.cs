@@ -3,18 +3,14 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
+using static Tests.Table;
 
 namespace Tests
 {
     /// <summary>Jobs 14-36 of shared/jobs.md, one test each, through the player.</summary>
     public class BrowseEditJobTests
     {
-        // An input line the player refuses; its answer splits the output into the parts between them.
-        internal const string M = "/mark";
-        internal static string[] Parts(Run r) { return r.Out.Split("! unknown action: /mark\n"); }
-        internal static void Clean(Run r) { Assert.DoesNotContain("Error:", r.Err); }
         internal static string Prefs(Run r) { return File.ReadAllText(Directory.GetFiles(Path.Combine(r.Home, ".config"), "prefs", SearchOption.AllDirectories)[0]); }
-        internal static string Xml(Run r, string file) { return File.ReadAllText(r.Dice(file)); }
         // A first run that installs the default dice, then a bag "Loot" holding the d4.
         internal static Run WithLoot()
         {
@@ -34,7 +30,7 @@ namespace Tests
         public void J14_BagButtonShowsItsFolderAndTheFolderIsKept()
         {
             Run a = WithLoot();
-            Run r = Run.Again(a.Home, M, "/press Loot", M, "/press ..", M, "/press Loot");
+            Run r = Run.Again(a.Home, Mark, "/press Loot", Mark, "/press ..", Mark, "/press Loot");
             string[] p = Parts(r);
             Assert.Contains("Label: Loot\n", p[0]);
             Assert.DoesNotContain("Label: d4\n", p[0]);
@@ -52,7 +48,7 @@ namespace Tests
         [Fact]
         public void J15_NewDieOpensInDesignerIsSavedOnSaveAndGoneOnCancel()
         {
-            Run r = Run.Player("/press +", "/press Die", "/click DieCollection.FinishSOEdit", M, "/press +", "/press Die", "/click DieCollection.CancelSOEdit");
+            Run r = Run.Player("/press +", "/press Die", "/click DieCollection.FinishSOEdit", Mark, "/press +", "/press Die", "/click DieCollection.CancelSOEdit");
             Assert.Matches(@"labelInputField: New d\d+\n", r.Out);
             string[] saved = Directory.GetFiles(r.Dice(), "New d*.xml");
             Assert.Single(saved);
@@ -71,19 +67,19 @@ namespace Tests
                 "/click DieEdit.ShaderChange 1", "/click DieEdit.FontChange 1", "/type DieEdit.sizeSlider 0.5", "/click DieEdit.ToggleMetallicity",
                 "/click NewColorPanel.OpenSelector true", "/type ColorSelectionUI.saturationSlider 1", "/key Escape",
                 "/click DieEdit.SetHotkey", "/key J", "/click UIStuff.ShowMenu shapeSelect", "/press Dodecahedron",
-                "/click DieCollection.FinishSOEdit", M,
+                "/click DieCollection.FinishSOEdit", Mark,
                 "/press Hero secondary", "/press Edit", "/click DieEdit.ShaderChange 1", "/click DieCollection.FinishSOEditAsCopy",
                 "/press Hero secondary", "/press Edit", "/type DieEdit.labelInputField Zed", "/click DieCollection.CancelSOEdit");
             Assert.Contains("played: spell_ominous", r.Err);
             Assert.Contains("Label: Hero\n", Parts(r)[0]);
             Assert.False(File.Exists(r.Dice("d6.xml")));
             Assert.False(File.Exists(r.Dice("Zed.xml")));
-            string x = Xml(r, "Hero.xml");
+            string x = Read(r.Dice("Hero.xml"));
             foreach (string s in new[] { "<die label=\"Hero\">", "<shape>Dodecahedron</shape>", "<facecount>12</facecount>", "<hotkey>J</hotkey>",
                 "<shader>Glitter</shader>", "<surface_metal>True</surface_metal>", "<diescale>0.5</diescale>", "<facefont>Serif</facefont>",
                 "<diecolour r=\"0.5\" g=\"0\" b=\"0\"", "<val>9</val>", "<facescale>0.5</facescale>", "<soundEffect>spell_ominous</soundEffect>" })
                 Assert.Contains(s, x);
-            string copy = Xml(r, "Hero Copy.xml");
+            string copy = Read(r.Dice("Hero Copy.xml"));
             Assert.Contains("<die label=\"Hero Copy\">", copy);
             Assert.Contains("<shader>Clear</shader>", copy);
             Clean(r);
@@ -92,14 +88,14 @@ namespace Tests
         [Fact]
         public void J17_NewRollTakesTheExpressionBarsRollAndIsSaved()
         {
-            Run r = Run.Player("3d1+1", "/press +", "/press Roll", M, "/type SavedRollEditor.labelInput Fireball",
-                "/type SavedRollEditor.expressionInput 8d1", "/click DieCollection.FinishSavedRollEdit", M, "/press Fireball");
+            Run r = Run.Player("3d1+1", "/press +", "/press Roll", Mark, "/type SavedRollEditor.labelInput Fireball",
+                "/type SavedRollEditor.expressionInput 8d1", "/click DieCollection.FinishSavedRollEdit", Mark, "/press Fireball");
             string[] p = Parts(r);
             Assert.Contains("expressionInput: 3d1+1\n", p[0]);
             Assert.Contains("Label: Fireball\n", p[1]);
             Assert.Contains("totalText: 8d1 = 8\n", p[2]);
-            Assert.Contains("<roll label=\"Fireball\">", Xml(r, "Fireball.xml"));
-            Assert.Contains("<expression>8d1</expression>", Xml(r, "Fireball.xml"));
+            Assert.Contains("<roll label=\"Fireball\">", Read(r.Dice("Fireball.xml")));
+            Assert.Contains("<expression>8d1</expression>", Read(r.Dice("Fireball.xml")));
             Clean(r);
         }
 
@@ -110,16 +106,16 @@ namespace Tests
                 "/type SavedRollEditor.expressionInput 2d1", "/type SavedRollEditor.displayExpressionToggle off",
                 "/click SavedRollEditor.SetHotkey", "/key K", "/click NewColorPanel.OpenSelector true", "/type ColorSelectionUI.saturationSlider 1",
                 "/key Escape", "/click SavedRollEditor.BeginChooseRollIcon", "/click DieImages.SelectImage 2",
-                "/click DieCollection.FinishSavedRollEdit", M, "/press Two", M,
+                "/click DieCollection.FinishSavedRollEdit", Mark, "/press Two", Mark,
                 "/press Two secondary", "/press Edit", "/type SavedRollEditor.expressionInput 3d1", "/click DieCollection.FinishSavedRollEditAsCopy",
                 "/press Two secondary", "/press Edit", "/type SavedRollEditor.expressionInput 4d1", "/click DieCollection.CancelSavedRollEdit");
             Assert.Contains("totalText: 2\n", Parts(r)[1]);
             Assert.False(File.Exists(r.Dice("2d6.xml")));
-            string x = Xml(r, "Two.xml");
+            string x = Read(r.Dice("Two.xml"));
             foreach (string s in new[] { "<roll label=\"Two\">", "<expression>2d1</expression>", "<displayExpression>False</displayExpression>",
                 "<hotkey>K</hotkey>", "<labelcolour r=\"1\" g=\"0\" b=\"0\"", "<iconname>coin_heads</iconname>" })
                 Assert.Contains(s, x);
-            Assert.Contains("<expression>3d1</expression>", Xml(r, "Two Copy.xml"));
+            Assert.Contains("<expression>3d1</expression>", Read(r.Dice("Two Copy.xml")));
             Clean(r);
         }
 
@@ -128,8 +124,8 @@ namespace Tests
         {
             Run a = WithLoot();
             Run r = Run.Again(a.Home, "/press d6 secondary", "/press Clone", "/press 2d6 secondary", "/press Clone", "/press Loot secondary", "/press Clone");
-            Assert.Contains("<die label=\"d6 Copy\">", Xml(r, "d6 Copy.xml"));
-            Assert.Contains("<roll label=\"2d6 Copy\">", Xml(r, "2d6 Copy.xml"));
+            Assert.Contains("<die label=\"d6 Copy\">", Read(r.Dice("d6 Copy.xml")));
+            Assert.Contains("<roll label=\"2d6 Copy\">", Read(r.Dice("2d6 Copy.xml")));
             Assert.True(File.Exists(r.Dice("Loot Copy/d4.xml")));
             foreach (string s in new[] { "d6 Copy", "2d6 Copy", "Loot Copy" }) Assert.Contains("Label: " + s + "\n", r.Out);
             Clean(r);
@@ -156,7 +152,7 @@ namespace Tests
             Run a = WithLoot();
             Directory.CreateDirectory(a.Dice("Gear"));
             Run r = Run.Again(a.Home, "/press d6 secondary", "/press Move", "/press /Loot", "/press 2d6 secondary", "/press Move", "/press /Loot",
-                "/press Gear secondary", "/press Move", M, "/press /Loot", "/press Loot");
+                "/press Gear secondary", "/press Move", Mark, "/press /Loot", "/press Loot");
             Assert.DoesNotContain("Label: /Gear\n", Parts(r)[0].Substring(Parts(r)[0].LastIndexOf("Label: Move")));
             foreach (string f in new[] { "Loot/d6.xml", "Loot/2d6.xml" }) Assert.True(File.Exists(r.Dice(f)));
             Assert.True(Directory.Exists(r.Dice("Loot/Gear")));
@@ -168,8 +164,8 @@ namespace Tests
         [Fact]
         public void J22_BagEditorMakesAndRenamesABag()
         {
-            Run r = Run.Player("/press +", "/press Bag", M, "/type BagEditor.bagNameField Loot", "/click BagEditor.ConfirmEditBag", M,
-                "/press Loot secondary", "/press Edit", M, "/type BagEditor.bagNameField Gear", "/click BagEditor.ConfirmEditBag");
+            Run r = Run.Player("/press +", "/press Bag", Mark, "/type BagEditor.bagNameField Loot", "/click BagEditor.ConfirmEditBag", Mark,
+                "/press Loot secondary", "/press Edit", Mark, "/type BagEditor.bagNameField Gear", "/click BagEditor.ConfirmEditBag");
             string[] p = Parts(r);
             Assert.Contains("bagNameField: New Bag\n", p[0]);
             Assert.Contains("Label: Loot\n", p[1]);
@@ -183,23 +179,23 @@ namespace Tests
         [Fact]
         public void J23_ImportedImageIsCopiedAndPutOnAFace()
         {
-            string home = Directory.CreateTempSubdirectory("dice-test-").FullName;
+            string home = Run.NewHome();
             // The image list runs loaded, preset (5 in the scene), imported images: the import is number 5.
             Run r = Run.Again(home, "/press d6 secondary", "/press Edit", "/click FaceSetupReferences.ToggleDisplayType",
                 "/click FaceSetupReferences.ToggleDisplayType", "/click FaceSetupReferences.BeginSelectImageFromList", "/press Import",
                 Png(home, "cat.png"), "/click DieImages.SelectImage 5", "/click DieCollection.FinishSOEdit");
             Assert.Contains("Select Image (png, jpg, jpeg)", r.Out);
             Assert.True(File.Exists(r.Dice("cat.png")));
-            Assert.Contains("<display type=\"Image\">\n      <imagepath>cat.png</imagepath>", Xml(r, "d6.xml").Replace("\r", ""));
+            Assert.Contains("<display type=\"Image\">\n      <imagepath>cat.png</imagepath>", Read(r.Dice("d6.xml")));
             Clean(r);
         }
 
         [Fact]
         public void J24_ImportedImageCanBeDeletedPresetsCannot()
         {
-            string home = Directory.CreateTempSubdirectory("dice-test-").FullName;
+            string home = Run.NewHome();
             Run r = Run.Again(home, "/press d6 secondary", "/press Edit", "/click FaceSetupReferences.BeginSelectImageFromList", "/press Import",
-                Png(home, "cat.png"), M, "/press F_plus secondary", "/press Delete", M, "/press Confirm", "/press cat.png secondary", "/press Delete", M, "/press Delete");
+                Png(home, "cat.png"), Mark, "/press F_plus secondary", "/press Delete", Mark, "/press Confirm", "/press cat.png secondary", "/press Delete", Mark, "/press Delete");
             string[] p = Parts(r);
             Assert.Contains("popupTitleText: Cannot Delete Image\n", p[1]);
             Assert.Contains("popupTitleText: Delete Image?\n", p[2]);
@@ -217,7 +213,7 @@ namespace Tests
             Assert.Contains("totalText: mybonus + d1 = 4\n", r.Out);
             Assert.Contains("totalText: mybonusd1 = 3\n", r.Out);
             Assert.Matches(@"totalText: dmybonus = [123]\n", r.Out);
-            string x = File.ReadAllText(Path.Combine(r.Dice(), "..", "userValueSheets.xml"));
+            string x = Read(r.Dice("../userValueSheets.xml"));
             Assert.Contains("<uservalueset name=\"Hero\">", x);
             Assert.Contains("<userval valname=\"mybonus\" valvalue=\"3\" />", x);
             Clean(r);
@@ -226,9 +222,9 @@ namespace Tests
         [Fact]
         public void J26_MenusOpenAndEscClosesTheTopLayer()
         {
-            Run r = Run.Player("/click UIStuff.GoToMenu Credits", M, "/key Escape", M, "/key Escape", M, "/key Escape", M,
-                "/press +", "/key Escape", "/press Bag", M, "/click UIStuff.ShowMain", "/press d6 secondary", "/press Edit",
-                "/type DieEdit.labelInputField Zed", "/key Escape", M, "/press d6 secondary");
+            Run r = Run.Player("/click UIStuff.GoToMenu Credits", Mark, "/key Escape", Mark, "/key Escape", Mark, "/key Escape", Mark,
+                "/press +", "/key Escape", "/press Bag", Mark, "/click UIStuff.ShowMain", "/press d6 secondary", "/press Edit",
+                "/type DieEdit.labelInputField Zed", "/key Escape", Mark, "/press d6 secondary");
             string[] p = Parts(r);
             Assert.Contains("uiMenuTitle: Credits\n", p[0]);
             Assert.Contains("uiMenuTitle: MenuTop\n", p[1]);
@@ -279,7 +275,7 @@ namespace Tests
         [Fact]
         public void J31_ToggleUIKeyHidesAndShowsTheMainUI()
         {
-            Run r = Run.Player("/click UIStuff.ShowMain", "/key H", M, "1d1+2", M, "/key H");
+            Run r = Run.Player("/click UIStuff.ShowMain", "/key H", Mark, "1d1+2", Mark, "/key H");
             string[] p = Parts(r);
             Assert.DoesNotContain("totalText", p[1]);
             Assert.Contains("totalText: d1 + 2 = 3\n", p[2]);
@@ -302,7 +298,7 @@ namespace Tests
         [Fact]
         public void J33_RebindGivesAControlANewKey()
         {
-            Run r = Run.Player("/click UIStuff.OpenRebindMenu", "Clear Dice", "F5", "/click UIStuff.ShowMain", "1d1+1", M, "/key Delete", M, "/key F5");
+            Run r = Run.Player("/click UIStuff.OpenRebindMenu", "Clear Dice", "F5", "/click UIStuff.ShowMain", "1d1+1", Mark, "/key Delete", Mark, "/key F5");
             string[] p = Parts(r);
             Assert.Contains("Rebind: Clear Dice is F5", p[0]);
             Assert.Equal("", p[1]);

@@ -14,9 +14,11 @@ namespace Tests
 
         public static Run Player(params string[] lines) { return Again(null, lines); }
 
+        public static string NewHome() { return Directory.CreateTempSubdirectory("dice-test-").FullName; }
+
         public static Run Again(string home, params string[] lines)
         {
-            Run r = new Run { Home = home ?? Directory.CreateTempSubdirectory("dice-test-").FullName };
+            Run r = new Run { Home = home ?? NewHome() };
             ProcessStartInfo psi = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Player.dll"))
             {
                 RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false

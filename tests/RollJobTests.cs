@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
+using static Tests.Table;
 
 namespace Tests
 {
@@ -15,6 +16,7 @@ namespace Tests
         public static string[] Parts(Run r) { return r.Out.Split("! unknown action: /mark\n"); }
         public static string Upto(string[] parts, int i) { return string.Concat(parts.Take(i + 1)); }
         public static void Clean(Run r) { Assert.DoesNotContain("Error:", r.Err); }
+        public static string Read(string path) { return File.ReadAllText(path).Replace("\r", ""); }
 
         /// <summary>Lines that open dice 1..n's popups one after another (each is hidden again, so each shows).</summary>
         public static string[] Peek(int n)
@@ -240,7 +242,7 @@ namespace Tests
             Run off = Run.Player("3d1+20");
             Assert.Empty(Table.Played(off));
             Run r = Run.Player("/click OptionsScript.SetSpeakResults true", "3d1+20");
-            Assert.Equal(new[] { "20", "3" }, Table.Played(r).Skip(Table.Played(r).Count - 2));
+            Assert.Equal(new[] { "20", "3" }, Table.Played(r).TakeLast(2));
             Clean(r);
         }
 
@@ -253,8 +255,6 @@ namespace Tests
             Assert.Equal(Table.Values(r.Out).Sum(), Table.Total(r.Out));
             Clean(r);
         }
-
-        static void Clean(Run r) { Table.Clean(r); }
     }
 
     [CollectionDefinition("Player in this process", DisableParallelization = true)]
@@ -270,7 +270,7 @@ namespace Tests
         public List<string> log = new List<string>();
         public BootedPlayer()
         {
-            Environment.SetEnvironmentVariable("HOME", Directory.CreateTempSubdirectory("dice-test-").FullName);
+            Environment.SetEnvironmentVariable("HOME", Run.NewHome());
             Player.Boot();
             UnityEngine.EngineHost.Logged += log.Add;
         }

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 using static Tests.BrowseEditJobTests;
+using static Tests.Table;
 
 namespace Tests
 {
@@ -38,8 +39,6 @@ namespace Tests
                 + "      <soundEffect>spell_ominous</soundEffect>\n" + Colour("faceColorOverwrite", "1 1 0 1", "      ") + "    </display>")
             + Face(5, "Number\">\n      <val>6</val>\n    </value>", "Image\">\n      <imagepath>Circle</imagepath>\n    </display>")
             + "</die>";
-
-        static string Read(string path) { return File.ReadAllText(path).Replace("\r", ""); }
 
         // The program's own name for the files it writes, as an installed die carries it.
         static string Source(Run r) { return Regex.Match(Read(r.Dice("d6.xml")), "source=\"[^\"]*\"").Value; }
@@ -127,7 +126,7 @@ namespace Tests
         public void HistoryKeepsTheNewest20EntriesWithTheirDiceAndValues()
         {
             string[] rolls = Enumerable.Range(1, 21).Select(n => n + " + 1d1").ToArray();
-            Run r = Run.Player(new[] { "/click UIStuff.ShowMain" }.Concat(rolls).Concat(new[] { "luck + 2d1", M, "/click UIStuff.ShowSetup", M, "/press luck + 2d1 = 6" }).ToArray());
+            Run r = Run.Player(new[] { "/click UIStuff.ShowMain" }.Concat(rolls).Concat(new[] { "luck + 2d1", Mark, "/click UIStuff.ShowSetup", Mark, "/press luck + 2d1 = 6" }).ToArray());
             string[] p = Parts(r);
             // The history sits in the setup screen: showing it lists the entries kept, newest first.
             Assert.Equal(20, Regex.Matches(p[1], @"Time: \d\d:\d\d\.\d\d\nTotal: ").Count);

@@ -66,7 +66,7 @@ namespace Tests
             {
                 Run r = Run.Player("/click OptionsScript.SetSpeakResults true", rolls[i]);
                 var played = Table.Played(r);
-                Assert.Equal(said[i], played.Skip(played.Count - said[i].Length));
+                Assert.Equal(said[i], played.TakeLast(said[i].Length));
                 Table.Clean(r);
             }
         }
