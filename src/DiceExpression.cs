@@ -1053,6 +1053,15 @@ public class DiceExpression
             }
         }
 
+        for(int i = 0; i < expressionComponents.Count; i++)
+        {
+            if(expressionComponents[i].componentType == ECT.NONE && expressionComponents[i].originalString == "")
+            {
+                expressionComponents.RemoveAt(i);
+                i--;
+            }
+        }
+
         //if a value immediately precedes as dice roll, the dice is queued to roll as many times as the value
         for (int i = 0; i < expressionComponents.Count; i++)
         {
@@ -1060,13 +1069,13 @@ public class DiceExpression
             // three. The number is rounded to the nearest integer and removed from the list.
             if (expressionComponents[i].componentType == ECT.DICE)
             {
-                if (i > 1 && expressionComponents[i-1].componentType == ECT.VALUE)
+                if (i > 0 && expressionComponents[i-1].componentType == ECT.VALUE)
                 {
                     expressionComponents[i].count = Mathf.RoundToInt(expressionComponents[i-1].numberValue);
                     expressionComponents.RemoveAt(i - 1);
                     i--;
                 }
-                else if(i > 1 && expressionComponents[i-1].isUserVariable)
+                else if(i > 0 && expressionComponents[i-1].isUserVariable)
                 {
                     expressionComponents[i].count = 1;
                     int.TryParse(UserVars.GetVar(expressionComponents[i - 1].originalString), out expressionComponents[i].count);
@@ -1103,15 +1112,6 @@ public class DiceExpression
                 PopupDialogue.instance.RollWarningPopup(e, displayExpression);
                 FullClear();
                 return;
-            }
-        }
-
-        for(int i = 0; i < expressionComponents.Count; i++)
-        {
-            if(expressionComponents[i].componentType == ECT.NONE && expressionComponents[i].originalString == "")
-            {
-                expressionComponents.RemoveAt(i);
-                i--;
             }
         }
 

@@ -435,9 +435,10 @@ public static class DiceIO {
         string newBagName = newBagNameInput;
 
         if (Directory.Exists(containingPath + newBagName)) {
-            // A rename onto an existing folder is abandoned without moving anything. The old
-            // contents are already unloaded and are not reloaded here.
+            // A rename onto an existing folder is abandoned without moving anything, and the old
+            // contents are loaded again from where they are.
             if (isNew == false) {
+                LoadAllFiles(originalPath);
                 return newBagNameInput; //set to the original position
             }
             int n = 1;

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>The slips of issue 9, each through the program where a user meets it.</summary>
+    /// <summary>The slips of issues 9 and 13, each through the program where a user meets it.</summary>
     public class SlipTests
     {
         // 1: teal paint is labelled "T"; 2: a count's display keeps the comma before a following ">n".
@@ -79,6 +79,37 @@ namespace Tests
             bool halloween = DateTime.Now.Month == 10 && DateTime.Now.Day == 31;
             Assert.Equal(halloween, r.Err.Contains("played: spell_ominous"));
             Assert.Equal(halloween, r.Out.Contains("Death"));
+            Table.Clean(r);
+        }
+
+        // 13.1: a count or value name written with a space before the die still counts (luck is 4 on the sample sheet).
+        [Fact]
+        public void S13_1_ASpacedCountCounts()
+        {
+            Run r = Run.Player("3 d1", "luck d1");
+            Assert.Contains("totalText: 3d1 = 3\n", r.Out);
+            Assert.Contains("totalText: luckd1 = 4\n", r.Out);
+            Table.Clean(r);
+        }
+
+        // 13.2: a bag renamed onto a taken name (its own) keeps its contents loaded.
+        [Fact]
+        public void S13_2_AnAbandonedBagRenameKeepsTheBagsContents()
+        {
+            Run a = BrowseEditJobTests.WithLoot();
+            Run r = Run.Again(a.Home, "/press Loot secondary", "/press Edit", "/click BagEditor.ConfirmEditBag", Table.Mark, "/press Loot");
+            Assert.Contains("Label: d4\n", Table.Parts(r)[1]);
+            Table.Clean(r);
+        }
+
+        // 13.3: an option outlives a restart: dice on the table at start, switched off, throws none at the next start.
+        [Fact]
+        public void S13_3_OptionsAreKeptAcrossARestart()
+        {
+            Run a = Run.Player("/click OptionsScript.SetDiceOnStartup false");
+            Run r = Run.Again(a.Home);
+            Assert.Contains("totalText:", a.Out);
+            Assert.DoesNotContain("totalText:", r.Out);
             Table.Clean(r);
         }
     }
