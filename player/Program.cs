@@ -159,7 +159,7 @@ public static class Player
         if (b == null) throw new Refused("no button shows " + text);
         if (b is Button button) button.onClick.Invoke();
         else if (mode == "secondary") ((BetterButton)b).onSecondaryClick.Invoke();
-        else if (mode == "dragup") ((BetterButton)b).onDraggedUp.Invoke();
+        else if (mode == "dragup") { Input.SetKey(KeyCode.Mouse0, true); ((BetterButton)b).onDraggedUp.Invoke(); } // held until the next /mouse
         else ((BetterButton)b).onClick.Invoke();
     }
 
@@ -190,7 +190,9 @@ public static class Player
     static string Plain(Component g)
     {
         string s = g is Text t ? t.text : g is InputField f ? f.text : ((TMP_Text)g).text;
-        return Regex.Replace(s, "<[^>]*>", "").Trim();
+        // Only rich-text tags go (a name after < or </, or <#colour>, as TextMeshPro reads them); what <noparse> encloses stays.
+        return string.Concat(Regex.Split(s, "<noparse>(.*?)</noparse>", RegexOptions.Singleline)
+            .Select((p, i) => i % 2 == 1 ? p : Regex.Replace(p, "</?[A-Za-z#][^<>]*>", ""))).Trim();
     }
 
     /// <summary>The active UI texts (Text, TextMeshProUGUI, an input field's text) that changed since the last call.</summary>

@@ -159,7 +159,7 @@ namespace Tests
         [Fact]
         public void J07_HotbarDieAddsOneDieAndThePlainTotal()
         {
-            Run r = Run.Player(Table.Lines("3d1", "/press d6", "/press d4 dragup", "/frames 30", Table.Peek(5)));
+            Run r = Run.Player(Table.Lines("3d1", "/press d6", "/press d4 dragup", "/mouse 960 700", Table.Peek(5)));
             Assert.Matches(@"dicePopupLabel: d6:   \d\n(.*\n)*dicePopupLabel: d4:   \d\n", r.Out);
             List<int> v = Table.Values(r.Out);
             Assert.Equal(new[] { 1, 1, 1 }, v.Take(3));
@@ -197,9 +197,10 @@ namespace Tests
         public void J10_ClearKeepsPinnedDiceWhenSomeAreUnpinned()
         {
             Run r = Run.Player("3d6", "/click UIStuff.ShowDicePopup 1", "/press Pin", "/click UIStuff.ClearDiceButton",
-                "/click UIStuff.ShowDicePopup 1", "/click UIStuff.ShowDicePopup 2", "/key Delete", "/click UIStuff.ShowDicePopup 1");
+                "/click UIStuff.ShowDicePopup 1", "/click UIStuff.ShowDicePopup 2", "/key Delete", "/click UIStuff.ShowDicePopup 1",
+                "/press d4 dragup", "/mouse 960 0", "/click UIStuff.ShowDicePopup 1");
             Assert.Contains("! no die 2 on the table\n", r.Out);
-            Assert.Contains("! no die 1 on the table\n", r.Out);
+            Assert.Equal(2, Regex.Matches(r.Out, "! no die 1 on the table\n").Count);
             Assert.Equal("", Table.Totals(r.Out).Last());
             Clean(r);
         }

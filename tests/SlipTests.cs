@@ -13,7 +13,7 @@ namespace Tests
         {
             Run r = Run.Player("2d1P{p,t}", "3d1#{<2,5,6,>9}");
             Assert.Contains("totalText: 2d1P{P,T} = 2\n", r.Out);
-            Assert.Contains("totalText: 3d1#{2,5,6,>9} = 3\n", r.Out);
+            Assert.Contains("totalText: 3d1#{<2,5,6,>9} = 3\n", r.Out);
             Table.Clean(r);
         }
 
