@@ -349,6 +349,8 @@ static class Scene
 
         Fill(ui, canvas.transform);
         Put(ui.buttonPanel, ui.mainUIHolder); Put(ui.hotbarBackground, ui.mainUIHolder);
+        // The rebinder sits on the rebind screen, opened from the setup screen, and closes it on Cancel.
+        Put(ui.sinputRebinder, ui.rebindMenu); Wire(ui.sinputRebinder, ui, "ShowSetup");
         foreach (Object o in new Object[] { ui.dicePopupLabel, ui.dicePopupStatusIcon_pinned, ui.dicePopupStatusIcon_disregarded,
             ui.dicePopupStatusIcon_explodedChild, ui.dicePopupStatusIcon_spundown, ui.dicePopupStatusIcon_wasNotRolled, ui.spindownDropdown })
             Put(o, ui.dicePopup);
@@ -567,5 +569,6 @@ public class PersistentCall : MonoBehaviour
         else if (control is Toggle t) t.onValueChanged.AddListener(v => call());
         else if (control is Dropdown d) d.onValueChanged.AddListener(v => call());
         else if (control is NewColorPanel p) p.colorChanged.AddListener(call);
+        else if (control is SinputSystems.Rebinding.SinputRebinder r) r.onClose.AddListener(call);
     }
 }

@@ -298,11 +298,13 @@ namespace Tests
         [Fact]
         public void J33_RebindGivesAControlANewKey()
         {
-            Run r = Run.Player("/click UIStuff.OpenRebindMenu", "Clear Dice", "F5", "/click UIStuff.ShowMain", "1d1+1", Mark, "/key Delete", Mark, "/key F5");
+            // Cancel leaves the rebind screen for the setup screen it is opened from.
+            Run r = Run.Player("/click UIStuff.OpenRebindMenu", "Clear Dice", "F5", Mark, "/key Escape", "1d1+1", Mark, "/key Delete", Mark, "/key F5");
             string[] p = Parts(r);
             Assert.Contains("Rebind: Clear Dice is F5", p[0]);
-            Assert.Equal("", p[1]);
-            Assert.Equal("totalText: \n", p[2]);
+            Assert.Contains("uiMenuTitle: MenuTop\n", p[1]);
+            Assert.Equal("", p[2]);
+            Assert.Equal("totalText: \n", p[3]);
             Clean(r);
         }
 

@@ -1,5 +1,6 @@
 // Small replacement for the outside library Sinput (not served): the buttons and axes src reads, from UnityEngine.Input
-// through a table of default keys, and SinputRebinder, which gives a button a new key read from the console.
+// through a table of default keys, and SinputRebinder, which gives a button a new key read from the console and, sitting
+// on the rebind screen, closes that screen on Cancel.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -69,6 +70,16 @@ namespace SinputSystems.Rebinding
 {
     public class SinputRebinder : MonoBehaviour
     {
+        /// <summary>The way back from the rebind screen, which the scene wires; called on Cancel while the screen is shown.</summary>
+        public UnityEngine.Events.UnityEvent onClose = new UnityEngine.Events.UnityEvent();
+
+        // Late, so that the UI, which leaves Cancel on this screen to the library, does not take the same press once it is closed.
+        void LateUpdate()
+        {
+            if (Sinput.GetButtonDown("Cancel"))
+                onClose.Invoke();
+        }
+
         /// <summary>
         /// Asks on the console for a button's name, then for its new key (a KeyCode name such as F5), and
         /// changes the button's key. An empty or unknown answer changes nothing.
