@@ -125,11 +125,17 @@ static class Scene
             }
         if (c is NewColorPanel p)
         {
-            // The code shows and hides each colour swatch through its parent.
-            Put(p.colorAimg, UI("colorA", p)); Put(p.colorBimg, UI("colorB", p));
+            // Each colour swatch is a button that opens the picker for its colour and shows its name; the code shows and hides
+            // the swatch through the picture's parent.
+            GameObject a = UI("colorA", p, typeof(Button)), b = UI("colorB", p, typeof(Button));
+            Put(p.colorAimg, a); Put(p.colorAText, a); Put(p.colorBimg, b); Put(p.colorBText, b);
+            Wire(a.GetComponent<Button>(), p, "OpenSelector", "true"); Wire(b.GetComponent<Button>(), p, "OpenSelector", "false");
             Wire(p.toggle, p, "ToggleTwoColor");
         }
     }
+
+    // A colour panel's own name, shown on its swatches as the code's defaults are ("die Color", "die Color A", "die Color B").
+    static void Names(NewColorPanel p, string name) { p.colorName = name; p.colorAName = name + " A"; p.colorBName = name + " B"; }
 
     // Puts controls inside the panels the code shows and hides: "panel:control,control ...".
     static void Nest(Component c, string layout)
@@ -430,6 +436,7 @@ static class Scene
         Label(row.GetComponent<UserVarSetupPanelRefs>().deleteValueButton, "Delete");
         Fill(vars, menus["UserValuesEdit"]);
         Wires(vars, "groupNameInput:EditSetName groupEnabledToggle:EditSetEnabledness groupColorInputNew:FinishSetColor");
+        Names(vars.groupColorInputNew, "Sheet Color");
 
         // Art: named placeholders the code looks up by name.
         DiceShaders shaders = (DiceShaders)c[typeof(DiceShaders)];
@@ -480,6 +487,7 @@ static class Scene
         Wires(edit, "smoothnessSlider:SmoothnessChange stretchSlider:StretchChange sizeSlider:SizeChange facesSizeSlider:FacesSizeChange "
             + "facesSpinSlider:FacesSpinChange labelInputField:LabelChange dieContrastSlider:DieContrastChange dieColorSelectorNew:DieColorChangeNew "
             + "faceColorSelectorNew:FaceColorChangeNew");
+        Names(edit.faceColorSelectorNew, "Face Color"); Names(face.colorSelect_CustomColNew, "Custom Face Color");
         Wire(fonts.fontDropdown, edit, "FontChangeFromDropdown");
         ShapeList shapeList = (ShapeList)c[typeof(ShapeList)];
         shapeList.shapePrefabs = shapes;
@@ -491,6 +499,7 @@ static class Scene
         Fill(rollEdit, ui.savedRollEditMenu.transform);
         Wires(rollEdit, "labelInput:LabelChange expressionInput:ExpressionChange displayExpressionToggle:ToggleExpressionDisplay "
             + "labelColorSelectorNew:LabelColorChange iconColorSelectorNew:IconColorChange");
+        Names(rollEdit.labelColorSelectorNew, "Label Color"); Names(rollEdit.iconColorSelectorNew, "Icon Color");
         MoveToBag move = (MoveToBag)c[typeof(MoveToBag)];
         move.bagButtonPrefab = Prefab("MoveBagButton");
         move.bagButtonPrefab.AddComponent<Button>();

@@ -104,16 +104,17 @@ namespace Tests
         {
             Run r = Run.Player("/press 2d6 secondary", "/press Edit", "/type SavedRollEditor.labelInput Two",
                 "/type SavedRollEditor.expressionInput 2d1", "/type SavedRollEditor.displayExpressionToggle off",
-                "/click SavedRollEditor.SetHotkey", "/key K", "/click NewColorPanel.OpenSelector true", "/type ColorSelectionUI.saturationSlider 1",
-                "/key Escape", "/click SavedRollEditor.BeginChooseRollIcon", "/click DieImages.SelectImage 2",
-                "/click DieCollection.FinishSavedRollEdit", Mark, "/press Two", Mark,
+                "/click SavedRollEditor.SetHotkey", "/key K", "/press Label Color", "/type ColorSelectionUI.saturationSlider 1", "/key Escape",
+                "/press Icon Color", "/type ColorSelectionUI.saturationSlider 1", "/key Escape", "/click SavedRollEditor.BeginChooseRollIcon",
+                "/click DieImages.SelectImage 2", "/click DieCollection.FinishSavedRollEdit", Mark, "/press Two", Mark,
                 "/press Two secondary", "/press Edit", "/type SavedRollEditor.expressionInput 3d1", "/click DieCollection.FinishSavedRollEditAsCopy",
                 "/press Two secondary", "/press Edit", "/type SavedRollEditor.expressionInput 4d1", "/click DieCollection.CancelSavedRollEdit");
             Assert.Contains("totalText: 2\n", Parts(r)[1]);
             Assert.False(File.Exists(r.Dice("2d6.xml")));
             string x = Read(r.Dice("Two.xml"));
             foreach (string s in new[] { "<roll label=\"Two\">", "<expression>2d1</expression>", "<displayExpression>False</displayExpression>",
-                "<hotkey>K</hotkey>", "<labelcolour r=\"1\" g=\"0\" b=\"0\"", "<iconname>coin_heads</iconname>" })
+                "<hotkey>K</hotkey>", "<labelcolour r=\"1\" g=\"0\" b=\"0\"", "<iconcolour r=\"0.35\" g=\"0\" b=\"0\"",
+                "<iconname>coin_heads</iconname>" })
                 Assert.Contains(s, x);
             Assert.Contains("<expression>3d1</expression>", Read(r.Dice("Two Copy.xml")));
             Clean(r);
