@@ -273,7 +273,7 @@ static class Scene
     static void BuildSample()
     {
         Type[] singles = { typeof(ErrorDisplay), typeof(PopupDialogue), typeof(DieCollection), typeof(DiceBrowser), typeof(DieImages),
-            typeof(DieFonts), typeof(DieAudio), typeof(DieSpeaker), typeof(DieCam), typeof(HotbarIconGen), typeof(RollHistory), typeof(RollHotkeys),
+            typeof(DieFonts), typeof(DieAudio), typeof(DieSpeaker), typeof(HotbarIconGen), typeof(RollHistory), typeof(RollHotkeys),
             typeof(UserVars), typeof(ExpressionInput), typeof(SavedRollEditor), typeof(InitialDieSpawner), typeof(TouchEffects),
             typeof(AndroidChangeAutoRotation), typeof(DieCounter), typeof(ShapeList), typeof(DiceShaders), typeof(DiceVFX), typeof(DiceTray),
             typeof(OptionsScript), typeof(ColorSelectionUI), typeof(BagEditor), typeof(MoveToBag), typeof(ExpressionTester) };
@@ -288,6 +288,8 @@ static class Scene
         Camera.hostMain = cam.AddComponent<Camera>();
         SinMachineMain sinMain = cam.AddComponent<SinMachineMain>();
         DieDragger dragger = cam.AddComponent<DieDragger>();
+        // DieCam moves by its own heading, so it sits on the rendered camera, which turns with the view.
+        c[typeof(DieCam)] = cam.AddComponent<DieCam>();
         SinMachine tracked = New("TrackedCam", null, false).AddComponent<SinMachine>();
         SinMachine trackedTop = New("TrackedCamTopDown", null, false).AddComponent<SinMachine>();
         GameObject tray = New("Tray", null, false);

@@ -286,9 +286,13 @@ namespace Tests
         [Fact]
         public void J32_CameraModeAndPoseAreKept()
         {
-            Run r = Run.Player("/key C");
+            // Free mode, a quarter turn right with the mouse (0.1 degree a pixel), then forward: along world x, not z.
+            Run r = Run.Player("/key C", "/mouse 900 0", "/key W");
             string first = Prefs(r);
             Assert.Contains("SessionCameraMode\tFree", first);
+            Assert.Contains("SessionCameraRotY\t90.0", first);
+            Assert.Matches(@"SessionCameraPosX\t0\.01", first);
+            Assert.Contains("SessionCameraPosZ\t-1.85\n", first);
             string pose = string.Join("\n", first.Split('\n').Where(l => l.Contains("SessionCamera")));
             Assert.Contains(pose, Prefs(Run.Again(r.Home)));
             Run again = Run.Again(r.Home, "/key C");
