@@ -44,7 +44,6 @@ namespace UnityEngine
 
         public static int width { get { return m_Width; } }
         public static int height { get { return m_Height; } }
-        public static float dpi { get { return 96f; } }
         public static Rect safeArea { get { return new Rect(0f, 0f, m_Width, m_Height); } }
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
         static ScreenOrientation m_Orientation = ScreenOrientation.LandscapeLeft;

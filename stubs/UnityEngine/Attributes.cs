@@ -13,14 +13,8 @@ namespace UnityEngine
     {
         public readonly float height;
         public SpaceAttribute() { height = 8f; }
-        public SpaceAttribute(float height) { this.height = height; }
     }
 
     [AttributeUsage(AttributeTargets.Class, Inherited = false)]
-    public sealed class CreateAssetMenuAttribute : Attribute
-    {
-        public string menuName { get; set; }
-        public string fileName { get; set; }
-        public int order { get; set; }
-    }
+    public sealed class CreateAssetMenuAttribute : Attribute { }
 }

@@ -42,7 +42,6 @@ namespace UnityEngine
     {
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
-        public float pitch { get; set; } = 1f;
         bool playing;
         float startTime;
 

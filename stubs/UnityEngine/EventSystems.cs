@@ -25,11 +25,7 @@ namespace UnityEngine.EventSystems
         public bool IsPointerOverGameObject(int pointerId) { return false; }
     }
 
-    public abstract class AbstractEventData
-    {
-        public bool used { get; private set; }
-        public void Use() { used = true; }
-    }
+    public abstract class AbstractEventData { }
 
     public class BaseEventData : AbstractEventData
     {

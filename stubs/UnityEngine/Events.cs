@@ -13,8 +13,6 @@ namespace UnityEngine.Events
     {
         protected List<Delegate> m_Calls = new List<Delegate>();
 
-        public void RemoveAllListeners() { m_Calls.Clear(); }
-
         // A copy is walked, so a listener may add or remove listeners.
         protected Delegate[] Calls() { return m_Calls.ToArray(); }
     }
@@ -23,7 +21,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) { m_Calls.Add(call); }
-        public void RemoveListener(UnityAction call) { m_Calls.Remove(call); }
 
         public void Invoke()
         {
@@ -35,7 +32,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) { m_Calls.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { m_Calls.Remove(call); }
 
         public void Invoke(T0 arg0)
         {

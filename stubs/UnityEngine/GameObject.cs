@@ -30,7 +30,6 @@ namespace UnityEngine
         }
 
         public Transform transform { get { return m_Transform; } }
-        public GameObject gameObject { get { return this; } }
 
         public bool activeSelf { get { return m_Active; } }
         public bool activeInHierarchy
@@ -131,17 +130,6 @@ namespace UnityEngine
             List<Component> list = new List<Component>();
             Collect(list, includeInactive, true, false);
             return list.FindAll(c => type.IsInstanceOfType(c)).ToArray();
-        }
-
-        public T GetComponentInParent<T>()
-        {
-            for (Transform t = m_Transform; t != null; t = t.parent)
-            {
-                if (!t.gameObject.activeInHierarchy) continue;
-                T c = t.gameObject.GetComponent<T>();
-                if (c != null) return c;
-            }
-            return default(T);
         }
     }
 }

@@ -83,7 +83,8 @@ namespace UnityEngine
     {
         static HashSet<KeyCode> heldKeys = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>(), pressOnce = new HashSet<KeyCode>();
         static Touch[] m_Touches = new Touch[0];
-        static Dictionary<string, KeyCode> names;
+        // Unity's names of the keys the code passes to GetKey(string) and its kin; Unity knows many more.
+        static Dictionary<string, KeyCode> names = new Dictionary<string, KeyCode> { { "mouse 0", KeyCode.Mouse0 }, { "enter", KeyCode.KeypadEnter }, { "return", KeyCode.Return } };
 
         public static Vector3 mousePosition { get; set; }
         public static Vector3 acceleration { get; set; }
@@ -95,7 +96,6 @@ namespace UnityEngine
 
         public static bool GetKey(KeyCode key) { return heldKeys.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
-        public static bool GetKeyUp(KeyCode key) { return up.Contains(key); }
         public static bool GetKey(string name) { return heldKeys.Contains(Key(name)); }
         public static bool GetKeyDown(string name) { return down.Contains(Key(name)); }
         public static bool GetKeyUp(string name) { return up.Contains(Key(name)); }
@@ -134,39 +134,6 @@ namespace UnityEngine
         // Unity's key names, as Input.GetKey(string) takes them.
         static KeyCode Key(string name)
         {
-            if (names == null)
-            {
-                Dictionary<string, KeyCode> d = new Dictionary<string, KeyCode>();
-                for (char c = 'a'; c <= 'z'; c++) d[c.ToString()] = KeyCode.A + (c - 'a');
-                for (int i = 0; i <= 9; i++) { d[i.ToString()] = KeyCode.Alpha0 + i; d["[" + i + "]"] = KeyCode.Keypad0 + i; }
-                for (int i = 1; i <= 15; i++) d["f" + i] = KeyCode.F1 + (i - 1);
-                for (int i = 0; i <= 6; i++) d["mouse " + i] = KeyCode.Mouse0 + i;
-                for (int i = 0; i <= 19; i++)
-                {
-                    d["joystick button " + i] = KeyCode.JoystickButton0 + i;
-                    for (int j = 1; j <= 8; j++) d["joystick " + j + " button " + i] = KeyCode.Joystick1Button0 + (j - 1) * 20 + i;
-                }
-                string[] pairs =
-                {
-                    "backspace", "Backspace", "delete", "Delete", "tab", "Tab", "clear", "Clear", "return", "Return",
-                    "pause", "Pause", "escape", "Escape", "space", "Space", "[.]", "KeypadPeriod", "[/]", "KeypadDivide",
-                    "[*]", "KeypadMultiply", "[-]", "KeypadMinus", "[+]", "KeypadPlus", "enter", "KeypadEnter", "equals", "KeypadEquals",
-                    "up", "UpArrow", "down", "DownArrow", "right", "RightArrow", "left", "LeftArrow", "insert", "Insert",
-                    "home", "Home", "end", "End", "page up", "PageUp", "page down", "PageDown",
-                    "!", "Exclaim", "\"", "DoubleQuote", "#", "Hash", "$", "Dollar", "%", "Percent", "&", "Ampersand", "'", "Quote",
-                    "(", "LeftParen", ")", "RightParen", "*", "Asterisk", "+", "Plus", ",", "Comma", "-", "Minus", ".", "Period",
-                    "/", "Slash", ":", "Colon", ";", "Semicolon", "<", "Less", "=", "Equals", ">", "Greater", "?", "Question",
-                    "@", "At", "[", "LeftBracket", "\\", "Backslash", "]", "RightBracket", "^", "Caret", "_", "Underscore",
-                    "`", "BackQuote", "{", "LeftCurlyBracket", "|", "Pipe", "}", "RightCurlyBracket", "~", "Tilde",
-                    "numlock", "Numlock", "caps lock", "CapsLock", "scroll lock", "ScrollLock", "right shift", "RightShift",
-                    "left shift", "LeftShift", "right ctrl", "RightControl", "left ctrl", "LeftControl", "right alt", "RightAlt",
-                    "left alt", "LeftAlt", "right cmd", "RightCommand", "left cmd", "LeftCommand", "left super", "LeftWindows",
-                    "right super", "RightWindows", "alt gr", "AltGr", "help", "Help", "print", "Print", "sys req", "SysReq",
-                    "break", "Break", "menu", "Menu",
-                };
-                for (int i = 0; i < pairs.Length; i += 2) d[pairs[i]] = (KeyCode)Enum.Parse(typeof(KeyCode), pairs[i + 1]);
-                names = d;
-            }
             KeyCode k;
             if (name != null && names.TryGetValue(name, out k)) return k;
             throw new ArgumentException("Input Key named: " + name + " is unknown");

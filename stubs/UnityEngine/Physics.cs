@@ -22,9 +22,6 @@ namespace UnityEngine
         public RigidbodyConstraints constraints { get; set; }
         public Vector3 centerOfMass { get; set; }
         public bool isKinematic { get; set; }
-        public bool useGravity { get; set; } = true;
-        public float mass { get; set; } = 1f;
-        public float drag { get; set; }
 
         public Vector3 position { get { return transform.position; } set { transform.position = value; } }
         public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
@@ -44,8 +41,6 @@ namespace UnityEngine
 
     public class Collider : Component
     {
-        public bool enabled { get; set; } = true;
-
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
             hitInfo = new RaycastHit();
@@ -63,7 +58,6 @@ namespace UnityEngine
     public static class Physics
     {
         public const int DefaultRaycastLayers = -5;
-        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {

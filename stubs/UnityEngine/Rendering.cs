@@ -43,7 +43,6 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        public bool enabled { get; set; } = true;
         Material[] m_Materials = new Material[1];
 
         public Material sharedMaterial
@@ -202,7 +201,6 @@ namespace UnityEngine
         public void SetColor(string name, Color value) { colors[name] = value; }
         public Color GetColor(string name) { Color c; colors.TryGetValue(name, out c); return c; }
         public void SetFloat(string name, float value) { floats[name] = value; }
-        public float GetFloat(string name) { float f; floats.TryGetValue(name, out f); return f; }
         public void SetTexture(string name, Texture value) { textures[name] = value; }
         public Texture GetTexture(string name) { Texture t; textures.TryGetValue(name, out t); return t; }
     }
@@ -300,7 +298,6 @@ namespace UnityEngine
 
     public class Font : Object
     {
-        public Font() { }
         public Font(string name) { this.name = name; }
 
         // The .ttf/.otf files under /usr/share/fonts and ~/.fonts.

@@ -30,7 +30,6 @@ namespace TMPro
     {
         [SerializeField] string m_text = "";
         public TMP_FontAsset font { get; set; }
-        public float fontSize { get; set; } = 36f;
 
         public virtual string text { get { return m_text; } set { m_text = value; } }
     }

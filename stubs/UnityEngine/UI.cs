@@ -19,8 +19,6 @@ namespace UnityEngine.UI
     public class Text : MaskableGraphic
     {
         [SerializeField] string m_Text = "";
-        public Font font { get; set; }
-        public int fontSize { get; set; } = 14;
         public FontStyle fontStyle { get; set; }
 
         // Rich-text tags are kept as written.
@@ -29,15 +27,11 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
-        float m_FillAmount = 1f;
         public Sprite sprite { get; set; }
-        public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
     }
 
     public class Selectable : UIBehaviour
     {
-        public bool interactable { get; set; } = true;
-
         // The active, enabled selectables of the scene.
         public static Selectable[] allSelectablesArray
         {
@@ -90,7 +84,6 @@ namespace UnityEngine.UI
         public SliderEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
         public float minValue { get { return m_MinValue; } set { if (m_MinValue != value) { m_MinValue = value; Set(m_Value, true); } } }
         public float maxValue { get { return m_MaxValue; } set { if (m_MaxValue != value) { m_MaxValue = value; Set(m_Value, true); } } }
-        public bool wholeNumbers { get { return m_WholeNumbers; } set { if (m_WholeNumbers != value) { m_WholeNumbers = value; Set(m_Value, true); } } }
 
         public float value
         {
@@ -118,9 +111,7 @@ namespace UnityEngine.UI
             public string text { get; set; }
             public Sprite image { get; set; }
 
-            public OptionData() { }
             public OptionData(string text) { this.text = text; }
-            public OptionData(Sprite image) { this.image = image; }
             public OptionData(string text, Sprite image) { this.text = text; this.image = image; }
         }
 
@@ -158,27 +149,23 @@ namespace UnityEngine.UI
 
     public class InputField : Selectable
     {
-        [Serializable] public class OnChangeEvent : UnityEvent<string> { }
         [Serializable] public class EndEditEvent : UnityEvent<string> { }
 
         [SerializeField] string m_Text = "";
-        [SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
         [SerializeField] EndEditEvent m_OnEndEdit = new EndEditEvent();
         bool m_Focused;
 
-        public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
         public EndEditEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
         public bool isFocused { get { return m_Focused; } }
 
-        public string text { get { return m_Text; } set { SetText(value, true); } }
-        public void SetTextWithoutNotify(string input) { SetText(input, false); }
+        public string text { get { return m_Text; } set { SetText(value); } }
+        public void SetTextWithoutNotify(string input) { SetText(input); }
 
-        void SetText(string value, bool send)
+        void SetText(string value)
         {
             if (value == null) value = "";
             if (m_Text == value) return;
             m_Text = value;
-            if (send) m_OnValueChanged.Invoke(m_Text);
         }
 
         // Focus is what the user's typing goes to; leaving the field ends the edit (onEndEdit).
@@ -198,8 +185,6 @@ namespace UnityEngine.UI
         public RectTransform viewport { get; set; }
         public Vector2 velocity { get; set; }
         public Vector2 normalizedPosition { get; set; }
-        public float horizontalNormalizedPosition { get { return normalizedPosition.x; } set { normalizedPosition = new Vector2(value, normalizedPosition.y); } }
-        public float verticalNormalizedPosition { get { return normalizedPosition.y; } set { normalizedPosition = new Vector2(normalizedPosition.x, value); } }
 
         public void StopMovement() { velocity = Vector2.zero; }
     }
@@ -212,7 +197,6 @@ namespace UnityEngine.UI
     }
 
     public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
-    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
 
     public class GridLayoutGroup : LayoutGroup
     {
