@@ -312,12 +312,12 @@ namespace Tests
         [Fact]
         public void J38_ATouchLeavesARippleThere()
         {
-            UnityEngine.Input.SetTouches(new[] { new UnityEngine.Touch { fingerId = 3, position = new UnityEngine.Vector2(500, 400) } });
-            Player.Do("/frames 3");
+            // On an empty table the click settles at once, while the released ripple still fades (15 frames).
+            Player.Do("/key Delete");
+            Player.Do("/mouse 500 400");
             UnityEngine.UI.Image ripple = UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Image>().Single(i => i.name.StartsWith("TouchEffect"));
             Assert.Equal(new UnityEngine.Vector3(500, 400, 0), ripple.transform.position);
             Assert.Same(UIStuff.instance.canvasScaler.transform, ripple.transform.parent);
-            UnityEngine.Input.SetTouches(null);
             Player.Do("/frames 60");
             Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Image>(), i => i.name.StartsWith("TouchEffect"));
             Assert.DoesNotContain(log, l => l.StartsWith("Error"));

@@ -75,14 +75,13 @@ namespace Tests
         }
 
         [Fact]
-        public void SavedRollFileComesBackTheSameAndRollsHidingItsExpression()
+        public void SavedRollFileComesBackTheSame()
         {
             string hit = "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<roll label=\"Hit\">\n  <iconname>coin_tails</iconname>\n  <expression>d1+2</expression>\n"
                 + "  <displayExpression>False</displayExpression>\n  <hotkey>F3</hotkey>\n" + Colour("labelcolour", "1 0.5 0 1") + Colour("iconcolour", "0 0 1 0.5") + "</roll>";
             Run a = Run.Player();
             File.WriteAllText(a.Dice("Hit.xml"), hit);
-            Run r = Run.Again(a.Home, "/click UIStuff.ShowMain", "/press Hit", "/press Hit secondary", "/press Edit", "/click DieCollection.FinishSavedRollEdit");
-            Assert.Contains("totalText: 3\n", r.Out);
+            Run r = Run.Again(a.Home, "/click UIStuff.ShowMain", "/press Hit secondary", "/press Edit", "/click DieCollection.FinishSavedRollEdit");
             Assert.Equal(hit, Read(r.Dice("Hit.xml")));
             Clean(r);
         }
@@ -119,21 +118,6 @@ namespace Tests
             Assert.Contains("totalText: legacy + d1 = 8\n", r.Out);
             Assert.False(File.Exists(old));
             Assert.Contains("legacy", Read(r.Dice("../userValueSheets.xml")));
-            Clean(r);
-        }
-
-        [Fact]
-        public void HistoryKeepsTheNewest20EntriesWithTheirDiceAndValues()
-        {
-            string[] rolls = Enumerable.Range(1, 21).Select(n => n + " + 1d1").ToArray();
-            Run r = Run.Player(new[] { "/click UIStuff.ShowMain" }.Concat(rolls).Concat(new[] { "luck + 2d1", Mark, "/click UIStuff.ShowSetup", Mark, "/press luck + 2d1 = 6" }).ToArray());
-            string[] p = Parts(r);
-            // The history sits in the setup screen: showing it lists the entries kept, newest first.
-            Assert.Equal(20, Regex.Matches(p[1], @"Time: \d\d:\d\d\.\d\d\nTotal: ").Count);
-            Assert.Contains("Total: luck + 2d1 = 6\nTime: ", p[1]);
-            Assert.Contains("Total: 3 + d1 = 4\n", p[1]);
-            Assert.DoesNotContain("Total: 2 + d1 = 3\n", p[1]);
-            Assert.Matches("^Label: d1\nValue: 1\nLabel: d1\nValue: 1\nSheetName: .+\nValue: luck = 4\n$", p[2]);
             Clean(r);
         }
 

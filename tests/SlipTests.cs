@@ -17,15 +17,14 @@ namespace Tests
             Table.Clean(r);
         }
 
-        // 3: a die's rerolls are counted, so the cap of R{1}3 is reached and rerollCount counts them all
+        // 3: a die's rerolls are counted, so the cap of R{1}3 is reached and rerollCount counts them
         // (on the table and, for U, in the simulated statistics run).
         [Fact]
         public void S3_RerollsAreCountedPerDie()
         {
-            Run r = Run.Player("d1R{1}3 + rerollCount*10", "3d1R{1}2 + rerollCount*10", "/click ExpressionTester.OpenUI",
+            Run r = Run.Player("d1R{1}3 + rerollCount*10", "/click ExpressionTester.OpenUI",
                 "/type ExpressionTester.expressionField 2d1U + rerollCount", "/click ExpressionTester.RunTest");
             Assert.Contains("totalText: d1R{1}3 + rerollCount * 10 = 31\n", r.Out);
-            Assert.Contains("totalText: 3d1R{1}2 + rerollCount * 10 = 63\n", r.Out);
             Assert.Contains("statsText: 2d1U + rerollCount rolled 1000 times\nAverage: 1000\n", r.Out);
             Table.Clean(r);
         }

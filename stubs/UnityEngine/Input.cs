@@ -82,15 +82,15 @@ namespace UnityEngine
     public static class Input
     {
         static HashSet<KeyCode> heldKeys = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>(), pressOnce = new HashSet<KeyCode>();
-        static Touch[] m_Touches = new Touch[0];
         // Unity's names of the keys the code passes to GetKey(string) and its kin; Unity knows many more.
         static Dictionary<string, KeyCode> names = new Dictionary<string, KeyCode> { { "mouse 0", KeyCode.Mouse0 }, { "enter", KeyCode.KeypadEnter }, { "return", KeyCode.Return } };
 
         public static Vector3 mousePosition { get; set; }
         public static Vector3 acceleration { get; set; }
 
-        public static Touch[] touches { get { return (Touch[])m_Touches.Clone(); } }
-        public static int touchCount { get { return m_Touches.Length; } }
+        // A desktop: no touchscreen.
+        public static Touch[] touches { get { return new Touch[0]; } }
+        public static int touchCount { get { return 0; } }
 
         public static bool anyKeyDown { get { return down.Count > 0; } }
 
@@ -114,8 +114,6 @@ namespace UnityEngine
             pressOnce.Add(key);
         }
 
-        public static void SetTouches(Touch[] touches) { m_Touches = touches == null ? new Touch[0] : (Touch[])touches.Clone(); }
-
         internal static void EndFrame()
         {
             down.Clear();
@@ -127,7 +125,6 @@ namespace UnityEngine
         internal static void Reset()
         {
             heldKeys.Clear(); down.Clear(); up.Clear(); pressOnce.Clear();
-            m_Touches = new Touch[0];
             mousePosition = Vector3.zero; acceleration = Vector3.zero;
         }
 
