@@ -13,7 +13,7 @@ public class BagEditor : MonoBehaviour
         get
         {
             if (_instance == null)
-                _instance = FindObjectOfType<BagEditor>();
+                _instance = FindObjectOfType<BagEditor>().GetComponent<BagEditor>();
             return _instance;
         }
     }

@@ -14,7 +14,7 @@ public class ColorSelectionUI : MonoBehaviour
         get
         {
             if (_instance == null)
-                _instance = FindObjectOfType<ColorSelectionUI>();
+                _instance = FindObjectOfType<ColorSelectionUI>().GetComponent<ColorSelectionUI>();
             return _instance;
         }
     }

@@ -17,7 +17,7 @@ public class DieCounter : MonoBehaviour
         {
             if (_instance == null)
             {
-                _instance = FindObjectOfType<DieCounter>();
+                _instance = FindObjectOfType<DieCounter>().GetComponent<DieCounter>();
             }
             return _instance;
         }

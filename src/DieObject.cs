@@ -1,7 +1,9 @@
-// Face convention: a DieFace's outward normal is its local +Z (transform.forward), and its local +Y (transform.up) is the text's up.
 using System.Collections.Generic;
 using UnityEngine;
 
+/// <summary>
+/// Face convention: a DieFace's outward normal is its local +Z (transform.forward), and its local +Y (transform.up) is the text's up.
+/// </summary>
 public class DieObject : MonoBehaviour
 {
     public static bool rotateDiceToRead = false;

@@ -15,7 +15,7 @@ public class ExpressionTester : MonoBehaviour
         get
         {
             if (_instance == null)
-                _instance = FindObjectOfType<ExpressionTester>();
+                _instance = FindObjectOfType<ExpressionTester>().GetComponent<ExpressionTester>();
             return _instance;
         }
     }

@@ -17,7 +17,7 @@ public class MoveToBag : MonoBehaviour
         get
         {
             if (_instance == null)
-                _instance = FindObjectOfType<MoveToBag>();
+                _instance = FindObjectOfType<MoveToBag>().GetComponent<MoveToBag>();
             return _instance;
         }
     }

@@ -16,7 +16,7 @@ public class OptionsScript : MonoBehaviour
         get
         {
             if (_instance == null)
-                _instance = FindObjectOfType<OptionsScript>();
+                _instance = FindObjectOfType<OptionsScript>().GetComponent<OptionsScript>();
             return _instance;
         }
     }

@@ -20,14 +20,13 @@ public class ShapeList : MonoBehaviour
         {
             if (_instance == null)
             {
-                _instance = FindObjectOfType<ShapeList>();
+                _instance = FindObjectOfType<ShapeList>().GetComponent<ShapeList>();
             }
             return _instance;
         }
     }
 
     static DieShape[] _shapes;
-    static ShapeList _shapesOwner;
 
     /// <summary>
     /// The shape prefabs ordered by face count (a stable order, so ties keep their inspector
@@ -38,9 +37,8 @@ public class ShapeList : MonoBehaviour
     {
         get
         {
-            if (_shapes == null || _shapesOwner != instance)
+            if (_shapes == null)
             {
-                _shapesOwner = instance;
                 _shapes = instance.shapePrefabs.Select(p => p.GetComponent<DieShape>()).OrderBy(s => s.modelFaceCount).ToArray();
             }
             return _shapes;
@@ -75,7 +73,7 @@ public class ShapeList : MonoBehaviour
     }
 
     /// <summary>
-    /// Finds a shape by DieShape.shape, or else by its prefab's object name.
+    /// Finds a shape by DieShape.shape; null when there is none.
     /// </summary>
     public static DieShape GetShape(string name)
     {
@@ -84,14 +82,6 @@ public class ShapeList : MonoBehaviour
         if (found)
         {
             return prefab.GetComponent<DieShape>();
-        }
-
-        for (int i = 0; i < shapes.Length; i++)
-        {
-            if (shapes[i].gameObject.name == name)
-            {
-                return shapes[i];
-            }
         }
         return null;
     }

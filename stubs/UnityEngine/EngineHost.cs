@@ -263,7 +263,7 @@ namespace UnityEngine
 
         // ---------- Instantiate ----------
 
-        internal static Object Clone(Object original, Transform parent, bool worldPositionStays, Vector3? position, Quaternion? rotation)
+        internal static Object Clone(Object original)
         {
             if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
             Dictionary<object, object> map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
@@ -281,18 +281,7 @@ namespace UnityEngine
             GameObject root = CloneObject(src, null, map);
             root.name = src.name + "(Clone)";
             Transform rt = root.transform;
-            if (position.HasValue)
-            {
-                if (parent != null) rt.SetParent(parent, false);
-                rt.position = position.Value;
-                rt.rotation = rotation.Value;
-            }
-            else if (parent != null)
-            {
-                if (worldPositionStays) { rt.position = src.transform.position; rt.rotation = src.transform.rotation; }
-                rt.SetParent(parent, worldPositionStays);
-            }
-            else if (src.transform.parent != null)
+            if (src.transform.parent != null)
             {
                 rt.position = src.transform.position;
                 rt.rotation = src.transform.rotation;

@@ -47,7 +47,7 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        public static T Instantiate<T>(T original) where T : Object { return (T)EngineHost.Clone(original, null, false, null, null); }
+        public static T Instantiate<T>(T original) where T : Object { return (T)EngineHost.Clone(original); }
 
         internal object ShallowCopy() { return MemberwiseClone(); }
     }

@@ -78,7 +78,6 @@ namespace UnityEngine.UI
         [SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
         [SerializeField] float m_MinValue = 0f;
         [SerializeField] float m_MaxValue = 1f;
-        [SerializeField] bool m_WholeNumbers;
         [SerializeField] float m_Value;
 
         public SliderEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
@@ -87,7 +86,7 @@ namespace UnityEngine.UI
 
         public float value
         {
-            get { return m_WholeNumbers ? (float)Math.Round(m_Value) : m_Value; }
+            get { return m_Value; }
             set { Set(value, true); }
         }
 
@@ -96,7 +95,6 @@ namespace UnityEngine.UI
         void Set(float input, bool send)
         {
             float v = Mathf.Clamp(input, m_MinValue, m_MaxValue);
-            if (m_WholeNumbers) v = (float)Math.Round(v);
             if (m_Value == v) return;
             m_Value = v;
             if (send) m_OnValueChanged.Invoke(v);
