@@ -9,11 +9,7 @@ namespace UnityEngine
     public abstract class PropertyAttribute : Attribute { }
 
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-    public class SpaceAttribute : PropertyAttribute
-    {
-        public readonly float height;
-        public SpaceAttribute() { height = 8f; }
-    }
+    public class SpaceAttribute : PropertyAttribute { }
 
     [AttributeUsage(AttributeTargets.Class, Inherited = false)]
     public sealed class CreateAssetMenuAttribute : Attribute { }
