@@ -439,7 +439,7 @@ public static class DiceIO {
             // contents are loaded again from where they are.
             if (isNew == false) {
                 LoadAllFiles(originalPath);
-                return newBagNameInput; //set to the original position
+                return originalPath.Substring(containingPath.Length); //set to the original position
             }
             int n = 1;
             string originalBagName = newBagName;
@@ -502,16 +502,19 @@ public static class DiceIO {
 
         // Files that aren't .xml or .meta, from every nested folder, are moved flat into the bag's
         // parent before the recursive delete, so images, fonts and sounds survive. Same-named
-        // files clash on Move.
-        Evacuate(bagPath, Directory.GetParent(bagPath).FullName);
-        Directory.Delete(bagPath, true);
+        // files clash on Move; then the bag is kept and loaded again.
+        if (Evacuate(bagPath, Directory.GetParent(bagPath).FullName)) {
+            Directory.Delete(bagPath, true);
+        } else {
+            LoadAllFiles(bagPath);
+        }
     }
 
     /// <summary>
     /// Exceptions are caught for the whole folder, so one failed move stops the remaining files of
-    /// that folder and its subfolders.
+    /// that folder and its subfolders, and false is returned.
     /// </summary>
-    private static void Evacuate(string fromPath, string toPath) {
+    private static bool Evacuate(string fromPath, string toPath) {
         //moves unsupported filetype assets from a folder to its parent
         try {
             foreach (string path in Directory.GetFiles(fromPath)) {
@@ -523,13 +526,16 @@ public static class DiceIO {
                 }
             }
             foreach (string subpath in Directory.GetDirectories(fromPath)) {
-                Evacuate(subpath, toPath);
+                if (!Evacuate(subpath, toPath)) {
+                    return false;
+                }
             }
         } catch (Exception e) {
             Debug.Log(e.Message);
             ErrorDisplay.ShowError(e.Message);
+            return false;
         }
-
+        return true;
     }
 
     public static void MoveBag(string originalPath, string targetPath) { //should be called with full paths

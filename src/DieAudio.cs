@@ -121,8 +121,9 @@ public class DieAudio : MonoBehaviour
             {
                 yield return www.SendWebRequest();
                 
-                // Only network errors are caught here; other failures still reach GetContent.
-                if (www.isNetworkError)
+                // Any failed request (network, HTTP or decoding) has an error and never reaches
+                // GetContent.
+                if (!string.IsNullOrEmpty(www.error))
                 {
                     Debug.Log(www.error);
                     ErrorDisplay.ShowError(www.error);

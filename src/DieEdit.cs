@@ -1335,23 +1335,22 @@ public class DieEdit : MonoBehaviour {
     {
         RotateToFace( faceIndex );
         
-        // An empty field keeps the old number; non-numeric or out-of-range text throws in
-        // int.Parse.
-        if( valueNumber.text != "" )
+        // An empty field, or one that holds no whole number yet (such as "-"), keeps the old number.
+        if( int.TryParse( valueNumber.text, out int parsedValue ) )
         {
-            editDie.faces[ faceIndex ].faceValue = int.Parse( valueNumber.text );
+            editDie.faces[ faceIndex ].faceValue = parsedValue;
         }
 
         editDie.faces[ faceIndex ].stringValue = valueString.text;
 
-        if( valueRangeMin.text != "" )
+        if( int.TryParse( valueRangeMin.text, out int parsedMin ) )
         {
-            editDie.faces[ faceIndex ].minValue = int.Parse( valueRangeMin.text );
+            editDie.faces[ faceIndex ].minValue = parsedMin;
         }
 
-        if( valueRangeMax.text != "" )
+        if( int.TryParse( valueRangeMax.text, out int parsedMax ) )
         {
-            editDie.faces[ faceIndex ].maxValue = int.Parse( valueRangeMax.text );
+            editDie.faces[ faceIndex ].maxValue = parsedMax;
         }
 
         editDie.faces[ faceIndex ].stringDisplay = displayString.text;

@@ -329,12 +329,8 @@ public class DieFace : MonoBehaviour
 				// landscape images get a shorter height and portrait images a wider width.
 				faceAspect = (float)tex.height / tex.width; // Overlarge scale if in portrait mode. Height over width is inverted.
 				invFaceAspect = (float)tex.width / tex.height; // Overlarge scale if in landscape mode.
-				// portraitImage is only ever set to true here, never back to false, so it stays
-				// true on later rebuilds of this face.
-				if (tex.height > tex.width)
-				{
-					portraitImage = true;
-				}
+				// portraitImage follows the current texture on every rebuild of this face.
+				portraitImage = tex.height > tex.width;
 
 				if (!portraitImage)
 				{
@@ -415,7 +411,8 @@ public class DieFace : MonoBehaviour
 				editRandomRangeReroll -= Time.deltaTime;
 			}
 			// While the rigidbody is awake and there is no final result, random faces get a new
-			// value each frame; the edit die instead rerolls every 0.5 seconds on its own timer.
+			// value when the top face changes; the edit die instead rerolls every 0.5 seconds on
+			// its own timer.
 			if ((dieObject.rb && !dieObject.rb.IsSleeping() && !dieObject.result.finalValue) || (dieObject.isEditDie && editRandomRangeReroll <= 0))
 			{
 				// Adding rather than setting keeps the edit-die reroll period at 0.5 seconds on

@@ -108,8 +108,11 @@ public class DieFonts : MonoBehaviour {
 
 		f.fontPath = path;
 		// Reads family and style names through the font engine; the engine is torn down afterwards
-		// so the file is not held open.
-		FontEngine.LoadFontFace(path);
+		// so the file is not held open. A file the engine cannot open is left out of the list.
+		if (FontEngine.LoadFontFace(path) != FontEngineError.Success)
+		{
+			return;
+		}
 		f.fontName = FontEngine.GetFaceInfo().familyName;
 		f.fontName = f.fontName + " " + FontEngine.GetFaceInfo().styleName;
 		FontEngine.DestroyFontEngine();

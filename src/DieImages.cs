@@ -499,11 +499,12 @@ public class DieImages : MonoBehaviour
 
                 AddImageButton(true);
             }
-        }, "Select an image", "image/png");
+        }, "Select an image", "image/*");
     }
     public void BuildImageUI()
     {
         imageUIHasBeenBuilt = true;
+        imageBuildingIndex = 0;
 
         // Clears the grid here. The buttons themselves are added over later frames by
         // ProgressiveImageUIBuilding.

@@ -441,10 +441,10 @@ public class DieSpeaker : MonoBehaviour {
         }
         if (shortedNumString.Contains(".")) {
             if (!shortedNumString.ToLower().Contains("e+")) {
-                // For a value like 0.5 the whole part is empty, so "Zero" is written before "
-                // point ".
-                if (words == "") {
-                    words = "Zero";
+                // For a value like 0.5 or -0.5 the whole part is empty, so "Zero" is written
+                // before " point ".
+                if (words == "" || words == "Negative ") {
+                    words += "Zero";
                 }
                 words += " point ";
 

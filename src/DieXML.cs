@@ -13,7 +13,7 @@ public class DieXML
     {
         XmlWriterSettings settings = new XmlWriterSettings();
         settings.Indent = true;
-        XmlWriter writer = XmlWriter.Create(savePath, settings);
+        using XmlWriter writer = XmlWriter.Create(savePath, settings);
 
         StringWriter stringWriter = new StringWriter();
 
@@ -204,7 +204,7 @@ public class DieXML
     {
         XmlWriterSettings settings = new XmlWriterSettings();
         settings.Indent = true;
-        XmlWriter writer = XmlWriter.Create(savePath, settings);
+        using XmlWriter writer = XmlWriter.Create(savePath, settings);
 
         StringWriter stringWriter = new StringWriter();
 
@@ -248,7 +248,7 @@ public class DieXML
     {
         XmlWriterSettings settings = new XmlWriterSettings();
         settings.Indent = true;
-        XmlWriter writer = XmlWriter.Create(savePath, settings);
+        using XmlWriter writer = XmlWriter.Create(savePath, settings);
 
         StringWriter stringWriter = new StringWriter();
 
@@ -296,7 +296,7 @@ public class DieXML
         string currentPile = "";
 
         StringReader stringReader = new StringReader(PlayerPrefs.GetString(path, ""));
-        XmlReader reader = XmlReader.Create(path);
+        using XmlReader reader = XmlReader.Create(path);
 
         UserVars.UserVarGroup newGroup = new UserVars.UserVarGroup();
         while (reader.Read())
@@ -434,7 +434,7 @@ public class DieXML
         bool hasBaseMaterial = false;
 
         StringReader stringReader = new StringReader(PlayerPrefs.GetString(path, ""));
-        XmlReader reader = XmlReader.Create(path);
+        using XmlReader reader = XmlReader.Create(path);
 
         // Text nodes are routed by the most recent start element. Nested text therefore belongs to
         // the innermost element opened last.
@@ -738,11 +738,9 @@ public class DieXML
 
                     if (currentPile == "hotkey")
                     {
+                        // An unknown key name leaves the die without a hotkey.
                         newDie.rollHotkey = KeyCode.None;
-                        // Enum.Parse throws on an unknown key name, and the exception is not
-                        // caught here. The assignment to None just before only takes effect if a
-                        // later read sees it.
-                        newDie.rollHotkey = (KeyCode)Enum.Parse(typeof(KeyCode), reader.Value);
+                        Enum.TryParse(reader.Value, out newDie.rollHotkey);
                     }
 
                     if (currentPile == "shader")
@@ -1058,7 +1056,7 @@ public class DieXML
         string currentPile = "";
 
         StringReader stringReader = new StringReader(PlayerPrefs.GetString(path, ""));
-        XmlReader reader = XmlReader.Create(path);
+        using XmlReader reader = XmlReader.Create(path);
 
         while (reader.Read())
         {
@@ -1136,7 +1134,7 @@ public class DieXML
                     if (currentPile == "hotkey")
                     {
                         newRoll.rollHotkey = KeyCode.None;
-                        newRoll.rollHotkey = (KeyCode)Enum.Parse(typeof(KeyCode), reader.Value);
+                        Enum.TryParse(reader.Value, out newRoll.rollHotkey);
                     }
                     if (currentPile == "displayexpression")
                     {

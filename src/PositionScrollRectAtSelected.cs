@@ -26,8 +26,8 @@ public class PositionScrollRectAtSelected : MonoBehaviour
         float contentHeight = sr.content.rect.height;
         float viewportHeight = sr.viewport.rect.height;
         float rtPos = rt.localPosition.y;
-        float rtTopY = rtPos + viewportHeight / 2;
-        float rtBottomY = rtPos - viewportHeight / 2;
+        float rtTopY = rtPos + rt.rect.height / 2;
+        float rtBottomY = rtPos - rt.rect.height / 2;
         // Y grows upward and the content runs down from 0, so this gives the viewport's bottom
         // edge in content space, e.g. content 1000, viewport 200, normalized 1 gives -200.
         float contentPosY = (contentHeight - viewportHeight) * sr.normalizedPosition.y - contentHeight;

@@ -1000,7 +1000,7 @@ public class UIStuff : MonoBehaviour
             thisOptionSortIndex = 0;
             if (selectedDiceForPopup.dieSO.faces[i].valueType == FaceValueType.Number)
             {
-                thisOptionSortIndex = 0;
+                thisOptionSortIndex = allOptions.Count;
                 bool inserted = false;
                 for (int j = 0; j < allOptions.Count; j++)
                 {

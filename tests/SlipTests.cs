@@ -1,10 +1,11 @@
 using System;
+using System.IO;
 using System.Linq;
 using Xunit;
 
 namespace Tests
 {
-    /// <summary>The slips of issues 9 and 13, each through the program where a user meets it.</summary>
+    /// <summary>The slips of issues 9, 13 and 20, each through the program where a user meets it.</summary>
     public class SlipTests
     {
         // 1: teal paint is labelled "T"; 2: a count's display keeps the comma before a following ">n".
@@ -109,6 +110,19 @@ namespace Tests
             Run r = Run.Again(a.Home);
             Assert.Contains("totalText:", a.Out);
             Assert.DoesNotContain("totalText:", r.Out);
+            Table.Clean(r);
+        }
+
+        // 20.8: a bag whose image cannot be moved out (its name is taken beside the bag) is kept, and loaded again.
+        [Fact]
+        public void F20_8_ABagIsKeptWhenItsFilesCannotBeMovedOut()
+        {
+            Run a = BrowseEditJobTests.WithLoot();
+            File.WriteAllText(a.Dice("cat.png"), "top");
+            File.WriteAllText(a.Dice("Loot/cat.png"), "loot");
+            Run r = Run.Again(a.Home, "/press Loot secondary", "/press Delete", "/press Delete", Table.Mark, "/press Loot");
+            Assert.Equal("loot", File.ReadAllText(r.Dice("Loot/cat.png")));
+            Assert.Contains("Label: d4\n", Table.Parts(r)[1]);
             Table.Clean(r);
         }
     }
