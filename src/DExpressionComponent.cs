@@ -909,7 +909,7 @@ public class DExpressionComponent
         {
             for (int i = 0; i < prngDieSOCache.Count; i++)
             {
-                if (prngDieSOCache[i].label == diceNameString)
+                if (!redefineRoll && prngDieSOCache[i].label == diceNameString)
                 {
                     _dieSO = prngDieSOCache[i];
                     return;
@@ -1003,10 +1003,10 @@ public class DExpressionComponent
             _dieSO.label = diceNameString + "_" + redefineDieFaceCountString;
         }
 
+        bool clonedBeforeSet = false;
         if (rollConditions.Count > 0)
         {
             bool paintedSet = false;
-            bool clonedBeforeSet = false;
             for (int i = 0; i < rollConditions.Count; i++)
             {
 
@@ -1102,7 +1102,8 @@ public class DExpressionComponent
             }
         }
 
-        if (isPRNGOnly)
+        // A painted or scaled clone is not cached, so it is not reused for the plain die name.
+        if (isPRNGOnly && !clonedBeforeSet)
         {
             prngDieSOCache.Add(_dieSO);
         }

@@ -1077,8 +1077,9 @@ public class DiceExpression
                 }
                 else if(i > 0 && expressionComponents[i-1].isUserVariable)
                 {
-                    expressionComponents[i].count = 1;
-                    int.TryParse(UserVars.GetVar(expressionComponents[i - 1].originalString), out expressionComponents[i].count);
+                    // A value that is no whole number keeps the count of one.
+                    int userCount;
+                    expressionComponents[i].count = int.TryParse(UserVars.GetVar(expressionComponents[i - 1].originalString), out userCount) ? userCount : 1;
                     expressionComponents[i].userVariableForCount = expressionComponents[i - 1].originalString;
                     expressionComponents.RemoveAt(i - 1);
                     i--;
@@ -1216,8 +1217,8 @@ public class DiceExpression
             // by term on the table.
             int randomIndex = UnityEngine.Random.Range(0, allDice.Count);
             switchToPos = allDice[randomIndex].rb.position;
-            allDice[randomIndex].rb.MovePosition(allDice[i].rb.position);
-            allDice[i].rb.MovePosition(switchToPos);
+            allDice[randomIndex].rb.position = allDice[i].rb.position;
+            allDice[i].rb.position = switchToPos;
         }
     }
 

@@ -31,8 +31,8 @@ public class DicePoolApproximator : MonoBehaviour {
     public GameObject debuggy;
     // Update is called once per frame
     void Update() {
-        for (int i = 0; i < samplesPerFrame; i++) {
-            Debug.Log("100000000d20: " + ApproximateRollCrunched(100000000, 20));
+        for (int i = 0; sampling && i < samplesPerFrame; i++) {
+            Debug.Log(dicePoolSize + "d" + diceMagnitude + ": " + ApproximateRollCrunched(dicePoolSize, diceMagnitude));
         }
 
     }

@@ -91,9 +91,12 @@ public class DieResult {
         }
 
         // A reroll face never becomes final here; the count goes up after PopReroll returns, so
-        // rerollcount reflects completed rerolls.
+        // rerollcount reflects completed rerolls. A die without an object rerolls only while its
+        // allowance lasts.
         if (faceValueType == FaceValueType.Reroll) {
-            PopReroll(false);
+            if (madeWithDieObject || prngRerollsAllowed > 0) {
+                PopReroll(false);
+            }
             rerollcount++;
         } else {
             finalValue = true;

@@ -236,6 +236,11 @@ public class RollCondition
                             // The default split protects only '[' ']', so an '=' inside a
                             // sub-expression stays part of the right-hand side.
                             string[] valueSubExpPair = BlockAwareStringSplit(explodingValueStrings[bracketIndex], '=');
+                            // Empty entries are skipped, as in the other blocks.
+                            if (valueSubExpPair.Length < 1 || valueSubExpPair[0].Trim().Length < 1)
+                            {
+                                continue;
+                            }
                             valueSubExpPair[0] = valueSubExpPair[0].Trim();
                             // Order matters: a plain integer is tried before the "<" and ">"
                             // forms, then the "(…)" pattern, and anything left becomes a string
@@ -269,6 +274,10 @@ public class RollCondition
                                 for (int i2 = 0; i2 < addedPatternTerms.Length; i2++)
                                 {
                                     addedPatternTerms[i2] = addedPatternTerms[i2].Trim();
+                                    if (addedPatternTerms[i2].Length < 1)
+                                    {
+                                        continue;
+                                    }
                                     addedPairing.explodingPattern.Add(new RollCondition_Explosion.ExplosionValuePairing());
                                     if (Int32.TryParse(addedPatternTerms[i2], out parseInt)) //to detect pure integer numbers into the set
                                     {
@@ -307,7 +316,7 @@ public class RollCondition
                             if(valueSubExpPair.Length > 1) //Handle sub expression addition
                             {
                                 valueSubExpPair[1] = valueSubExpPair[1].Trim();
-                                if (valueSubExpPair[1][0] == '[' && valueSubExpPair[1][valueSubExpPair[1].Length - 1] == ']')
+                                if (valueSubExpPair[1].Length > 0 && valueSubExpPair[1][0] == '[' && valueSubExpPair[1][valueSubExpPair[1].Length - 1] == ']')
                                 {
                                     addedPairing.subExpressionSet = true;
                                     addedPairing.explodingSubExpression = valueSubExpPair[1].Substring(1, valueSubExpPair[1].Length - 2);
@@ -904,7 +913,7 @@ public class RollCondition
                                 }
                                 else if (paintStrings[j].ToLower() == "brown" || paintStrings[j].ToLower() == "br")
                                 {
-                                    dieSetColors.Add(Color.HSVToRGB(0.3f, 0.8f, 0.4f));
+                                    dieSetColors.Add(Color.HSVToRGB(0.08f, 0.8f, 0.4f));
                                     dieSetColorStrings.Add("Br");
                                 }
                             }

@@ -103,7 +103,7 @@ public class RollCondition_Count : RollCondition
                 // Indexes countEqualToValues by the position in countedEqualToValues, so the two
                 // lists must be the same length or this throws.
                 countAsString += "#" + countEqualToValues[ecnvt].ToString() + " = " + countedEqualToValues[ecnvt].ToString();
-                if (ecnvt < countedEqualToValues.Count - 1)
+                if (ecnvt < countedEqualToValues.Count - 1 || countedEqualToStringValues.Count > 0)
                 {
                     countAsString += ",";
                 }

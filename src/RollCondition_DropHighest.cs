@@ -29,8 +29,6 @@ public class RollCondition_DropHighest : RollCondition
         List<int> orderedList = new List<int>();
         for (int cu = 0; cu < dieResults.Count; cu++)
         {
-            // The sorted list skips markedToDisregard dice, but the matching loop below does not
-            // check that flag.
             if (!dieResults[cu].disregard && !dieResults[cu].markedToDisregard && dieResults[cu].conditionallyDisregardable && dieResults[cu].faceValueType != FaceValueType.String)
             {
                 orderedList.Add(dieResults[cu].currentValue);
@@ -45,7 +43,7 @@ public class RollCondition_DropHighest : RollCondition
         {
             for (int cu = 0; cu < dieResults.Count; cu++)
             {
-                if (k < dropCount && !dieResults[cu].disregard && dieResults[cu].conditionallyDisregardable && dieResults[cu].faceValueType != FaceValueType.String)
+                if (k < dropCount && !dieResults[cu].disregard && !dieResults[cu].markedToDisregard && dieResults[cu].conditionallyDisregardable && dieResults[cu].faceValueType != FaceValueType.String)
                 {
                     if (dieResults[cu].currentValue == orderedList[orderedList.Count - 1])
                     {

@@ -41,7 +41,7 @@ public class RollCondition_DropLowest : RollCondition
         {
             for (int cu = 0; cu < dieResults.Count; cu++)
             {
-                if (k < dropCount && !dieResults[cu].disregard && dieResults[cu].conditionallyDisregardable && dieResults[cu].faceValueType != FaceValueType.String)
+                if (k < dropCount && !dieResults[cu].disregard && !dieResults[cu].markedToDisregard && dieResults[cu].conditionallyDisregardable && dieResults[cu].faceValueType != FaceValueType.String)
                 {
                     if (dieResults[cu].currentValue == orderedList[0])
                     {

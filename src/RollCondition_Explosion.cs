@@ -590,7 +590,7 @@ public class RollCondition_Explosion : RollCondition
                                 // child.
                                 dieResults[dieResults.Count - 1].dieObj.transform.position = SpawnArranger.SpawnPos();
                                 dieResults[dieResults.Count - 1].dieObj.ShuffleFaces();
-                                dieResults[dieResults.Count - 1].dieObj.transform.position = dieResults[u].dieObj.transform.position + (Vector3.up * 0.3f * (float)e);
+                                dieResults[dieResults.Count - 1].dieObj.transform.position = dieResults[u].dieObj.transform.position + (Vector3.up * 0.3f * (e + 1f));
                             }
                         }
 

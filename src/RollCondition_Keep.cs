@@ -118,8 +118,7 @@ public class RollCondition_Keep : RollCondition
         {
             for (int cu = 0; cu < dieResults.Count; cu++)
             {
-                // The matching step does not check markedToDisregard, but the sorted list did.
-                if (k < dropCount && !dieResults[cu].disregard && dieResults[cu].conditionallyDisregardable && dieResults[cu].faceValueType != FaceValueType.String)
+                if (k < dropCount && !dieResults[cu].disregard && !dieResults[cu].markedToDisregard && dieResults[cu].conditionallyDisregardable && dieResults[cu].faceValueType != FaceValueType.String)
                 {
                     if (dieResults[cu].currentValue == orderedList[orderedList.Count - 1])
                     {
@@ -154,7 +153,7 @@ public class RollCondition_Keep : RollCondition
         {
             for (int cu = 0; cu < dieResults.Count; cu++)
             {
-                if (k < dropCount && !dieResults[cu].disregard && dieResults[cu].conditionallyDisregardable && dieResults[cu].faceValueType != FaceValueType.String)
+                if (k < dropCount && !dieResults[cu].disregard && !dieResults[cu].markedToDisregard && dieResults[cu].conditionallyDisregardable && dieResults[cu].faceValueType != FaceValueType.String)
                 {
                     if (dieResults[cu].currentValue == orderedList[0])
                     {

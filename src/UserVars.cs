@@ -58,7 +58,7 @@ public class UserVars : MonoBehaviour
 
     /// <summary>
     /// Names come only from enabled sheets and are not deduplicated. Each name goes in just before
-    /// the first name shorter than it, or at the front if there is none. For example, adding "ab"
+    /// the first name shorter than it, or at the end if there is none. For example, adding "ab"
     /// to [abc, a] gives [abc, ab, a].
     /// </summary>
     public static string[] GetActiveUserVars()
@@ -85,7 +85,7 @@ public class UserVars : MonoBehaviour
                             }
                     }
                     if (!ins)
-                        allowedVarNames.Insert(0, instance.varGroups[i].vars[j].name);
+                        allowedVarNames.Add(instance.varGroups[i].vars[j].name);
                 }
             }
         }

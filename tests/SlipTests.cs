@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>The slips of issues 9, 13 and 20, each through the program where a user meets it.</summary>
+    /// <summary>The slips of issues 9, 13, 19 and 20, each through the program where a user meets it.</summary>
     public class SlipTests
     {
         // 1: teal paint is labelled "T"; 2: a count's display keeps the comma before a following ">n".
@@ -110,6 +110,36 @@ namespace Tests
             Run r = Run.Again(a.Home);
             Assert.Contains("totalText:", a.Out);
             Assert.DoesNotContain("totalText:", r.Out);
+            Table.Clean(r);
+        }
+
+        // 19.4, 19.6, 19.11 (and L alike): a die the user disregarded, tied in value with one that the
+        // condition would drop, does not take that one's place.
+        [Fact]
+        public void F19_4_6_11_DropAndKeepPassOverADisregardedDieOfTheSameValue()
+        {
+            string[][] cases = { new[] { "3d20H", "15", "15", "5", "5" }, new[] { "3d20KL", "15", "15", "5", "5" },
+                new[] { "3d20K", "5", "5", "15", "15" }, new[] { "3d20L", "5", "5", "15", "15" } };
+            foreach (string[] c in cases)
+            {
+                Run r = Run.Player(Table.Lines(new[] { 1, 2, 3 }.SelectMany(i => new[] { "/click UIStuff.ShowDicePopup " + i, "/press Spindown",
+                    "/type UIStuff.spindownDropdown " + c[i] }).Prepend(c[0]).ToArray(), "/click UIStuff.ShowDicePopup 1", "/press Disregard"));
+                Assert.Equal(c[0] + " = " + c[4], Table.Totals(r.Out).Last());
+                Table.Clean(r);
+            }
+        }
+
+        // 19.1: a redefined die in a simulated run is not the plain die cached before it;
+        // 19.3: a simulated die whose faces all say reroll stops at its allowance instead of overflowing the stack.
+        [Fact]
+        public void F19_1_3_SimulatedRunsRedefineAndStopRerolling()
+        {
+            Run a = Run.Player();
+            File.WriteAllText(a.Dice("rr.xml"), Table.Read(a.Dice("d6.xml")).Replace("label=\"d6\"", "label=\"rr\"").Replace("type=\"Number\"", "type=\"Reroll\""));
+            Run r = Run.Again(a.Home, "/click ExpressionTester.OpenUI", "/type ExpressionTester.expressionField d1 + d1_2", "/click ExpressionTester.RunTest",
+                "/type ExpressionTester.expressionField rr", "/click ExpressionTester.RunTest");
+            Assert.Contains("Lowest: 2\nHighest: 3\n", r.Out);
+            Assert.Contains("statsText: rr rolled 1000 times\nNo number results\nEXCESS:REROLLS: 1000\n", r.Out);
             Table.Clean(r);
         }
 
