@@ -24,6 +24,12 @@ namespace Tests
             return Enumerable.Range(1, n).SelectMany(i => new[] { "/click UIStuff.ShowDicePopup " + i, "/click UIStuff.HidePopups" }).ToArray();
         }
 
+        /// <summary>Lines that turn dice 1..n to the given faces through their spin-down lists.</summary>
+        public static string[] Spin(params string[] faces)
+        {
+            return faces.SelectMany((f, i) => new[] { "/click UIStuff.ShowDicePopup " + (i + 1), "/press Spindown", "/type UIStuff.spindownDropdown " + f }).ToArray();
+        }
+
         public static string[] Lines(params object[] parts)
         {
             return parts.SelectMany(p => p as string[] ?? new[] { (string)p }).ToArray();

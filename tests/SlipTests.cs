@@ -45,9 +45,7 @@ namespace Tests
         [Fact]
         public void S5_DropLowestSkipsADisregardedDie()
         {
-            Run r = Run.Player(Table.Lines(new[] { 1, 2, 3 }.SelectMany(i => new[] { "/click UIStuff.ShowDicePopup " + i, "/press Spindown",
-                "/type UIStuff.spindownDropdown " + (i == 1 ? 1 : i * 5) }).Prepend("3d20L").ToArray(),
-                Table.Mark, "/click UIStuff.ShowDicePopup 1", "/press Disregard"));
+            Run r = Run.Player(Table.Lines("3d20L", Table.Spin("1", "10", "15"), Table.Mark, "/click UIStuff.ShowDicePopup 1", "/press Disregard"));
             string[] p = Table.Parts(r);
             Assert.Equal("3d20L = 25", Table.Totals(p[0]).Last());
             Assert.Equal("3d20L = 15", Table.Totals(p[1]).Last());
@@ -122,8 +120,7 @@ namespace Tests
                 new[] { "3d20K", "5", "5", "15", "15" }, new[] { "3d20L", "5", "5", "15", "15" } };
             foreach (string[] c in cases)
             {
-                Run r = Run.Player(Table.Lines(new[] { 1, 2, 3 }.SelectMany(i => new[] { "/click UIStuff.ShowDicePopup " + i, "/press Spindown",
-                    "/type UIStuff.spindownDropdown " + c[i] }).Prepend(c[0]).ToArray(), "/click UIStuff.ShowDicePopup 1", "/press Disregard"));
+                Run r = Run.Player(Table.Lines(c[0], Table.Spin(c[1], c[2], c[3]), "/click UIStuff.ShowDicePopup 1", "/press Disregard"));
                 Assert.Equal(c[0] + " = " + c[4], Table.Totals(r.Out).Last());
                 Table.Clean(r);
             }
