@@ -7,7 +7,7 @@ using static Tests.Table;
 
 namespace Tests
 {
-    /// <summary>Jobs 14-36 of shared/jobs.md, one test each, through the player.</summary>
+    /// <summary>The jobs of browsing, editing, files, menus and options, one test each, through the player.</summary>
     public class BrowseEditJobTests
     {
         internal static string Prefs(Run r) { return File.ReadAllText(Directory.GetFiles(Path.Combine(r.Home, ".config"), "prefs", SearchOption.AllDirectories)[0]); }
@@ -27,7 +27,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J14_BagButtonShowsItsFolderAndTheFolderIsKept()
+        public void BagButtonShowsItsFolderAndTheFolderIsKept()
         {
             Run a = WithLoot();
             Run r = Run.Again(a.Home, Mark, "/press Loot", Mark, "/press ..", Mark, "/press Loot");
@@ -46,7 +46,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J15_NewDieOpensInDesignerIsSavedOnSaveAndGoneOnCancel()
+        public void NewDieOpensInDesignerIsSavedOnSaveAndGoneOnCancel()
         {
             Run r = Run.Player("/press +", "/press Die", "/click DieCollection.FinishSOEdit", Mark, "/press +", "/press Die", "/click DieCollection.CancelSOEdit");
             Assert.Matches(@"labelInputField: New d\d+\n", r.Out);
@@ -59,7 +59,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J16_DesignerChangesAreSavedAsCopyOrCancelled()
+        public void DesignerChangesAreSavedAsCopyOrCancelled()
         {
             Run r = Run.Player("/press d6 secondary", "/press Edit", "/type DieEdit.labelInputField Hero",
                 "/type FaceSetupReferences.inputField_valueNumber 9", "/click FaceSetupReferences.ToggleShowMore",
@@ -86,7 +86,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J17_NewRollTakesTheExpressionBarsRollAndIsSaved()
+        public void NewRollTakesTheExpressionBarsRollAndIsSaved()
         {
             Run r = Run.Player("3d1+1", "/press +", "/press Roll", Mark, "/type SavedRollEditor.labelInput Fireball",
                 "/type SavedRollEditor.expressionInput 8d1", "/click DieCollection.FinishSavedRollEdit", Mark, "/press Fireball");
@@ -100,7 +100,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J18_RollEditorSavesLabelExpressionFlagHotkeyColourAndIcon()
+        public void RollEditorSavesLabelExpressionFlagHotkeyColourAndIcon()
         {
             Run r = Run.Player("/press 2d6 secondary", "/press Edit", "/type SavedRollEditor.labelInput Two",
                 "/type SavedRollEditor.expressionInput 2d1", "/type SavedRollEditor.displayExpressionToggle off",
@@ -121,7 +121,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J19_CloneSavesACopyBesideADieARollAndABag()
+        public void CloneSavesACopyBesideADieARollAndABag()
         {
             Run a = WithLoot();
             Run r = Run.Again(a.Home, "/press d6 secondary", "/press Clone", "/press 2d6 secondary", "/press Clone", "/press Loot secondary", "/press Clone");
@@ -133,7 +133,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J20_DeleteRemovesDieAndRollAtOnceAndABagAfterAsking()
+        public void DeleteRemovesDieAndRollAtOnceAndABagAfterAsking()
         {
             Run a = WithLoot();
             Run r = Run.Again(a.Home, "/press d6 secondary", "/press Delete", "/press 2d6 secondary", "/press Delete",
@@ -148,7 +148,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J21_MoveToBagMovesADieARollAndABag()
+        public void MoveToBagMovesADieARollAndABag()
         {
             Run a = WithLoot();
             Directory.CreateDirectory(a.Dice("Gear"));
@@ -163,7 +163,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J22_BagEditorMakesAndRenamesABag()
+        public void BagEditorMakesAndRenamesABag()
         {
             Run r = Run.Player("/press +", "/press Bag", Mark, "/type BagEditor.bagNameField Loot", "/click BagEditor.ConfirmEditBag", Mark,
                 "/press Loot secondary", "/press Edit", Mark, "/type BagEditor.bagNameField Gear", "/click BagEditor.ConfirmEditBag");
@@ -178,7 +178,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J23_ImportedImageIsCopiedAndPutOnAFace()
+        public void ImportedImageIsCopiedAndPutOnAFace()
         {
             string home = Run.NewHome();
             // The image list runs loaded, preset (5 in the scene), imported images: the import is number 5.
@@ -192,7 +192,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J24_ImportedImageCanBeDeletedPresetsCannot()
+        public void ImportedImageCanBeDeletedPresetsCannot()
         {
             string home = Run.NewHome();
             Run r = Run.Again(home, "/press d6 secondary", "/press Edit", "/click FaceSetupReferences.BeginSelectImageFromList", "/press Import",
@@ -205,7 +205,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J25_ValueSheetIsSavedAndItsValuesRoll()
+        public void ValueSheetIsSavedAndItsValuesRoll()
         {
             Run r = Run.Player("/click UIStuff.GoToMenu UserValues", "/press Add Value Sheet", "/press Edit", "/type UserVars.groupNameInput Hero",
                 "/press Add Value", "/type UserVarSetupPanelRefs.valNameText my bonus", "/type UserVarSetupPanelRefs.valValueText 3",
@@ -221,7 +221,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J26_MenusOpenAndEscClosesTheTopLayer()
+        public void MenusOpenAndEscClosesTheTopLayer()
         {
             Run r = Run.Player("/click UIStuff.GoToMenu Credits", Mark, "/key Escape", Mark, "/key Escape", Mark, "/key Escape", Mark,
                 "/press +", "/key Escape", "/press Bag", Mark, "/click UIStuff.ShowMain", "/press d6 secondary", "/press Edit",
@@ -238,7 +238,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J27_CreditsShowTheVersion()
+        public void CreditsShowTheVersion()
         {
             Run r = Run.Player("/click UIStuff.GoToMenu Credits");
             Assert.Contains("creditsText: v1.42\nDice models, sounds and pictures: placeholders.", r.Out);
@@ -246,7 +246,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J28_DocumentationOpensItsAddress()
+        public void DocumentationOpensItsAddress()
         {
             Run r = Run.Player("/click UIStuff.GotoDocumentation");
             Assert.Contains("OpenURL: http://docs.example/dice/documentation/", r.Err);
@@ -254,7 +254,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J29_QuitEndsTheProgram()
+        public void QuitEndsTheProgram()
         {
             Run r = Run.Player("/click UIStuff.GoQuit", "7d1");
             Assert.Contains("Quit", r.Err);
@@ -263,7 +263,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J30_ExpressionBarChoiceIsKeptAcrossRestarts()
+        public void ExpressionBarChoiceIsKeptAcrossRestarts()
         {
             Run r = Run.Player("2d6", "/click UIStuff.ToggleExpressionBar");
             Assert.Contains("rollExpressionInputField: 2d6\n", r.Out);
@@ -274,7 +274,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J31_ToggleUIKeyHidesAndShowsTheMainUI()
+        public void ToggleUIKeyHidesAndShowsTheMainUI()
         {
             Run r = Run.Player("/click UIStuff.ShowMain", "/key H", Mark, "1d1+2", Mark, "/key H");
             string[] p = Parts(r);
@@ -284,7 +284,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J32_CameraModeAndPoseAreKept()
+        public void CameraModeAndPoseAreKept()
         {
             // Free mode, a quarter turn right with the mouse (0.1 degree a pixel), then forward: along world x, not z.
             Run r = Run.Player("/key C", "/mouse 900 0", "/key W");
@@ -301,7 +301,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J33_RebindGivesAControlANewKey()
+        public void RebindGivesAControlANewKey()
         {
             // Cancel leaves the rebind screen for the setup screen it is opened from.
             Run r = Run.Player("/click UIStuff.OpenRebindMenu", "Clear Dice", "F5", Mark, "/key Escape", "1d1+1", Mark, "/key Delete", Mark, "/key F5");
@@ -314,7 +314,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J34_PoolValuesOptionShowsTheDiceBehindTheTotal()
+        public void PoolValuesOptionShowsTheDiceBehindTheTotal()
         {
             // Off at first: only the total; switched on, the values the expression was worked out from follow it.
             Run r = Run.Player("3d1+2", Table.Mark, "/click OptionsScript.SetShowPoolValues true", "3d1+2");
@@ -326,7 +326,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J35_ExpressionStatisticsOf2d6()
+        public void ExpressionStatisticsOf2d6()
         {
             Run r = Run.Player("/click ExpressionTester.OpenUI", "/type ExpressionTester.expressionField 2d6", "/click ExpressionTester.RunTest");
             Match m = Regex.Match(r.Out, @"statsText: 2d6 rolled 1000 times\nAverage: ([\d.]+)\nLowest: 2\nHighest: 12\n");
@@ -337,7 +337,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J36_OrientationButtonAllowsEveryOrientation()
+        public void OrientationButtonAllowsEveryOrientation()
         {
             Run r = Run.Player("/click AndroidChangeAutoRotation.ChangeOrientation");
             Assert.Matches(@"Screen orientation: AutoRotation \(may turn to: Portrait PortraitUpsideDown LandscapeLeft LandscapeRight\)", r.Err);

@@ -75,11 +75,11 @@ namespace Tests
         }
     }
 
-    /// <summary>Jobs 1-13 and 39 of shared/jobs.md, one test each, through the player.</summary>
+    /// <summary>The jobs of starting and rolling, one test each, through the player.</summary>
     public class RollJobTests
     {
         [Fact]
-        public void J01_StartShowsLoadingMessageThenTheMainScreen()
+        public void StartShowsLoadingMessageThenTheMainScreen()
         {
             Run r = Run.Player();
             string first = r.Out.Split('\n')[0];
@@ -92,7 +92,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J02_FirstRunInstallsTheDefaultDiceAndTheFolderIsLoaded()
+        public void FirstRunInstallsTheDefaultDiceAndTheFolderIsLoaded()
         {
             Run r = Run.Player();
             foreach (string f in new[] { "d4", "d6", "d8", "d10", "d12", "d20", "2d6", "d20+5", "4d6L" })
@@ -110,7 +110,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J03_TypedRollShowsTheTotalOfItsDiceAndWarnsOnFiveHundred()
+        public void TypedRollShowsTheTotalOfItsDiceAndWarnsOnFiveHundred()
         {
             Run r = Run.Player(Table.Lines("2d6+3", Table.Peek(2), "", Table.Mark, "500d1", "/click PopupDialogue.PopupCancel", "/frames 20",
                 Table.Mark, "500d1", "/click PopupDialogue.PopupConfirm"));
@@ -125,7 +125,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J04_ConditionDropsTheLowestShownDie()
+        public void ConditionDropsTheLowestShownDie()
         {
             Run r = Run.Player(Table.Lines("4d6L", Table.Peek(4)));
             List<int> v = Table.Values(r.Out);
@@ -136,7 +136,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J05_SavedRollFromTheHotbarRollsAndMayHideItsExpression()
+        public void SavedRollFromTheHotbarRollsAndMayHideItsExpression()
         {
             Run r = Run.Player(Table.Lines("/press 2d6", Table.Peek(2)));
             Assert.Matches(@"totalText: 2d6 = \d+\n", r.Out);
@@ -149,7 +149,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J06_HotkeyAddsItsDiceAndRollsItsSavedRoll()
+        public void HotkeyAddsItsDiceAndRollsItsSavedRoll()
         {
             Run r = Run.Player();
             Table.Die(r, "one", "K", 1, 1, 1, 1, 1, 1);
@@ -163,7 +163,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J07_HotbarDieAddsOneDieAndThePlainTotal()
+        public void HotbarDieAddsOneDieAndThePlainTotal()
         {
             Run r = Run.Player(Table.Lines("3d1", "/press d6", "/press d4 dragup", "/mouse 960 700", Table.Peek(5)));
             Assert.Matches(@"dicePopupLabel: d6:   \d\n(.*\n)*dicePopupLabel: d4:   \d\n", r.Out);
@@ -174,7 +174,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J08_RerollGivesUnpinnedDiceNewValuesAndANewHistoryEntry()
+        public void RerollGivesUnpinnedDiceNewValuesAndANewHistoryEntry()
         {
             Run r = Run.Player(Table.Lines("2d100", "/click UIStuff.ShowDicePopup 1", "/press Pin", Table.Peek(2), Table.Mark,
                 "/key R", Table.Peek(2), Table.Mark, "/mouse 960 700", Table.Peek(2)));
@@ -190,7 +190,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J09_DraggingThrowsTheDiceAndReadsThemAgain()
+        public void DraggingThrowsTheDiceAndReadsThemAgain()
         {
             Run r = Run.Player(Table.Lines("10d6", Table.Mark, "/drag 300 800 900 500", Table.Peek(10)));
             string[] p = Table.Parts(r);
@@ -200,7 +200,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J10_ClearKeepsPinnedDiceWhenSomeAreUnpinned()
+        public void ClearKeepsPinnedDiceWhenSomeAreUnpinned()
         {
             Run r = Run.Player("3d6", "/click UIStuff.ShowDicePopup 1", "/press Pin", "/click UIStuff.ClearDiceButton",
                 "/click UIStuff.ShowDicePopup 1", "/click UIStuff.ShowDicePopup 2", "/key Delete", "/click UIStuff.ShowDicePopup 1",
@@ -212,7 +212,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J11_DicePopupSpinsDisregardsRerollsAndRemovesOneDie()
+        public void DicePopupSpinsDisregardsRerollsAndRemovesOneDie()
         {
             // When face 7 is already up, picking it changes nothing (a dropdown fires only on a change) and the popup stays open.
             Run r = Run.Player(Table.Lines("2d20", "/click UIStuff.ShowDicePopup 1", "/press Spindown", "/type UIStuff.spindownDropdown 7", "/click UIStuff.HidePopups", Table.Peek(2), Table.Mark,
@@ -230,7 +230,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J12_HistoryKeepsTheNewestTwentyAndExpandsOnClick()
+        public void HistoryKeepsTheNewestTwentyAndExpandsOnClick()
         {
             Run r = Run.Player(Table.Lines(Enumerable.Range(0, 20).Select(i => "2d1+" + i).ToArray(), "luckd1", Table.Mark,
                 "/press 2d1 + 0 = 2", "/press 2d1 + 1 = 3", Table.Mark, "/press luckd1 = 4"));
@@ -244,7 +244,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J13_SpokenResultsPlayTheWordsInOrderWhenTheOptionIsOn()
+        public void SpokenResultsPlayTheWordsInOrderWhenTheOptionIsOn()
         {
             Run off = Run.Player("3d1+20");
             Assert.Empty(Table.Played(off));
@@ -254,7 +254,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J39_TheMarkedDiceLieOnTheTableAtStart()
+        public void TheMarkedDiceLieOnTheTableAtStart()
         {
             Run r = Run.Player(Table.Peek(3));
             Assert.Matches(@"dicePopupLabel: d6:   \d\n(.*\n)*dicePopupLabel: d20:   \d+\n", r.Out);
@@ -267,10 +267,6 @@ namespace Tests
     [CollectionDefinition("Player in this process", DisableParallelization = true)]
     public class PlayerInThisProcess { }
 
-    /// <summary>
-    /// Jobs 37 and 38, whose results are no text: the player runs in this process (Player.Boot, Player.Do)
-    /// and the test looks at the scene. The dates are set as OptionsScript sets them on 1 April and 31 October.
-    /// </summary>
     /// <summary>One start of the program for the class (the game's statics live as long as the process).</summary>
     public class BootedPlayer
     {
@@ -283,6 +279,11 @@ namespace Tests
         }
     }
 
+    /// <summary>
+    /// The jobs whose results are no text (seasonal faces, touch ripples): the player runs in this process
+    /// (Player.Boot, Player.Do) and the test looks at the scene. The dates are set as OptionsScript sets them
+    /// on 1 April and 31 October.
+    /// </summary>
     [Collection("Player in this process")]
     public class SceneJobTests : IClassFixture<BootedPlayer>
     {
@@ -295,7 +296,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J37_AprilFoolsFacesAndTheHalloweenSkull()
+        public void AprilFoolsFacesAndTheHalloweenSkull()
         {
             try
             {
@@ -316,7 +317,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J38_ATouchLeavesARippleThere()
+        public void ATouchLeavesARippleThere()
         {
             // On an empty table the click settles at once, while the released ripple still fades (15 frames).
             Player.Do("/key Delete");

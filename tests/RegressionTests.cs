@@ -5,12 +5,12 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>The slips of issues 9, 13, 19 and 20, each through the program where a user meets it.</summary>
-    public class SlipTests
+    /// <summary>Faults mended in the program, each through the program where a user meets it.</summary>
+    public class RegressionTests
     {
-        // 1: teal paint is labelled "T"; 2: a count's display keeps the comma before a following ">n".
+        // Teal paint is labelled "T", and a count's display keeps the comma before a following ">n".
         [Fact]
-        public void S1_S2_TealPaintAndCountShowTheirOwnNotation()
+        public void TealPaintAndCountShowTheirOwnNotation()
         {
             Run r = Run.Player("2d1P{p,t}", "3d1#{<2,5,6,>9}");
             Assert.Contains("totalText: 2d1P{P,T} = 2\n", r.Out);
@@ -18,10 +18,10 @@ namespace Tests
             Table.Clean(r);
         }
 
-        // 3: a die's rerolls are counted, so the cap of R{1}3 is reached and rerollCount counts them
+        // A die's rerolls are counted, so the cap of R{1}3 is reached and rerollCount counts them
         // (on the table and, for U, in the simulated statistics run).
         [Fact]
-        public void S3_RerollsAreCountedPerDie()
+        public void RerollsAreCountedPerDie()
         {
             Run r = Run.Player("d1R{1}3 + rerollCount*10", "/click ExpressionTester.OpenUI",
                 "/type ExpressionTester.expressionField 2d1U + rerollCount", "/click ExpressionTester.RunTest");
@@ -30,9 +30,9 @@ namespace Tests
             Table.Clean(r);
         }
 
-        // 4: a pattern explosion's nested roll works in a simulated run as on the table.
+        // A pattern explosion's nested roll works in a simulated run as on the table.
         [Fact]
-        public void S4_SimulatedPatternExplosionEvaluatesItsNestedRoll()
+        public void SimulatedPatternExplosionEvaluatesItsNestedRoll()
         {
             Run r = Run.Player("2d1!!{(1,1)=[d1+5]}", "/click ExpressionTester.OpenUI",
                 "/type ExpressionTester.expressionField 2d1!!{(1,1)=[d1+5]}", "/click ExpressionTester.RunTest");
@@ -41,9 +41,9 @@ namespace Tests
             Table.Clean(r);
         }
 
-        // 5: a die the user disregarded does not use up the drop of L.
+        // A die the user disregarded does not use up the drop of L.
         [Fact]
-        public void S5_DropLowestSkipsADisregardedDie()
+        public void DropLowestSkipsADisregardedDie()
         {
             Run r = Run.Player(Table.Lines("3d20L", Table.Spin("1", "10", "15"), Table.Mark, "/click UIStuff.ShowDicePopup 1", "/press Disregard"));
             string[] p = Table.Parts(r);
@@ -52,10 +52,10 @@ namespace Tests
             Table.Clean(r);
         }
 
-        // 6: spoken words queue behind each other: a follow-up's "result N is", the number after
-        // "result one is", and "and" cut nothing off. 7: "eighteen" is said as the clip "18".
+        // Spoken words queue behind each other: a follow-up's "result N is", the number after
+        // "result one is", and "and" cut nothing off; "eighteen" is said as the clip "18".
         [Fact]
-        public void S6_S7_SpokenWordsQueueAndEighteenIsSaid()
+        public void SpokenWordsQueueAndEighteenIsSaid()
         {
             string[] rolls = { "a = 1d1, b = 2d1", "d1+22 + \"hit\" + \"miss\"", "d1 + \"eighteen\"" };
             string[][] said = { new[] { "result", "1", "is", "1", "result", "2", "is", "2" },
@@ -69,9 +69,9 @@ namespace Tests
             }
         }
 
-        // 8: the skull die drops onto the table only on Halloween (with the option on, as it is by default).
+        // The skull die drops onto the table only on Halloween (with the option on, as it is by default).
         [Fact]
-        public void S8_NoSkullDieOutsideHalloween()
+        public void NoSkullDieOutsideHalloween()
         {
             Run r = Run.Player("/frames 1200");
             bool halloween = DateTime.Now.Month == 10 && DateTime.Now.Day == 31;
@@ -80,9 +80,9 @@ namespace Tests
             Table.Clean(r);
         }
 
-        // 13.1: a count or value name written with a space before the die still counts (luck is 4 on the sample sheet).
+        // A count or value name written with a space before the die still counts (luck is 4 on the sample sheet).
         [Fact]
-        public void S13_1_ASpacedCountCounts()
+        public void ASpacedCountCounts()
         {
             Run r = Run.Player("3 d1", "luck d1");
             Assert.Contains("totalText: 3d1 = 3\n", r.Out);
@@ -90,9 +90,9 @@ namespace Tests
             Table.Clean(r);
         }
 
-        // 13.2: a bag renamed onto a taken name (its own) keeps its contents loaded.
+        // A bag renamed onto a taken name (its own) keeps its contents loaded.
         [Fact]
-        public void S13_2_AnAbandonedBagRenameKeepsTheBagsContents()
+        public void AnAbandonedBagRenameKeepsTheBagsContents()
         {
             Run a = BrowseEditJobTests.WithLoot();
             Run r = Run.Again(a.Home, "/press Loot secondary", "/press Edit", "/click BagEditor.ConfirmEditBag", Table.Mark, "/press Loot");
@@ -100,9 +100,9 @@ namespace Tests
             Table.Clean(r);
         }
 
-        // 13.3: an option outlives a restart: dice on the table at start, switched off, throws none at the next start.
+        // An option outlives a restart: dice on the table at start, switched off, throws none at the next start.
         [Fact]
-        public void S13_3_OptionsAreKeptAcrossARestart()
+        public void OptionsAreKeptAcrossARestart()
         {
             Run a = Run.Player("/click OptionsScript.SetDiceOnStartup false");
             Run r = Run.Again(a.Home);
@@ -111,10 +111,10 @@ namespace Tests
             Table.Clean(r);
         }
 
-        // 19.4, 19.6, 19.11 (and L alike): a die the user disregarded, tied in value with one that the
+        // For H, KL and K (and L alike), a die the user disregarded, tied in value with one that the
         // condition would drop, does not take that one's place.
         [Fact]
-        public void F19_4_6_11_DropAndKeepPassOverADisregardedDieOfTheSameValue()
+        public void DropAndKeepPassOverADisregardedDieOfTheSameValue()
         {
             string[][] cases = { new[] { "3d20H", "15", "15", "5", "5" }, new[] { "3d20KL", "15", "15", "5", "5" },
                 new[] { "3d20K", "5", "5", "15", "15" }, new[] { "3d20L", "5", "5", "15", "15" } };
@@ -126,10 +126,10 @@ namespace Tests
             }
         }
 
-        // 19.1: a redefined die in a simulated run is not the plain die cached before it;
-        // 19.3: a simulated die whose faces all say reroll stops at its allowance instead of overflowing the stack.
+        // A redefined die in a simulated run is not the plain die cached before it, and
+        // a simulated die whose faces all say reroll stops at its allowance instead of overflowing the stack.
         [Fact]
-        public void F19_1_3_SimulatedRunsRedefineAndStopRerolling()
+        public void SimulatedRunsRedefineAndStopRerolling()
         {
             Run a = Run.Player();
             File.WriteAllText(a.Dice("rr.xml"), Table.Read(a.Dice("d6.xml")).Replace("label=\"d6\"", "label=\"rr\"").Replace("type=\"Number\"", "type=\"Reroll\""));
@@ -140,9 +140,9 @@ namespace Tests
             Table.Clean(r);
         }
 
-        // 20.8: a bag whose image cannot be moved out (its name is taken beside the bag) is kept, and loaded again.
+        // A bag whose image cannot be moved out (its name is taken beside the bag) is kept, and loaded again.
         [Fact]
-        public void F20_8_ABagIsKeptWhenItsFilesCannotBeMovedOut()
+        public void ABagIsKeptWhenItsFilesCannotBeMovedOut()
         {
             Run a = BrowseEditJobTests.WithLoot();
             File.WriteAllText(a.Dice("cat.png"), "top");
