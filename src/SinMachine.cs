@@ -71,7 +71,7 @@ public class SinMachine : MonoBehaviour
     /// is the third, and the result is the distance needed for an edge of edgeLen to fit inside
     /// that half-angle.
     /// </summary>
-    float Dist2(float halfFOV, float camAng, float edgeLen){
+    float DistanceToFit(float halfFOV, float camAng, float edgeLen){
         float alpha = 180f - (camAng + halfFOV);
         halfFOV *= Mathf.Deg2Rad;
         alpha *= Mathf.Deg2Rad;
@@ -92,7 +92,7 @@ public class SinMachine : MonoBehaviour
         helper.position = b.center;
         helper.eulerAngles = Vector3.zero;
 		
-        // Aspect is reset only when the screen size changes, so the vertical angle below uses the
+        // Aspect is reset only when the screen size changes, so the horizontal angle below uses the
         // current ratio.
         if(lastScreenWidth != Screen.width || lastScreenHeight != Screen.height) {
 			cam.ResetAspect();
@@ -102,12 +102,12 @@ public class SinMachine : MonoBehaviour
 
         //  extended the method with a aspect ratio and angle factor:
         
-        float horizontalAng = cam.fieldOfView / 2.0f;
+        float verticalHalfAng = cam.fieldOfView / 2.0f;
         // Converts the vertical field of view into the other axis using the aspect ratio, e.g. 60
         // degrees at aspect 1 stays 60, giving a half-angle of 30.
-        float verticalAng = Mathf.Rad2Deg * 2.0f * Mathf.Atan (Mathf.Tan (cam.fieldOfView * Mathf.Deg2Rad / 2f) * cam.aspect) / 2.0f;
-        float objectAng = Vector3.Angle(Vector3.forward, -camFwd);
-        float objectAng2 = Vector3.Angle(Vector3.right, -camFwd);
+        float horizontalHalfAng = Mathf.Rad2Deg * 2.0f * Mathf.Atan (Mathf.Tan (cam.fieldOfView * Mathf.Deg2Rad / 2f) * cam.aspect) / 2.0f;
+        float verticalObjectAng = Vector3.Angle(Vector3.forward, -camFwd);
+        float horizontalObjectAng = Vector3.Angle(Vector3.right, -camFwd);
 
         Vector3 p;
         float yBound;
@@ -119,12 +119,11 @@ public class SinMachine : MonoBehaviour
             yBound = new Vector3(0,p.y,  p.z).magnitude + radiusExtend.y;
             xBound = new Vector3(p.x,p.y, 0).magnitude + radiusExtend.x;
 
-            objectAng = Vector3.Angle(new Vector3(0,p.y,p.z).normalized, -camFwd);
-            objectAng2 = Vector3.Angle(new Vector3(p.x,p.y,0).normalized, -camFwd);
+            verticalObjectAng = Vector3.Angle(new Vector3(0,p.y,p.z).normalized, -camFwd);
+            horizontalObjectAng = Vector3.Angle(new Vector3(p.x,p.y,0).normalized, -camFwd);
 			
-			float t1 = Dist2(horizontalAng, objectAng, yBound);
-			dist = Mathf.Max(dist, Dist2(horizontalAng, objectAng, yBound));
-            dist = Mathf.Max(dist, Dist2(verticalAng, objectAng2, xBound));
+			dist = Mathf.Max(dist, DistanceToFit(verticalHalfAng, verticalObjectAng, yBound));
+            dist = Mathf.Max(dist, DistanceToFit(horizontalHalfAng, horizontalObjectAng, xBound));
         }
 
         // Keeps the camera at least 0.2 beyond minDist, and further back while dice are being
