@@ -41,7 +41,7 @@ public class DieCam : MonoBehaviour
     /// <summary>
     /// Tracking is only allowed in Dynamic mode; otherwise the request is forced off.
     /// </summary>
-    public static void SetCamMode(bool track)
+    public static void SetTracking(bool track)
     {
         if (instance.camMode != "Dynamic")
         {
@@ -100,16 +100,16 @@ public class DieCam : MonoBehaviour
         {
             camMode = "Free";
             freeCamIcon.enabled = true;
-            SetCamMode(false);
+            SetTracking(false);
         }
         else if (camMode == "Fixed")
         {
             fixedCamIcon.enabled = true;
-            SetCamMode(false);
+            SetTracking(false);
         }
         else if (camMode == "Dynamic")
         {
-            SetCamMode(true);
+            SetTracking(true);
         }
     }
 
@@ -144,18 +144,18 @@ public class DieCam : MonoBehaviour
             {
                 camMode = "Free";
                 freeCamIcon.enabled = true;
-                SetCamMode(false);
+                SetTracking(false);
             }
             else if (camMode == "Free")
             {
                 camMode = "Fixed";
                 fixedCamIcon.enabled = true;
-                SetCamMode(false);
+                SetTracking(false);
             }
             else if (camMode == "Fixed")
             {
                 camMode = "Dynamic";
-                SetCamMode(true);
+                SetTracking(true);
             }
         }
 
@@ -187,7 +187,7 @@ public class DieCam : MonoBehaviour
             }
             // Reset always returns to Dynamic with tracking on.
             camMode = "Dynamic";
-            SetCamMode(true);
+            SetTracking(true);
             freeCamIcon.enabled = false;
             fixedCamIcon.enabled = false;
             PositionFixedCam();

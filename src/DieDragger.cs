@@ -501,14 +501,14 @@ public class DieDragger : MonoBehaviour
 
 			if(!pinDrag)
 			{
-				DieCam.SetCamMode(false);
+				DieCam.SetTracking(false);
 			}
 		}
 
 		if(clicky.justReleased)
 		{
 			clicky.justReleased = false;
-			DieCam.SetCamMode(true);
+			DieCam.SetTracking(true);
 		}
 
 		if(dragging)
@@ -581,13 +581,13 @@ public class DieDragger : MonoBehaviour
 			if(DieCounter.activeDice.Count == 0)
 			{
 				neutralCam = true;
-				DieCam.SetCamMode(false);
+				DieCam.SetTracking(false);
 			}
 
 			if(neutralCam && DieCounter.activeDice.Count > 0)
 			{
 				neutralCam = false;
-				DieCam.SetCamMode(true);
+				DieCam.SetTracking(true);
 			}
 		}
 	}

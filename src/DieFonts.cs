@@ -55,11 +55,11 @@ public class DieFonts : MonoBehaviour {
 
 
 
-	public int indexOfFont(string n){
+	public int indexOfFont(string fontName){
 		for (int i = 0; i < faceTextPrefabs.Length; i++){
 			// The match ignores case. An unknown name falls back to index 0, the first built-in
 			// prefab.
-			if (n.ToLower() == faceTextPrefabs[i].name.ToLower()){
+			if (fontName.ToLower() == faceTextPrefabs[i].name.ToLower()){
 				return i;
 			}
 		}
@@ -382,18 +382,18 @@ public class DieFonts : MonoBehaviour {
 		}
 	}
 
-	public static GameObject GetPrefab(int i = -1, bool cullBackfacing = true) {
-		if (i == -1) {
+	public static GameObject GetPrefab(int fontIndex = -1, bool cullBackfacing = true) {
+		if (fontIndex == -1) {
 			// -1 picks a random built-in font; any other out-of-range index falls back to 0.
-			i = Random.Range(0, instance.faceTextPrefabs.Length);
+			fontIndex = Random.Range(0, instance.faceTextPrefabs.Length);
 		}
-		if (i < 0 || i >= instance.faceTextPrefabs.Length) {
-			i = 0;
+		if (fontIndex < 0 || fontIndex >= instance.faceTextPrefabs.Length) {
+			fontIndex = 0;
 		}
 		if (cullBackfacing) {
-			return instance.faceTextPrefabs[i];
+			return instance.faceTextPrefabs[fontIndex];
 		} else {
-			return instance.faceTextPrefabsNoCull[i];
+			return instance.faceTextPrefabsNoCull[fontIndex];
 		}
 	}
 }

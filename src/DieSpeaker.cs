@@ -135,7 +135,7 @@ public class DieSpeaker : MonoBehaviour {
 
     /// <summary>
     /// Produces tokens that match the clip names, such as digit strings and joined words like
-    /// "trillion". 1234 gives "1 thousand 2 hundred and 34 ". Numbers from 21 to 99 are split, so
+    /// "trillion". 1234 gives "1 thousand 2 hundred and 30 4 ". Numbers from 21 to 99 are split, so
     /// 45 gives "40 5 ".
     /// </summary>
     public static string NumberToSpeech(double number) {

@@ -437,7 +437,7 @@ public class RollCondition
                             if(dropStrings[j].Length >= 1)
                             {
                                 int parseVariable = 0;
-                                bool isReplacementString = false;
+                                bool isStringEntry = false;
                                 if(dropStrings[j][0] == '<')
                                 {
                                     if(Int32.TryParse(dropStrings[j].Substring(1), out parseVariable))
@@ -447,7 +447,7 @@ public class RollCondition
                                     }
                                     else
                                     {
-                                        isReplacementString = true;
+                                        isStringEntry = true;
                                     }
                                 }
                                 else if (dropStrings[j][0] == '>')
@@ -459,7 +459,7 @@ public class RollCondition
                                     }
                                     else
                                     {
-                                        isReplacementString = true;
+                                        isStringEntry = true;
                                     }
                                 }
                                 else if(Int32.TryParse(dropStrings[j], out parseVariable))
@@ -469,9 +469,9 @@ public class RollCondition
                                 }
                                 else
                                 {
-                                    isReplacementString = true;
+                                    isStringEntry = true;
                                 }
-                                if(isReplacementString == true)
+                                if(isStringEntry == true)
                                 {
                                     ((RollCondition_Drop)returnValue[cur]).dropString = true;
                                     ((RollCondition_Drop)returnValue[cur]).droppedStringValues.Add(dropStrings[j]);
@@ -709,49 +709,49 @@ public class RollCondition
                     if(cUpper == '{')
                     {
                         string insideBrackets = GetStringBlock(c, i + 1);
-                        string[] replacementPairStrings = BlockAwareStringSplit(insideBrackets, ',');
+                        string[] rerollValueStrings = BlockAwareStringSplit(insideBrackets, ',');
                         ((RollCondition_Reroll)returnValue[cur]).rerollValues = new System.Collections.Generic.List<int>();
                         ((RollCondition_Reroll)returnValue[cur]).rerollStrings = new System.Collections.Generic.List<string>();
-                        for (int j = 0; j < replacementPairStrings.Length; j++)
+                        for (int j = 0; j < rerollValueStrings.Length; j++)
                         {
                             int parseInt = 0;
-                            bool isReplacementString = true;
-                            replacementPairStrings[j] = replacementPairStrings[j].Trim();
-                            if (Int32.TryParse(replacementPairStrings[j], out parseInt))
+                            bool isStringEntry = true;
+                            rerollValueStrings[j] = rerollValueStrings[j].Trim();
+                            if (Int32.TryParse(rerollValueStrings[j], out parseInt))
                             {
                                 ((RollCondition_Reroll)returnValue[cur]).rerollValues.Add(parseInt);
-                                isReplacementString = false;
+                                isStringEntry = false;
                             }
-                            else if (replacementPairStrings[j].Length > 1)
+                            else if (rerollValueStrings[j].Length > 1)
                             {
-                                if (replacementPairStrings[j][0] == '<')
+                                if (rerollValueStrings[j][0] == '<')
                                 {
                                     // When several "<n" entries are given, the largest n is kept,
                                     // and for ">n" the smallest. This gives the widest reroll
                                     // range. A rejected or unparsable entry falls through to
                                     // rerollStrings.
-                                    if (Int32.TryParse(replacementPairStrings[j].Substring(1), out parseInt) &&
+                                    if (Int32.TryParse(rerollValueStrings[j].Substring(1), out parseInt) &&
                                     (((RollCondition_Reroll)returnValue[cur]).rerollLessThan == false || parseInt > ((RollCondition_Reroll)returnValue[cur]).rerollLessThanValue))
                                     {
                                         ((RollCondition_Reroll)returnValue[cur]).rerollLessThan = true;
                                         ((RollCondition_Reroll)returnValue[cur]).rerollLessThanValue = parseInt;
-                                        isReplacementString = false;
+                                        isStringEntry = false;
                                     }
                                 }
-                                else if (replacementPairStrings[j][0] == '>')
+                                else if (rerollValueStrings[j][0] == '>')
                                 {
-                                    if (Int32.TryParse(replacementPairStrings[j].Substring(1), out parseInt) &&
+                                    if (Int32.TryParse(rerollValueStrings[j].Substring(1), out parseInt) &&
                                     (((RollCondition_Reroll)returnValue[cur]).rerollGreaterThan == false || parseInt < ((RollCondition_Reroll)returnValue[cur]).rerollGreaterThanValue))
                                     {
                                         ((RollCondition_Reroll)returnValue[cur]).rerollGreaterThan = true;
                                         ((RollCondition_Reroll)returnValue[cur]).rerollGreaterThanValue = parseInt;
-                                        isReplacementString = false;
+                                        isStringEntry = false;
                                     }
                                 }
                             }
-                            if (isReplacementString == true)
+                            if (isStringEntry == true)
                             {
-                                ((RollCondition_Reroll)returnValue[cur]).rerollStrings.Add(replacementPairStrings[j]);
+                                ((RollCondition_Reroll)returnValue[cur]).rerollStrings.Add(rerollValueStrings[j]);
                             }
                         }
                         i += insideBrackets.Length + 1;
@@ -1003,7 +1003,7 @@ public class RollCondition
                     if (dieStringEndPosition >= 0)
                     {
                         string dieString = c.Substring(i, dieStringEndPosition - i + 1);
-                        int removalIndex = -1;
+                        int matchingDieIndex = -1;
 
                         //Check to see if it exists in the dice pool first
                         List<int> poolIndices = DiceBrowser.GetDiceSOsFromCurrentBag(dieString);
@@ -1014,9 +1014,9 @@ public class RollCondition
                         {
                             if (DieCollection.diceSOs[poolIndices[j]].label == dieString)
                             {
-                                if(removalIndex == -1)
+                                if(matchingDieIndex == -1)
                                 {
-                                    removalIndex = poolIndices[j];
+                                    matchingDieIndex = poolIndices[j];
                                 }
                             }
                         }
@@ -1025,16 +1025,16 @@ public class RollCondition
                         {
                             if (DieCollection.diceSOs[j].label == dieString)
                             {
-                                if (removalIndex == -1)
+                                if (matchingDieIndex == -1)
                                 {
-                                    removalIndex = j;
+                                    matchingDieIndex = j;
                                 }
                             }
                         }
 
-                        if (removalIndex >= 0)
+                        if (matchingDieIndex >= 0)
                         {
-                            ((RollCondition_Redefine)returnValue[cur]).sourceDie = DieCollection.diceSOs[removalIndex];
+                            ((RollCondition_Redefine)returnValue[cur]).sourceDie = DieCollection.diceSOs[matchingDieIndex];
                         }
                         else
                         {
@@ -1080,17 +1080,17 @@ public class RollCondition
         {
             return "";
         }
-        int blockOpenCode = 0;
+        int blockDepth = 0;
         for(int j = startIndex; j < s.Length; j++)
         {
             if (s[j] == '{')
             {
-                blockOpenCode++;
+                blockDepth++;
             }
             if (s[j] == '}')
             {
-                blockOpenCode--;
-                if(blockOpenCode < 0)
+                blockDepth--;
+                if(blockDepth < 0)
                 {
                     return s.Substring(startIndex, j - startIndex);
                 }
@@ -1116,12 +1116,12 @@ public class RollCondition
     {
         List<string> returnVal = new List<string>();
         int lastStringIndex = 0;
-        int blockOpenCode = 0;
+        int blockDepth = 0;
         for (int j = 0; j < s.Length; j++)
         {
             char currentChar = s[j];
 
-            if (currentChar == splitChar && blockOpenCode <= 0)
+            if (currentChar == splitChar && blockDepth <= 0)
             {
                 returnVal.Add(s.Substring(lastStringIndex, j - lastStringIndex));
                 lastStringIndex = j + 1;
@@ -1132,14 +1132,14 @@ public class RollCondition
                 {
                     if (currentChar == blockOpen[i])
                     {
-                        blockOpenCode++;
+                        blockDepth++;
                     }
                 }
                 for (int i = 0; i <  blockClose.Length; i++)
                 {
                     if (currentChar == blockClose[i])
                     {
-                        blockOpenCode--;
+                        blockDepth--;
                     }
                 }
             }

@@ -36,18 +36,18 @@ public class RollCondition_DropHighest : RollCondition
         }
         orderedList.Sort();
 
-        int k = 0;
+        int droppedCount = 0;
         // The outer loop runs again after each pass and stops once dropCount dice are gone or no
         // values are left.
-        while (k < dropCount && orderedList.Count > 0)
+        while (droppedCount < dropCount && orderedList.Count > 0)
         {
             for (int cu = 0; cu < dieResults.Count; cu++)
             {
-                if (k < dropCount && !dieResults[cu].disregard && !dieResults[cu].markedToDisregard && dieResults[cu].conditionallyDisregardable && dieResults[cu].faceValueType != FaceValueType.String)
+                if (droppedCount < dropCount && !dieResults[cu].disregard && !dieResults[cu].markedToDisregard && dieResults[cu].conditionallyDisregardable && dieResults[cu].faceValueType != FaceValueType.String)
                 {
                     if (dieResults[cu].currentValue == orderedList[orderedList.Count - 1])
                     {
-                        k++;
+                        droppedCount++;
                         orderedList.RemoveAt(orderedList.Count - 1);
                         dieResults[cu].disregard = true;
                     }

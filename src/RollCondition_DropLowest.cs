@@ -36,16 +36,16 @@ public class RollCondition_DropLowest : RollCondition
         }
         orderedList.Sort();
 
-        int k = 0;
-        while (k < dropCount && orderedList.Count > 0)
+        int droppedCount = 0;
+        while (droppedCount < dropCount && orderedList.Count > 0)
         {
             for (int cu = 0; cu < dieResults.Count; cu++)
             {
-                if (k < dropCount && !dieResults[cu].disregard && !dieResults[cu].markedToDisregard && dieResults[cu].conditionallyDisregardable && dieResults[cu].faceValueType != FaceValueType.String)
+                if (droppedCount < dropCount && !dieResults[cu].disregard && !dieResults[cu].markedToDisregard && dieResults[cu].conditionallyDisregardable && dieResults[cu].faceValueType != FaceValueType.String)
                 {
                     if (dieResults[cu].currentValue == orderedList[0])
                     {
-                        k++;
+                        droppedCount++;
                         orderedList.RemoveAt(0);
                         dieResults[cu].disregard = true;
                     }

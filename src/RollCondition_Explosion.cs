@@ -43,7 +43,7 @@ public class RollCondition_Explosion : RollCondition
     public string GetDisplayString()
     {
         string outputString = "!";
-        // The flags stack, so a reductive, keep-kept rule shows as "!!!." in the notation.
+        // The flags stack, so a reductive rule that keeps the exploded dice shows as "!!!." in the notation.
         if (explodeOnlyOnce)
         {
             outputString += "!";

@@ -52,22 +52,22 @@ public class RollCondition_Keep : RollCondition
         }
         orderedList.Sort();
 
-        // l is how many dice are dropped, split around the middle. For 5 dice with keep 2, l is 3:
+        // dropCount is how many dice are dropped, split around the middle. For 5 dice with keep 2, it is 3:
         // plain middle starts at index 1 and keeps indices 1 and 2, and upper middle starts at
         // index 2 and keeps indices 2 and 3.
-        int l = orderedList.Count - keepCount;
+        int dropCount = orderedList.Count - keepCount;
         // When keepCount is equal to or greater than the number of dice, nothing is dropped.
-        if (l > 0)
+        if (dropCount > 0)
         {
             int startIndex;
 
             if (keepUpperMiddle)
             {
-                startIndex = Mathf.CeilToInt((float)l * 0.5f);
+                startIndex = Mathf.CeilToInt(dropCount * 0.5f);
             }
             else
             {
-                startIndex = Mathf.FloorToInt((float)l * 0.5f);
+                startIndex = Mathf.FloorToInt(dropCount * 0.5f);
             }
 
             int endIndex = startIndex + keepCount - 1;
@@ -112,17 +112,17 @@ public class RollCondition_Keep : RollCondition
         }
         orderedList.Sort();
 
-        int k = 0;
+        int droppedCount = 0;
         int dropCount = orderedList.Count - keepCount;
-        while (k < dropCount && orderedList.Count > 0)
+        while (droppedCount < dropCount && orderedList.Count > 0)
         {
             for (int cu = 0; cu < dieResults.Count; cu++)
             {
-                if (k < dropCount && !dieResults[cu].disregard && !dieResults[cu].markedToDisregard && dieResults[cu].conditionallyDisregardable && dieResults[cu].faceValueType != FaceValueType.String)
+                if (droppedCount < dropCount && !dieResults[cu].disregard && !dieResults[cu].markedToDisregard && dieResults[cu].conditionallyDisregardable && dieResults[cu].faceValueType != FaceValueType.String)
                 {
                     if (dieResults[cu].currentValue == orderedList[orderedList.Count - 1])
                     {
-                        k++;
+                        droppedCount++;
                         orderedList.RemoveAt(orderedList.Count - 1);
                         dieResults[cu].disregard = true;
                     }
@@ -147,17 +147,17 @@ public class RollCondition_Keep : RollCondition
         }
         orderedList.Sort();
 
-        int k = 0;
+        int droppedCount = 0;
         int dropCount = orderedList.Count - keepCount;
-        while (k < dropCount && orderedList.Count > 0)
+        while (droppedCount < dropCount && orderedList.Count > 0)
         {
             for (int cu = 0; cu < dieResults.Count; cu++)
             {
-                if (k < dropCount && !dieResults[cu].disregard && !dieResults[cu].markedToDisregard && dieResults[cu].conditionallyDisregardable && dieResults[cu].faceValueType != FaceValueType.String)
+                if (droppedCount < dropCount && !dieResults[cu].disregard && !dieResults[cu].markedToDisregard && dieResults[cu].conditionallyDisregardable && dieResults[cu].faceValueType != FaceValueType.String)
                 {
                     if (dieResults[cu].currentValue == orderedList[0])
                     {
-                        k++;
+                        droppedCount++;
                         orderedList.RemoveAt(0);
                         dieResults[cu].disregard = true;
                     }

@@ -390,14 +390,14 @@ public class RollHistory : MonoBehaviour
 				}
 			}
 
-			int lastValueRecordIndex = -1;
+			int lastSetIndex = -1;
 			Transform userVarPanelTrans = null;
 
 			for (int i = 0; i < results[recordIndex].userValueRecords.Count; i++) {
 				// Records are grouped by set, so a new panel starts only when setIndex changes;
 				// further values in the set clone the panel's divider and text.
-				if (lastValueRecordIndex != results[recordIndex].userValueRecords[i].setIndex) {
-					lastValueRecordIndex = results[recordIndex].userValueRecords[i].setIndex;
+				if (lastSetIndex != results[recordIndex].userValueRecords[i].setIndex) {
+					lastSetIndex = results[recordIndex].userValueRecords[i].setIndex;
 					userVarPanelTrans = GameObject.Instantiate(userValuesPanelPrefab).transform;
 					userVarPanelTrans.SetParent(expandingPanel, false);
 					userVarPanelTrans.GetChild(0).GetComponent<Text>().text = results[recordIndex].userValueRecords[i].setName;

@@ -84,7 +84,7 @@ public class UIStuff : MonoBehaviour
     public CanvasScaler canvasScaler;
     float lastCanvasScale = -1;
     private Rect lastSafeArea = new Rect(0, 0, 0, 0);
-    private float screenBottomSaveDistance = 0;
+    private float screenBottomSafeDistance = 0;
 
     public RectTransform popupDialogueWindow;
 
@@ -417,7 +417,7 @@ public class UIStuff : MonoBehaviour
         nonSafeRight_panel.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Right, 0, (Screen.width - (safeArea.x + safeArea.width)) / canvasScaler.scaleFactor);
 
         // This stays in pixels. BottomBarUpdate divides it by the scale when it uses it.
-        screenBottomSaveDistance = safeArea.y;
+        screenBottomSafeDistance = safeArea.y;
 
         // In landscape the menu is a 300-unit column on the left. In portrait it fills the screen.
         if (Screen.width > Screen.height)
@@ -574,7 +574,7 @@ public class UIStuff : MonoBehaviour
             buttonPanel.anchoredPosition = Vector2.up * 60;
             hotbarTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, 60);
             expressionBarTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, 60);
-            hotbarBackground.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Top, 0, 60 + screenBottomSaveDistance / canvasScaler.scaleFactor);
+            hotbarBackground.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Top, 0, 60 + screenBottomSafeDistance / canvasScaler.scaleFactor);
         }
         else
         {
@@ -900,7 +900,7 @@ public class UIStuff : MonoBehaviour
             DieCollection.instance.EditSavedRoll(hotbarPopupindex, false);
         else if (currentPopupIsFor == DiceBrowser.HotbarItemType.Bag)
         {
-            // The bag edit screen is opened before editing begins, for the same reason.
+            // The bag edit screen is opened before editing begins.
             ShowMenu("editBag");
             BagEditor.BeginEdit(hotbarPopupBagReference, false);
         }
