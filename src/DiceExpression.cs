@@ -727,9 +727,9 @@ public class DiceExpression
         int bracketDepthPerentheses = 0;
 
         string[] userValues = UserVars.GetActiveUserVars();
-        string[] getResultNames = GetResultNames(isPRNGOnly);
+        string[] resultNames = GetResultNames(isPRNGOnly);
 
-        int resultCodeFound = 0;
+        int termTypeFound = 0;
         string longestTerm = "";
 
         for (int i = 0; i < expression.Length; i++)
@@ -738,9 +738,9 @@ public class DiceExpression
 
             if (bracketDepth <= 0 && setBracketDepth <= 0 && lastComponentType == ECT.NONE)
             {
-                longestTerm = GetLongestTerm(expression, i, ref userValues, ref getResultNames, out resultCodeFound);
+                longestTerm = GetLongestTerm(expression, i, ref userValues, ref resultNames, out termTypeFound);
 
-                if (resultCodeFound == 0)
+                if (termTypeFound == 0)
                 {
                     DExpressionComponent resultComponent = new DExpressionComponent();
                     resultComponent.componentType = ECT.RESERVED;
@@ -751,7 +751,7 @@ public class DiceExpression
                     i += longestTerm.Length;
                     c = expression[i];
                 }
-                else if (resultCodeFound == 1)
+                else if (termTypeFound == 1)
                 {
                     DExpressionComponent varComponent = new DExpressionComponent();
                     varComponent.componentType = ECT.RESERVED;
@@ -761,7 +761,7 @@ public class DiceExpression
                     i += longestTerm.Length;
                     c = expression[i];
                 }
-                else if (resultCodeFound == 2)
+                else if (termTypeFound == 2)
                 {
                     DExpressionComponent reserveComponent = new DExpressionComponent();
                     reserveComponent.componentType = ECT.RESERVED;
@@ -771,7 +771,7 @@ public class DiceExpression
                     i += longestTerm.Length;
                     c = expression[i];
                 }
-                else if (resultCodeFound == 3)
+                else if (termTypeFound == 3)
                 {
                     char nextCharWOSpaces = ' ';
                     int checkIndex = i + longestTerm.Length;
@@ -804,25 +804,25 @@ public class DiceExpression
 
             if (c == '"' && lastComponentType == ECT.NONE)
             {
-                int secondQuote = i + 1;
-                int stringValueLength = expression.Length - secondQuote;
+                int stringValueStart = i + 1;
+                int stringValueLength = expression.Length - stringValueStart;
 
-                if(expression.Substring(secondQuote).Contains("\""))
+                if(expression.Substring(stringValueStart).Contains("\""))
                 {
-                    stringValueLength = expression.Substring(secondQuote).IndexOf("\"");
+                    stringValueLength = expression.Substring(stringValueStart).IndexOf("\"");
                 }
 
-                term = expression.Substring(secondQuote, stringValueLength);
+                term = expression.Substring(stringValueStart, stringValueLength);
 
-                DExpressionComponent dc = new DExpressionComponent();
-                dc.componentType = ECT.RESERVED;
-                dc.originalString = term;
-                dc.isStringValue = true;
-                dc.bracketDepth = bracketDepthPerentheses;
-                expressionComponents.Add(dc);
+                DExpressionComponent stringComponent = new DExpressionComponent();
+                stringComponent.componentType = ECT.RESERVED;
+                stringComponent.originalString = term;
+                stringComponent.isStringValue = true;
+                stringComponent.bracketDepth = bracketDepthPerentheses;
+                expressionComponents.Add(stringComponent);
 
 
-                i = secondQuote + stringValueLength + 1;
+                i = stringValueStart + stringValueLength + 1;
                 if(i < expression.Length)
                 {
                     c = expression[i];

@@ -226,7 +226,7 @@ public class DieDragger : MonoBehaviour
 			{
 				// x and z hold the minimum and maximum world x, y and w the minimum and maximum
 				// world z of the dice, giving their bounding box on the table.
-				Vector4 minmaxthing = new Vector4(9999, 9999, -9999, -9999);
+				Vector4 diceBounds = new Vector4(9999, 9999, -9999, -9999);
 
 
 				for(var i = 0; i < DieCounter.activeDice.Count; i++)
@@ -236,39 +236,39 @@ public class DieDragger : MonoBehaviour
 						continue;
 					}
 
-					minmaxthing.x = Mathf.Min(minmaxthing.x, DieCounter.activeDice[i].transform.position.x);
+					diceBounds.x = Mathf.Min(diceBounds.x, DieCounter.activeDice[i].transform.position.x);
 
-					minmaxthing.z = Mathf.Max(minmaxthing.z, DieCounter.activeDice[i].transform.position.x);
+					diceBounds.z = Mathf.Max(diceBounds.z, DieCounter.activeDice[i].transform.position.x);
 
-					minmaxthing.y = Mathf.Min(minmaxthing.y, DieCounter.activeDice[i].transform.position.z);
+					diceBounds.y = Mathf.Min(diceBounds.y, DieCounter.activeDice[i].transform.position.z);
 
-					minmaxthing.w = Mathf.Max(minmaxthing.w, DieCounter.activeDice[i].transform.position.z);
+					diceBounds.w = Mathf.Max(diceBounds.w, DieCounter.activeDice[i].transform.position.z);
 				}
 
 				// Bounding-box area on the table; for example, dice spanning 2 by 1.5 units give
 				// 3.
-				float diceRatio = (minmaxthing.z - minmaxthing.x) * (minmaxthing.w - minmaxthing.y);
+				float diceArea = (diceBounds.z - diceBounds.x) * (diceBounds.w - diceBounds.y);
 
 				framesWithoutShrinking++;
 
 				// Grouping ends after 4 steps in which neither the area nor its width or height
 				// shrinks past its small tolerance; any real shrink restarts the count.
-				if(diceRatio < smallestArea - 0.001f)
+				if(diceArea < smallestArea - 0.001f)
 				{
 					framesWithoutShrinking = 0;
-					smallestArea = diceRatio;
+					smallestArea = diceArea;
 				}
 
-				if((minmaxthing.w - minmaxthing.y) < smallestAreaHeight - 0.0025f)
+				if((diceBounds.w - diceBounds.y) < smallestAreaHeight - 0.0025f)
 				{
 					framesWithoutShrinking = 0;
-					smallestAreaHeight = (minmaxthing.w - minmaxthing.y);
+					smallestAreaHeight = (diceBounds.w - diceBounds.y);
 				}
 
-				if((minmaxthing.z - minmaxthing.x) < smallestAreaWidth - 0.0025f)
+				if((diceBounds.z - diceBounds.x) < smallestAreaWidth - 0.0025f)
 				{
 					framesWithoutShrinking = 0;
-					smallestAreaWidth = (minmaxthing.z - minmaxthing.x);
+					smallestAreaWidth = (diceBounds.z - diceBounds.x);
 				}
 
 				if(framesWithoutShrinking >= 4)
@@ -288,19 +288,19 @@ public class DieDragger : MonoBehaviour
 
 	bool SpinningDown()
 	{
-		var b = false;
+		var anySpinningDown = false;
 		for(var i = 0; i < DieCounter.activeDice.Count; i++)
 		{
 			if(DieCounter.activeDice[i].result.spundown)
 			{
 				if(DieCounter.activeDice[i].isSpinningDown())
 				{
-					b = true;
+					anySpinningDown = true;
 					DieCounter.activeDice[i].SpindownUpdate();
 				}
 			}
 		}
-		return b;
+		return anySpinningDown;
 	}
 
 	float orientingTime = 0;
@@ -599,11 +599,11 @@ public class DieDragger : MonoBehaviour
 		List<RaycastResult> results = new List<RaycastResult>();
 		canvasGraphicRaycaster.Raycast(pointerData, results);
 
-		foreach (var go in results)
+		foreach (var raycastResult in results)
 		{
 			for(var i = 0; i < clearDiceWhenDroppedOnThese.Length; i++)
             {
-				if(clearDiceWhenDroppedOnThese[i] == go.gameObject)
+				if(clearDiceWhenDroppedOnThese[i] == raycastResult.gameObject)
                 {
 					return true;
                 }
@@ -725,8 +725,8 @@ public class DieDragger : MonoBehaviour
 
 						Ray r = DownResify.MousePosRay();
 						// Layer mask 1 limits hits to the Default layer.
-						int layer = 1;
-						RaycastHit[] hit = Physics.RaycastAll(r, 999f, layer);
+						int defaultLayerMask = 1;
+						RaycastHit[] hit = Physics.RaycastAll(r, 999f, defaultLayerMask);
 						float closestDistance = 999999f;
 						for(var i = 0; i < hit.Length; i++)
 						{

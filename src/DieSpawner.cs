@@ -24,7 +24,7 @@ public class DieSpawner {
             }
         }
         newDieObj.transform.position = mousePos;
-        // The spawn push is twice the drag plane's up axis plus its forward axis, normalized and
+        // The spawn push is twice the camera's (DieDragger's) up axis plus its forward axis, normalized and
         // then scaled to a length of 2.
         objScript.spawnForce = (DieDragger.instance.transform.up * 2 + DieDragger.instance.transform.forward).normalized * 2.0f;
 
@@ -38,11 +38,10 @@ public class DieSpawner {
     }
 
     public static DieResult SpawnPRNGDie(Die dieSO) {
-        DieResult result = new DieResult() {
+        return new DieResult() {
             dieSO = dieSO,
             madeWithDieObject = false
         };
-        return result;
     }
 
     private static int lastSpawnFrame = -99;

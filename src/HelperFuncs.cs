@@ -98,8 +98,7 @@ public class HelperFuncs
     }
 
     /// <summary>
-    /// True for values made only of 6, 8 and 9 that can be misread upside down, such as 6, 9, 68,
-    /// 86.
+    /// True for 6, 9, 66, 99, 68, 86, 89 and 98, which can be misread upside down.
     /// </summary>
     public static bool NumberUnderlineCheck(int v)
     {

@@ -63,8 +63,8 @@ public class TraySizer : MonoBehaviour
 		for (int u = 0; u < uvs.Length; u++)
 		{
 			// Vertices are sorted once by their starting UV: x above 1 scales with depth, y below
-			// 0 with width, other x above 0 with both; UVs with x at or below 0 are never
-			// rescaled.
+			// 0 with width, other x above 0 with both; the rest (x at or below 0, y at
+			// or above 0) are never rescaled.
 			if (uvs[u].x > 1) uv_scaleDepth.Add(u); else if (uvs[u].y < 0) uv_scaleWidth.Add(u); else if (uvs[u].x > 0) uv_scaleFull.Add(u);
 		}		
 		initialisedStuff = true;

@@ -445,8 +445,7 @@ public class UserVars : MonoBehaviour
         {
             for (int i = 0; i < vars.Count; i++)
             {
-                string name = vars[i].name;
-                if (name == n)
+                if (vars[i].name == n)
                     return true;
 
             }
@@ -457,8 +456,7 @@ public class UserVars : MonoBehaviour
         {
             for (int i = 0; i < vars.Count; i++)
             {
-                string name = vars[i].name;
-                if (name == n)
+                if (vars[i].name == n)
                     return vars[i].val;
 
             }
