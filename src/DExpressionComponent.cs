@@ -195,15 +195,15 @@ public class DExpressionComponent
             // that are still settling are not underlined.
             if (tamperedWith)
             {
-                bool tw = true;
+                bool noDieHasFinalValue = true;
                 for (int i = 0; i < measuredDice.Count; i++)
                 {
                     if (measuredDice[i].finalValue)
                     {
-                        tw = false;
+                        noDieHasFinalValue = false;
                     }
                 }
-                if (tw)
+                if (noDieHasFinalValue)
                 {
                     tamperedWith = false;
                 }
@@ -927,35 +927,35 @@ public class DExpressionComponent
 
         // Only names that are valid without a matching label are subject to the unique-pool rule.
         // A custom-labelled die that is not also valid syntax may be reused freely.
-        bool scanWithoutUniqueRequirement = IsRollable(this.diceNameString, true);
+        bool uniquePoolRuleApplies = IsRollable(this.diceNameString, true);
 
         //Find a dice SO that matches the output if possible
-        int useExistingSO = -1;
+        int existingSOIndex = -1;
         List<int> currentBagSOIndexes = DiceBrowser.GetDiceSOsFromCurrentBag(this.diceNameString);
         for (int i = 0; i < currentBagSOIndexes.Count; i++)
         {
-            if (DieCollection.diceSOs[currentBagSOIndexes[i]].label == this.diceNameString && useExistingSO == -1)
+            if (DieCollection.diceSOs[currentBagSOIndexes[i]].label == this.diceNameString && existingSOIndex == -1)
             {
                 // With uniquePoolDice on, a die already taken by this expression is skipped, so
                 // each component gets its own definition where one is available.
-                if (scanWithoutUniqueRequirement == false || (DiceExpression.diceSOsUsedInExpression[currentBagSOIndexes[i]] == false || DiceExpression.uniquePoolDice == false))
+                if (uniquePoolRuleApplies == false || (DiceExpression.diceSOsUsedInExpression[currentBagSOIndexes[i]] == false || DiceExpression.uniquePoolDice == false))
                 {
-                    useExistingSO = currentBagSOIndexes[i];
+                    existingSOIndex = currentBagSOIndexes[i];
                 }
             }
         }
         for (int i = 0; i < DieCollection.diceSOs.Count; i++)
         {
-            if (DieCollection.diceSOs[i].label == this.diceNameString && useExistingSO == -1)
+            if (DieCollection.diceSOs[i].label == this.diceNameString && existingSOIndex == -1)
             {
-                if (scanWithoutUniqueRequirement == false || (DiceExpression.diceSOsUsedInExpression[i] == false || DiceExpression.uniquePoolDice == false))
+                if (uniquePoolRuleApplies == false || (DiceExpression.diceSOsUsedInExpression[i] == false || DiceExpression.uniquePoolDice == false))
                 {
-                    useExistingSO = i;
+                    existingSOIndex = i;
                 }
             }
         }
 
-        if (useExistingSO == -1)
+        if (existingSOIndex == -1)
         {
             _dieSO = DExpressionComponent.GenerateNewDieSO(this.diceNameString, ref userValueForDieFaceCount);
         }
@@ -964,9 +964,9 @@ public class DExpressionComponent
             // A redefined roll gets a fresh definition, so the original is not marked as used.
             if (redefineDieFaceCount == -1)
             {
-                DiceExpression.diceSOsUsedInExpression[useExistingSO] = true;
+                DiceExpression.diceSOsUsedInExpression[existingSOIndex] = true;
             }
-            _dieSO = DieCollection.diceSOs[useExistingSO];
+            _dieSO = DieCollection.diceSOs[existingSOIndex];
         }
 
         // When nothing else worked, a placeholder die is made on the "4-sided Barrel" shape and

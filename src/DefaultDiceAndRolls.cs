@@ -46,18 +46,17 @@ public static class DefaultDiceAndRolls
             }
             else if (Prefs.GetInt("GenerateDefaultDiceOnOpen", 0) == 1)
 			{
-				string diceDataPath = DiceIO.diceDataPath;
 				string oldDirLocation = DiceIO.diceDataPath + "/Old Dice";
 
 				// The data folder cannot be moved into its own child, so it is first renamed to a
 				// sibling ending in "temp", recreated empty, then the temp folder becomes "Old
 				// Dice" inside it.
-				string path = DiceIO.diceDataPath.Replace("\\", "/");
-				if (path.Substring(path.Length - 1) == "/") path = path.Substring(0, path.Length - 1);
-				path += "temp";
-				Directory.Move(DiceIO.diceDataPath, path);
+				string tempPath = DiceIO.diceDataPath.Replace("\\", "/");
+				if (tempPath.Substring(tempPath.Length - 1) == "/") tempPath = tempPath.Substring(0, tempPath.Length - 1);
+				tempPath += "temp";
+				Directory.Move(DiceIO.diceDataPath, tempPath);
 				if (!Directory.Exists(DiceIO.diceDataPath)) Directory.CreateDirectory(DiceIO.diceDataPath);
-				Directory.Move(path, oldDirLocation);
+				Directory.Move(tempPath, oldDirLocation);
 				SaveAllDiceAndRollsToFolder("");
 			}
 			// Reset every desktop launch so the regeneration runs once per request.

@@ -51,8 +51,8 @@ public class DiceBrowser : MonoBehaviour {
 
     void Init()
     {
-        // Every public entry point calls Init, so the saved path is restored whichever runs before
-        // Start.
+        // UpdateUI, GoToDirectory and GoToParentDirectory call Init, so the saved path is restored
+        // whichever of them runs before Start.
         if (initialised)
             return;
         initialised = true;
@@ -177,20 +177,19 @@ public class DiceBrowser : MonoBehaviour {
             if (path == currentLocalDirectory)
             {
                 itemCountInCurrentDirectory++;
-                Transform newDiceButton = Instantiate(itemButtonPrefab).transform;
-                newDiceButton.SetParent(directoryItemsHolder, false);
-                Text textComponent = newDiceButton.GetComponentInChildren<Text>();
+                Transform newRollButton = Instantiate(itemButtonPrefab).transform;
+                newRollButton.SetParent(directoryItemsHolder, false);
+                Text textComponent = newRollButton.GetComponentInChildren<Text>();
                 textComponent.text = DieCollection.savedRolls[i].label;
                 textComponent.color = DieCollection.savedRolls[i].labelColour;
-                Image iconImage = newDiceButton.GetChild(0).GetComponent<Image>();
+                Image iconImage = newRollButton.GetChild(0).GetComponent<Image>();
                 iconImage.sprite = DieImages.GetSpriteByName(DieCollection.savedRolls[i].iconName);
                 iconImage.color = DieCollection.savedRolls[i].iconColour;
-                SavedRoll roll = DieCollection.savedRolls[i];
                 // Copied because the lambda would otherwise capture the loop variable and every
                 // button would use its final value.
-                int i2 = i;
-                newDiceButton.GetComponent<BetterButton>().onClick.AddListener(() => { DiceExpression.PrepareSavedRoll(i2); });
-                newDiceButton.GetComponent<BetterButton>().onSecondaryClick.AddListener(() => { UIStuff.instance.ShowHotbarPopup(null, HotbarItemType.Roll, i2, ""); });
+                int rollIndex = i;
+                newRollButton.GetComponent<BetterButton>().onClick.AddListener(() => { DiceExpression.PrepareSavedRoll(rollIndex); });
+                newRollButton.GetComponent<BetterButton>().onSecondaryClick.AddListener(() => { UIStuff.instance.ShowHotbarPopup(null, HotbarItemType.Roll, rollIndex, ""); });
             }
         }
         // A large index moves the add button after all newly created buttons.
@@ -238,7 +237,7 @@ public class DiceBrowser : MonoBehaviour {
     static List<int> GetDiceSOsFromBag(string path, string diceNameString)
     {
         path = path.Replace('\\', '/');
-        // Trims one trailing slash so a folder path and its parent give matching local forms; the
+        // Trims one trailing slash so paths with and without one give the same local form; the
         // root gives "".
         if (path.Substring(path.Length - 1) == "/")
             path = path.Substring(0, path.Length - 1);

@@ -33,7 +33,7 @@ public static class DiceIO {
         s = s.Replace("'", "");
         s = s.Replace("/", "");
         s = s.Replace("\\", "");
-        // Removing "." also strips any extension the user typed, since callers append ".xml".
+        // Removing "." keeps a typed extension from standing as one ("a.xml" gives "axml"); callers append ".xml".
         s = s.Replace(".", "");
         s = s.Replace("\n", "");
         s = s.Replace("*", "");
@@ -85,7 +85,7 @@ public static class DiceIO {
                         _diceDataPath = docFolderSubpath + "/SophiesDice" + "/";
                         MkDir(_diceDataPath);
                     }
-                    _diceDataPath = _diceDataPath + "CustomDice/";
+                    _diceDataPath = _diceDataPath + dataFolderName + "/";
                     madeCustomDiceDirThisRun = MkDir(_diceDataPath); //present at least one custom dice folder
                 }
                 // Caches the resolved folder so later runs on desktop take the preference branch
@@ -175,13 +175,11 @@ public static class DiceIO {
     private static string UserValsSavePath(bool oldPath = false) {
         string path = GetContainingFolderPath(diceDataPath).Replace('\\', '/'); //get the folder containing the custom dice folder
         if (path.Contains(diceDataPath)) {
-            // When diceDataPath ends with "/", GetContainingFolderPath returns diceDataPath
-            // itself, so the trailing slash is dropped to reach the real parent folder.
+            // GetContainingFolderPath already trims a trailing "/", so this runs only for a parent
+            // path that still contains diceDataPath.
             path = GetContainingFolderPath(diceDataPath.Substring(0, diceDataPath.Length - 1)); //remove the final bit of diceDataPath, because it returns the containing folder plus some when diceDataPath is itself a folder
         }
-        // Single "&" is a non-short-circuit logical AND on bools, so both sides are evaluated,
-        // with the same result as "&&".
-        if (GlobalStuff.IsMobileRuntime() == false & oldPath) {
+        if (GlobalStuff.IsMobileRuntime() == false && oldPath) {
             path = Application.dataPath + "\\";
         }
         if (oldPath) {
@@ -443,15 +441,15 @@ public static class DiceIO {
             }
             int n = 1;
             string originalBagName = newBagName;
-            string[] subMes = newBagName.Split(' ');
+            string[] nameWords = newBagName.Split(' ');
             // A trailing number is treated as a counter, e.g. "Bag 3" clashing gives base "Bag"
-            // and tries "Bag 4" onward. Inner spaces are kept and multiple spaces collapse to one.
-            if (subMes.Length > 1 && int.TryParse(subMes[subMes.Length - 1], out n)) {
+            // and tries "Bag 4" onward. Inner spaces are kept as they are.
+            if (nameWords.Length > 1 && int.TryParse(nameWords[nameWords.Length - 1], out n)) {
 
                 originalBagName = "";
-                for (int i = 0; i < subMes.Length - 1; i++) {
-                    originalBagName = originalBagName + subMes[i];
-                    if (i < subMes.Length - 2) {
+                for (int i = 0; i < nameWords.Length - 1; i++) {
+                    originalBagName = originalBagName + nameWords[i];
+                    if (i < nameWords.Length - 2) {
                         originalBagName = originalBagName + " ";
                     }
                 }
@@ -547,7 +545,7 @@ public static class DiceIO {
 
         string bagName = originalPath.Substring(originalPath.LastIndexOf('/') + 1);
 
-        // Guarantees exactly one "/" before the bag name; an empty targetPath also gains "/".
+        // Adds a "/" before the bag name unless targetPath ends with one; an empty targetPath stays empty.
         if (targetPath.LastIndexOf('/') != targetPath.Length - 1) {
             targetPath = targetPath + "/";
         }

@@ -281,9 +281,9 @@ public class Die : ScriptableObject
         float hueB = hue + Random.Range(0f, 0.3f);
 
         // Midpoint hue, taken before wrapping: hue 0.9 and hueB 1.1 give 1.0, which is then kept.
-        float msgHue = (hue + hueB) * 0.5f;
-        if (msgHue > 1f)
-            msgHue--;
+        float midHue = (hue + hueB) * 0.5f;
+        if (midHue > 1f)
+            midHue--;
         if (hueB > 1f)
             hueB--;
 
@@ -304,9 +304,9 @@ public class Die : ScriptableObject
         faceValueColor = Color.white;
         // The highlight uses the opposite hue: a midpoint of 0.2 gives 0.7, one of 0.8 wraps to
         // 0.3.
-        if (msgHue + 0.5f > 1f)
-            msgHue--;
-        highlightedFaceValueColor = Color.HSVToRGB(msgHue + 0.5f, 1f ,1f);
+        if (midHue + 0.5f > 1f)
+            midHue--;
+        highlightedFaceValueColor = Color.HSVToRGB(midHue + 0.5f, 1f ,1f);
     }
 
     /// <summary>

@@ -11,7 +11,7 @@ public class DieEdit : MonoBehaviour {
     {
         public DieShape[] diePrefabs;
         /// <summary>
-        /// Despite the note, both bounds use -1 as their default.
+        /// Both bounds default to -1.
         /// </summary>
         public int minFaceCount = -1; //-1 means no max face count
         public int maxFaceCount = -1;
@@ -858,14 +858,13 @@ public class DieEdit : MonoBehaviour {
     }
     void UpdateEditPanels()
     {
-        bool bigScreen = false;
+        bool narrowScreen = false;
         if( Screen.width / UIStuff.instance.canvasScaler.scaleFactor < 640 )
         {
-            bigScreen = true;
+            narrowScreen = true;
         }
 
-        // The non-short-circuit | evaluates both sides; the result equals ||.
-        if( Screen.width < Screen.height | bigScreen )
+        if( Screen.width < Screen.height || narrowScreen )
 {
             panelAboveDieProperties.SetActive( true );
 
@@ -1358,7 +1357,7 @@ public class DieEdit : MonoBehaviour {
         editDie.faces[ faceIndex ].faceScale = scaleSlider.value; 
         editDie.faces[ faceIndex ].faceSpin = spinSlider.value; 
 
-        // Text field contents are not reapplied by this call, per the note on it.
+        // Refreshes the face's row, text fields included, unless the row asked to skip this update.
         faceUIs[ faceIndex ].UpdateFaceUI( editDie.faces[ faceIndex ], faceIndex ); //currently handles valueType and DisplayType and scale and spin
 
         BuildDiceFace( faceIndex );

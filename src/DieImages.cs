@@ -182,19 +182,19 @@ public class DieImages : MonoBehaviour
             else if (i < loadedTextures.Count + presetTextures.Length)
             {
                 int j = i - loadedTextures.Count;
-                Material m2 = new Material(faceImageMaterial);
-                m2.name = presetTextures[j].name;
-                m2.mainTexture = presetTextures[j];
-                imageMaterials[i] = m2;
+                Material m = new Material(faceImageMaterial);
+                m.name = presetTextures[j].name;
+                m.mainTexture = presetTextures[j];
+                imageMaterials[i] = m;
             }
             // textures that the user has added in
             else
             {
                 int j = i - loadedTextures.Count - presetTextures.Length;
-                Material m2 = new Material(faceImageMaterial);
-                m2.name = DiceIO.Sanitise(importedTextures[j].name);
-                m2.mainTexture = importedTextures[j];
-                imageMaterials[i] = m2;
+                Material m = new Material(faceImageMaterial);
+                m.name = DiceIO.Sanitise(importedTextures[j].name);
+                m.mainTexture = importedTextures[j];
+                imageMaterials[i] = m;
             }
         }
 
@@ -261,12 +261,12 @@ public class DieImages : MonoBehaviour
     /// </summary>
     public static string GetNameByIndex(int i)
     {
-        int invalid = loadedTextures.Count;
+        int fallbackIndex = loadedTextures.Count;
         if (i < instance.imageMatNames.Count && instance.imageMatNames[i] != null)
         {
             return instance.imageMatNames[i];
         }
-        return instance.imageMatNames[invalid];
+        return instance.imageMatNames[fallbackIndex];
     }
 
     /// <summary>
@@ -300,8 +300,8 @@ public class DieImages : MonoBehaviour
             }
         }
 
-        int invalid = loadedTextures.Count;
-        return (invalid);
+        int fallbackIndex = loadedTextures.Count;
+        return (fallbackIndex);
     }
 
     public static void SetShapeIcon(string shapeName, Image targetImage)

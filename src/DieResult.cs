@@ -212,7 +212,7 @@ public class DieResult {
                 // For an explosion sub-expression, a numeric die value is added to the nested
                 // total: a face of 4 with a sub-result of 3 gives 7.
                 if (faceValueType != FaceValueType.String && faceValueType != FaceValueType.Reroll) {
-                    currentSubExpressionValue += (double)currentValue;
+                    currentSubExpressionValue += currentValue;
                 }
                 if (faceValueType == FaceValueType.String) {
                     diceExpression.AddStringValue(currentStringValue);

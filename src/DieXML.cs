@@ -15,8 +15,6 @@ public class DieXML
         settings.Indent = true;
         using XmlWriter writer = XmlWriter.Create(savePath, settings);
 
-        StringWriter stringWriter = new StringWriter();
-
         writer.WriteStartElement("die");
         writer.WriteAttributeString("label", dieSO.label);
 
@@ -63,8 +61,8 @@ public class DieXML
         writer.WriteElementString("diescale", dieSO.dieScale.ToString(DiceIO.numberFormat));
         writer.WriteElementString("facesscale", dieSO.facesScale.ToString(DiceIO.numberFormat));
         writer.WriteElementString("facesspin", dieSO.facesSpin.ToString(DiceIO.numberFormat));
-        // Stretch, face scale, face spin and effects are written only when they differ from the
-        // default (1, 1, 0, ""). The loader keeps its defaults when these elements are absent.
+        // Stretch here, and each face's scale, spin and effects below, are written only when they
+        // differ from the default (1, 1, 0, ""). The loader keeps its defaults when these elements are absent.
         if (dieSO.stretch != 1f)
         {
             writer.WriteElementString("diestretch", dieSO.stretch.ToString(DiceIO.numberFormat));
@@ -206,8 +204,6 @@ public class DieXML
         settings.Indent = true;
         using XmlWriter writer = XmlWriter.Create(savePath, settings);
 
-        StringWriter stringWriter = new StringWriter();
-
         writer.WriteStartElement("roll");
         writer.WriteAttributeString("label", rollSO.label);
 
@@ -249,8 +245,6 @@ public class DieXML
         XmlWriterSettings settings = new XmlWriterSettings();
         settings.Indent = true;
         using XmlWriter writer = XmlWriter.Create(savePath, settings);
-
-        StringWriter stringWriter = new StringWriter();
 
         writer.WriteStartElement("uservaluesets");
 
@@ -295,7 +289,6 @@ public class DieXML
         List<UserVars.UserVarGroup> returnList = new List<UserVars.UserVarGroup>();
         string currentPile = "";
 
-        StringReader stringReader = new StringReader(PlayerPrefs.GetString(path, ""));
         using XmlReader reader = XmlReader.Create(path);
 
         UserVars.UserVarGroup newGroup = new UserVars.UserVarGroup();
@@ -433,7 +426,6 @@ public class DieXML
         bool hasFaceColorOverwrite = false;
         bool hasBaseMaterial = false;
 
-        StringReader stringReader = new StringReader(PlayerPrefs.GetString(path, ""));
         using XmlReader reader = XmlReader.Create(path);
 
         // Text nodes are routed by the most recent start element. Nested text therefore belongs to
@@ -1055,7 +1047,6 @@ public class DieXML
         SavedRoll newRoll = NewRoll();
         string currentPile = "";
 
-        StringReader stringReader = new StringReader(PlayerPrefs.GetString(path, ""));
         using XmlReader reader = XmlReader.Create(path);
 
         while (reader.Read())

@@ -59,13 +59,13 @@ public class HalloweenMode : MonoBehaviour
         timeToSkull -= Time.deltaTime;
         if (timeToSkull < 0)
         {
-            bool logicalCheckingFolks = false;
+            bool skullAlreadyActive = false;
             for (int i = 0; i < DieCounter.activeDice.Count; i++)
             {
                 // Spawns at most one skull: if one is already active, this cycle is skipped.
                 if (DieCounter.activeDice[i].dieShape.shape == "Skull")
                 {
-                    logicalCheckingFolks = true;
+                    skullAlreadyActive = true;
                 }
             }
 
@@ -73,7 +73,7 @@ public class HalloweenMode : MonoBehaviour
             timeToSkull += Random.Range(minSkullTime, maxSkullTime);
 
 
-            if (logicalCheckingFolks == false)
+            if (skullAlreadyActive == false)
             {
                 DieSpawner.SpawnDie(skullSO, true);
                 AudioClip spoopsy = DieAudio.GetSFXByName("spell_ominous");

@@ -13,8 +13,7 @@ public class HotbarIconGen : MonoBehaviour
             if (_instance == null)
             {
                 // Throws if no HotbarIconGen is in the scene.
-                GameObject obj = FindObjectOfType<HotbarIconGen>().gameObject;
-                _instance = obj.GetComponent<HotbarIconGen>();
+                _instance = FindObjectOfType<HotbarIconGen>().GetComponent<HotbarIconGen>();
             }
             return _instance;
         }
@@ -371,12 +370,11 @@ public class HotbarIconGen : MonoBehaviour
         RenderTexture.active = null;
         iconRenderCam.enabled = false;
 
-        // Finds the bounding box of pixels with alpha above 0.01. Here r and d are the min and max
-        // y, and l and u are the min and max x.
-        int l = tex.width;
-        int r = tex.height;
-        int u = 0;
-        int d = 0;
+        // Finds the bounding box of pixels with alpha above 0.01.
+        int minX = tex.width;
+        int minY = tex.height;
+        int maxX = 0;
+        int maxY = 0;
 
         for (int x = 0; x < tex.width; x++)
         {
@@ -384,16 +382,16 @@ public class HotbarIconGen : MonoBehaviour
             {
                 if (tex.GetPixel(x, y).a > 0.01f)
                 {
-                    l = Mathf.Min(l, x);
-                    r = Mathf.Min(r, y);
-                    u = Mathf.Max(u, x);
-                    d = Mathf.Max(d, y);
+                    minX = Mathf.Min(minX, x);
+                    minY = Mathf.Min(minY, y);
+                    maxX = Mathf.Max(maxX, x);
+                    maxY = Mathf.Max(maxY, y);
                 }
             }
         }
 
-        int targW = u - l;
-        int targH = d - r;
+        int targW = maxX - minX;
+        int targH = maxY - minY;
         tex.Apply();
 
         int size = Mathf.Max(targW, targH);
@@ -412,10 +410,10 @@ public class HotbarIconGen : MonoBehaviour
         }
 
         //only run if they are negative / larger than image size
-        if (l - xOff < 0) l -= l - xOff;
-        if (r - yOff < 0) r -= r - yOff;
-        if (l - xOff + size > tex.width) l -= l - xOff + size - tex.width;
-        if (r - yOff + size > tex.height) r -= r - yOff + size - tex.height;
+        if (minX - xOff < 0) minX -= minX - xOff;
+        if (minY - yOff < 0) minY -= minY - yOff;
+        if (minX - xOff + size > tex.width) minX -= minX - xOff + size - tex.width;
+        if (minY - yOff + size > tex.height) minY -= minY - yOff + size - tex.height;
 
 
         // Moves the meshes out of view before Destroy, which only takes effect at the end of the
@@ -433,7 +431,7 @@ public class HotbarIconGen : MonoBehaviour
 
 
         //return the Sprite
-        Sprite spr = Sprite.Create(tex, new Rect(l - xOff, r - yOff, size, size), Vector2.zero);
+        Sprite spr = Sprite.Create(tex, new Rect(minX - xOff, minY - yOff, size, size), Vector2.zero);
 
         // Caches the sprite on the die so the Update queue can reuse it next time.
         die.iconSprite = spr;

@@ -15,11 +15,11 @@ public class LoadSceneScript : MonoBehaviour
 
     void Awake()
     {
-        int mn = Random.Range(0, loadMsgs.Length);
-        texty.text = loadMsgs[mn];
+        int messageIndex = Random.Range(0, loadMsgs.Length);
+        texty.text = loadMsgs[messageIndex];
         // The last message ends with a colon and gets a d20 roll appended. The int
         // Random.Range(1,21) gives 1 to 20.
-        if (mn == loadMsgs.Length - 1)
+        if (messageIndex == loadMsgs.Length - 1)
         {
             texty.text += Random.Range(1,21).ToString();
         }

@@ -42,8 +42,8 @@ public class RollCondition_NoRepeat : RollCondition {
 	}
 	
 	public void ConditionUpdate(List<DieResult> dieResults) {
-		List<int> blockRerolledValues = new List<int>();
-		List<string> blockRerolledStringValues = new List<string>();
+		List<int> settledValues = new List<int>();
+		List<string> settledStringValues = new List<string>();
 
 		for (int i = 0; i < dieResults.Count; i++) {
 			// Dice without a final value are skipped entirely and never recorded as settled.
@@ -51,13 +51,13 @@ public class RollCondition_NoRepeat : RollCondition {
 				continue;
 			}
 
-			if (NeedsReroll(dieResults[i], ref blockRerolledValues, ref blockRerolledStringValues)) {
+			if (NeedsReroll(dieResults[i], ref settledValues, ref settledStringValues)) {
 				// Dice made with a die object get exactly one PopReroll per pass; only dice
 				// without one loop until unique or out of allowed rerolls.
 				do {
 					dieResults[i].PopReroll(false);
 					dieResults[i].rerollcount++;
-				} while (!dieResults[i].madeWithDieObject && !(dieResults[i].prngRerollsAllowed <= 0) && NeedsReroll(dieResults[i], ref blockRerolledValues, ref blockRerolledStringValues));
+				} while (!dieResults[i].madeWithDieObject && !(dieResults[i].prngRerollsAllowed <= 0) && NeedsReroll(dieResults[i], ref settledValues, ref settledStringValues));
 
 				if (!dieResults[i].madeWithDieObject && dieResults[i].prngRerollsAllowed <= 0) {
 					dieResults[i].SetExcess("NOREPEATREROLLS");
@@ -69,11 +69,11 @@ public class RollCondition_NoRepeat : RollCondition {
 			if (dieResults[i].finalValue) {
 				if (dieResults[i].faceValueType != FaceValueType.String) {
 					if (!blockRerollValues.Contains(dieResults[i].currentValue)) {
-						blockRerolledValues.Add(dieResults[i].currentValue);
+						settledValues.Add(dieResults[i].currentValue);
 					}
 				} else {
 					if (!blockRerollStringValues.Contains(dieResults[i].currentStringValue)) {
-						blockRerolledStringValues.Add(dieResults[i].currentStringValue);
+						settledStringValues.Add(dieResults[i].currentStringValue);
 					}
 				}
 			}

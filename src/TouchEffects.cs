@@ -62,34 +62,34 @@ public class TouchEffects : MonoBehaviour
 		if (enableTouchEffects)
 		{
 			// A held left mouse button is counted as an extra touch on non-mobile builds.
-			int size = Input.touchCount;
+			int touchCount = Input.touchCount;
 
             if(!GlobalStuff.IsMobileRuntime() && Input.GetKey("mouse 0")){
-                size++;
+                touchCount++;
             }
 				
-			Touch[] arr = new Touch[size];
+			Touch[] touches = new Touch[touchCount];
 			for(int i = 0; i < Input.touches.Length; i++){
-				arr[i] = Input.touches[i];
+				touches[i] = Input.touches[i];
 			}
 			
 			if(!GlobalStuff.IsMobileRuntime() && Input.GetKey("mouse 0")){
-				Touch t = new Touch();
+				Touch mouseTouch = new Touch();
 				// -2 marks the mouse, distinct from real finger IDs and from the -1 default.
-				t.fingerId = -2;
-				t.position = Input.mousePosition;
-				arr[arr.Length-1] = t;
+				mouseTouch.fingerId = -2;
+				mouseTouch.position = Input.mousePosition;
+				touches[touches.Length-1] = mouseTouch;
 			}
 			
-			for (int i = 0; i < arr.Length; i++)
+			for (int i = 0; i < touches.Length; i++)
             {
 				bool found = false;
 				for (int j = 0; j < touchItems.Count; j++)
                 {
-					if (touchItems[j].touchID == arr[i].fingerId)
+					if (touchItems[j].touchID == touches[i].fingerId)
                     {
 						found = true;
-						touchItems[j].pos = arr[i].position;
+						touchItems[j].pos = touches[i].position;
 						// Resetting to zero keeps the ripple in its pulsing state while the touch
 						// is held.
 						touchItems[j].framesSinceTouch = 0;
@@ -99,12 +99,12 @@ public class TouchEffects : MonoBehaviour
 				if (!found)
                 {
 					TouchItem item = new TouchItem();
-					item.touchID = arr[i].fingerId;
-					item.pos = arr[i].position;
-					var instance = Object.Instantiate(touchEffectPrefab);
-					item.transform = instance.GetComponent<RectTransform>();
+					item.touchID = touches[i].fingerId;
+					item.pos = touches[i].position;
+					var effectObject = Object.Instantiate(touchEffectPrefab);
+					item.transform = effectObject.GetComponent<RectTransform>();
 					item.transform.SetParent(UIStuff.instance.canvasScaler.transform, false);
-					item.img = instance.GetComponent<Image>();
+					item.img = effectObject.GetComponent<Image>();
 					touchItems.Add(item);
 				}
 			}
