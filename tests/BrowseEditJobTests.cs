@@ -328,7 +328,7 @@ namespace Tests
         [Fact]
         public void ExpressionStatisticsOf2d6()
         {
-            Run r = Run.Player("/click ExpressionTester.OpenUI", "/type ExpressionTester.expressionField 2d6", "/click ExpressionTester.RunTest");
+            Run r = Run.Player(Table.Tester("2d6"));
             Match m = Regex.Match(r.Out, @"statsText: 2d6 rolled 1000 times\nAverage: ([\d.]+)\nLowest: 2\nHighest: 12\n");
             Assert.True(m.Success, r.Out);
             double avg = double.Parse(m.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);

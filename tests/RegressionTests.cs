@@ -23,8 +23,7 @@ namespace Tests
         [Fact]
         public void RerollsAreCountedPerDie()
         {
-            Run r = Run.Player("d1R{1}3 + rerollCount*10", "/click ExpressionTester.OpenUI",
-                "/type ExpressionTester.expressionField 2d1U + rerollCount", "/click ExpressionTester.RunTest");
+            Run r = Run.Player(Table.Lines("d1R{1}3 + rerollCount*10", Table.Tester("2d1U + rerollCount")));
             Assert.Contains("totalText: d1R{1}3 + rerollCount * 10 = 31\n", r.Out);
             Assert.Contains("statsText: 2d1U + rerollCount rolled 1000 times\nAverage: 1000\n", r.Out);
             Table.Clean(r);
@@ -34,8 +33,7 @@ namespace Tests
         [Fact]
         public void SimulatedPatternExplosionEvaluatesItsNestedRoll()
         {
-            Run r = Run.Player("2d1!!{(1,1)=[d1+5]}", "/click ExpressionTester.OpenUI",
-                "/type ExpressionTester.expressionField 2d1!!{(1,1)=[d1+5]}", "/click ExpressionTester.RunTest");
+            Run r = Run.Player(Table.Lines("2d1!!{(1,1)=[d1+5]}", Table.Tester("2d1!!{(1,1)=[d1+5]}")));
             Assert.Contains("totalText: 2d1!!{(1,1)=[d1+5]} = 8\n", r.Out);
             Assert.Contains("statsText: 2d1!!{(1,1)=[d1+5]} rolled 1000 times\nAverage: 8\nLowest: 8\nHighest: 8\n", r.Out);
             Table.Clean(r);
@@ -133,8 +131,7 @@ namespace Tests
         {
             Run a = Run.Player();
             File.WriteAllText(a.Dice("rr.xml"), Table.Read(a.Dice("d6.xml")).Replace("label=\"d6\"", "label=\"rr\"").Replace("type=\"Number\"", "type=\"Reroll\""));
-            Run r = Run.Again(a.Home, "/click ExpressionTester.OpenUI", "/type ExpressionTester.expressionField d1 + d1_2", "/click ExpressionTester.RunTest",
-                "/type ExpressionTester.expressionField rr", "/click ExpressionTester.RunTest");
+            Run r = Run.Again(a.Home, Table.Tester("d1 + d1_2", "rr"));
             Assert.Contains("Lowest: 2\nHighest: 3\n", r.Out);
             Assert.Contains("statsText: rr rolled 1000 times\nNo number results\nEXCESS:REROLLS: 1000\n", r.Out);
             Table.Clean(r);

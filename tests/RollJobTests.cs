@@ -30,6 +30,12 @@ namespace Tests
             return faces.SelectMany((f, i) => new[] { "/click UIStuff.ShowDicePopup " + (i + 1), "/press Spindown", "/type UIStuff.spindownDropdown " + f }).ToArray();
         }
 
+        /// <summary>Lines that open the expression tester and run it on each expression in turn.</summary>
+        public static string[] Tester(params string[] expressions)
+        {
+            return expressions.SelectMany(e => new[] { "/type ExpressionTester.expressionField " + e, "/click ExpressionTester.RunTest" }).Prepend("/click ExpressionTester.OpenUI").ToArray();
+        }
+
         public static string[] Lines(params object[] parts)
         {
             return parts.SelectMany(p => p as string[] ?? new[] { (string)p }).ToArray();
